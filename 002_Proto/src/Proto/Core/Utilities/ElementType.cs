@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+using System.Diagnostics.CodeAnalysis;
+using ListViewEx;
+using ManagedWinapi.Windows;
+
+using Proto.Core.Utilities;
+
+namespace Proto.Core.Utilities
+{
+    public enum ElementType
+    {
+        File = 1,
+        Directory,
+        Drive
+    }
+}

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Proto.Core;
+using Proto.Core.Utilities;
+
+namespace Proto.Plugins.FileManager.ContextMenu.Actions.Hash
+{
+    public class GetHash : IFileAction
+    {
+        Hasher hasher;
+
+        public GetHash(Hasher hasher)
+        {
+            this.hasher = hasher;
+        }
+
+        public override string Name { get { return "Calculate " + hasher.HashName; } }
+
+        public override string DefaultExtensionsSupported { get { return ""; } }
+
+        public override void Action(IEnumerable<DriveElement> elements)
+        {
+            string name = "Calculating " + hasher.HashName;
+            Job j = new Job("FileManager", name, "", job =>
+            {
+                List<string> list = new List<string>();
+                List<DriveElement> removableDrives = new List<DriveElement>(elements);
+
+                job.Progress = 0;
+
+                long numFiles = 0;
+
+                while (removableDrives.Count > 0)
+                {
+                    DriveElement de = removableDrives[0];
+                    removableDrives.RemoveAt(0);
+
+                    if (de.Type == ElementType.File)
+                    {
+                        using (FileStream stream = File.OpenRead(de.Path))
+                        {
+                            string hash = hasher.CalculateHash(stream);
+                            if (numFiles == 0 && removableDrives.Count == 0)
+                            {
+                                list.Add(hash);
+                            }
+                            else
+                            {
+                                list.Add(string.Format("{0}: {1}", de.Name, hash));
+                            }
+                        }
+                        numFiles++;
+                    }
+                    else
+                    {
+                        IEnumerable<DriveElement> foundOnes = de.GetAll();
+                        removableDrives.AddRange(foundOnes);
+                    }
+                }
+
+                if (numFiles == 1)
+                {
+                    string clipboard = Engine.OS.ClipboardGetText().Trim();
+
+                    if (clipboard == list[0])
+                    {
+                        Engine.Message = string.Format("Calculated hash and the one in clipboard are the same");
+                        return;
+                    }
+                    else
+                    {
+                        string stuff = string.Format("clipboard: {0}{1}hash:{2}", clipboard, System.Environment.NewLine, list[0]);
+
+                        Engine.OS.ClipboardSetText(stuff);
+
+                        Engine.Message = string.Format("Calculated hash and the one in clipboard are NOT the same (check clipboard)");
+                        return;
+                    }
+                }
+
+                string allStuff = string.Join(System.Environment.NewLine, list.ToArray());
+
+                Engine.OS.ClipboardSetText(allStuff);
+
+                Engine.Message = string.Format("Calculated {1} for {0} files (result in clipboard)", numFiles, hasher.HashName);
+            });
+
+            JobManager.StartNewJob(j);
+        }
+
+        public override bool IsAvailableFor(IEnumerable<DriveElement> elements)
+        {
+            IEnumerable<DriveElement> fileDEs = elements.Where(l => l.Type == ElementType.File);
+
+            if (!fileDEs.Any()) { return false; }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ProtoCore.Plugins.Ftp
+{
+    public enum FtpProtocol
+    {
+        FTP,
+        SFTP,
+        SCP,
+        SCPWithFallBack
+    }
+}

@@ -1,0 +1,232 @@
+/*
+ * Runs the 7-Zip command-line program to extract or create archives and reports progress from its
+ * standard output. Extract and Archive each build an argument string, start the process hidden
+ * with output redirected, and read that output line by line to raise Progress callbacks. They then
+ * wait for exit and throw a specific exception on a nonzero exit code. On operation cancellation
+ * or thread abort, CleanProc kills the child process before the exception is rethrown.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace SevenZipWrapper
+{
+	public class SevenZip
+    {
+        private string pathTo7z;
+
+		public SevenZip(string pathTo7z)
+        {
+            this.pathTo7z = pathTo7z;
+        }
+
+		private readonly string[] supportedFormats = {"7z", "zip", "gzip", "bzip2", "tar"};
+
+		#region extract
+		/// <summary>
+		/// Extract archive.
+		/// </summary>
+		/// <param name="pathToArchive">Path to archive</param>
+		/// <param name="dest">Destination. If * is specified in file name</param>
+		/// <param name="pass">Password</param>
+		/// <param name="progressFeedback">Action called when progress is reported [optional]</param>
+		public void Extract(string pathToArchive, string dest, string pass = null, Action<Progress> progressFeedback = null)
+        {
+			Process proc = null;
+
+			try
+			{
+				var input = pathToArchive;
+				var output = dest;
+				// When dest is exactly "*", the archive's name without extension is appended after
+				// it in the -o switch; otherwise dest is used alone.
+				var path = dest == "*" ? Path.GetFileNameWithoutExtension(input) : "";
+
+				var parameters = string.IsNullOrWhiteSpace(pass)
+					? String.Format(@"x ""{0}"" ""-o{1}{2}""", input, output, path)
+					: String.Format(@"x ""{0}"" ""-o{1}{2}"" ""-p{3}""", input, output, path, pass.Replace("\"", "\\\""));
+
+				ProcessStartInfo info = new ProcessStartInfo(pathTo7z, parameters)
+				{
+					CreateNoWindow = true,
+					RedirectStandardOutput = true,
+					UseShellExecute = false,
+					LoadUserProfile = true,
+				};
+				proc = new Process();
+				proc.StartInfo = info;
+				proc.Start();
+
+				string line;
+				int f = 0, i = 0;
+				while ((line = proc.StandardOutput.ReadLine()) != null)
+				{
+					// A password prompt in the output ends extraction with
+					// PasswordNeededException.
+					if (line.ToLower().Contains("enter pass")) throw new PasswordNeededException(pathToArchive, output, pass);
+					// The first five output lines are skipped, and the first blank line after them
+					// stops progress reading.
+					if (f < 5)
+					{
+						f++;
+						continue;
+					}
+					if (line == "")
+						break;
+
+					// progress
+					if (progressFeedback != null)
+						progressFeedback(new Progress()
+						{
+							Destination = output,
+							ItemCount = 1,
+							ItemNumber = i,
+							ItemProcessed = line.Trim(),
+						});
+					i++;
+				}
+
+				proc.WaitForExit();
+				int exitCode = proc.ExitCode;
+				if (exitCode != 0)
+					throw new ExtractFailedException();
+			}
+				// if operation is cancelled, kills process in try/catch and re-throws cancel exception
+			catch (OperationCanceledException)
+			{
+				CleanProc(proc);
+				throw;
+			}
+				// if task is cancelled, kills process in try/catch and re-throws cancel exception
+			catch (ThreadAbortException)
+			{
+				CleanProc(proc);
+				throw;
+			}
+
+		}
+		#endregion
+
+		#region Safe kill
+		/// <summary>
+		/// Kill can throw if the process has already exited; any such error is swallowed so the
+		/// caller's exception is the one rethrown.
+		/// </summary>
+		private void CleanProc(Process proc)
+		{
+			try
+			{
+				if (proc != null)
+					proc.Kill();
+			}
+			catch { }
+		}
+		#endregion
+
+		#region Archive
+
+		public void Archive(IEnumerable<string> files, string outputFile, string pass = null, Action<Progress> progressFeedback = null)
+        {
+			Process proc = null;
+
+			try
+			{
+				var output = outputFile;
+				var type = Path.GetExtension(output);
+
+				// Example: "out.7z" gives ".7z" and then "7z". A one-letter extension such as ".z"
+				// stays ".z", and it is rejected below, as is a missing extension.
+				if (type.Length > 2)
+				{
+					type = type.Substring(1).ToLower();
+				}
+
+				// check archive type
+				if (!supportedFormats.Contains(type))
+				{
+					throw new NotSupportedFormatException();
+				}
+
+				var builder = new StringBuilder();
+				int count = 0;
+				var itemz = new List<string>();
+
+				// Each file is quoted into the argument list and kept in itemz in order so
+				// progress can name it.
+				foreach (var file in files)
+				{
+					builder.Append("\"");
+					builder.Append(file);
+					builder.Append("\" ");
+					count++;
+					itemz.Add(file);
+				}
+
+				string parameters;
+				if (string.IsNullOrWhiteSpace(pass))
+				{
+					parameters = String.Format(@"a ""{0}"" ""-t{1}"" {2}", outputFile, type, builder.ToString());
+				}
+				else
+				{
+					parameters = String.Format(@"a ""-p{3}"" ""{0}"" ""-t{1}"" {2}", outputFile, type, builder.ToString(),pass.Replace("\"", "\\\""));
+				}
+
+				ProcessStartInfo info = new ProcessStartInfo(pathTo7z, parameters)
+				{
+					CreateNoWindow = true,
+					RedirectStandardOutput = true,
+					UseShellExecute = false,
+					LoadUserProfile = true,
+				};
+				proc = new Process();
+				proc.StartInfo = info;
+				proc.Start();
+
+				string line;
+				int f = 0, i = 0;
+				while ((line = proc.StandardOutput.ReadLine()) != null)
+				{
+					// Each "Compressing" line is taken as the next input file, so the i-th such
+					// line reports itemz[i].
+					if (line.StartsWith("Compressing"))
+					{
+						// progress
+						if (progressFeedback != null)
+							progressFeedback(new Progress()
+								{
+									Destination = outputFile,
+									ItemCount = count,
+									ItemNumber = i,
+									ItemProcessed = itemz[i],
+								});
+						i++;
+					}
+					f++;
+				}
+				proc.WaitForExit();
+				int exitCode = proc.ExitCode;
+
+				if (exitCode != 0)
+					throw new CompressionFailedException();
+			}
+			// if operation is cancelled, kills process in try/catch and re-throws cancel exception
+			catch (OperationCanceledException)
+			{
+				CleanProc(proc);
+				throw;
+			}
+			// if task is cancelled, kills process in try/catch and re-throws cancel exception
+			catch (ThreadAbortException)
+			{
+				CleanProc(proc);
+				throw;
+			}
+		}
+		#endregion
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace SevenZipWrapper
+{
+    public class NotSupportedFormatException : Exception
+    {
+    }
+
+    public class ExtractFailedException : Exception
+    {
+    }
+}

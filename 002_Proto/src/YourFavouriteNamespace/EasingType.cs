@@ -1,0 +1,25 @@
+using System.Runtime.Serialization.Formatters.Binary;
+using Microsoft.Scripting.Math;
+using Proto.Core.Utilities;
+using Proto.Core.Controls;
+using PhotoshopFile;
+using ProtoCore.Plugins.Ftp;
+using Proto.Plugins.Bookmarks;
+
+using System.Drawing.Imaging;
+
+using YourFavouriteNamespace;
+
+namespace YourFavouriteNamespace
+{
+    public enum EasingType
+    {
+        Step = 0,
+        Linear = 1,
+        Sine,
+        Quadratic,
+        Cubic,
+        Quartic,
+        Quintic
+    }
+}
