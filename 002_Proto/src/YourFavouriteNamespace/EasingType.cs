@@ -1,10 +1,8 @@
 using System.Runtime.Serialization.Formatters.Binary;
-using Microsoft.Scripting.Math;
 using Proto.Core.Utilities;
 using Proto.Core.Controls;
 using PhotoshopFile;
 using ProtoCore.Plugins.Ftp;
-using Proto.Plugins.Bookmarks;
 
 using System.Drawing.Imaging;
 

@@ -1,6 +1,5 @@
 using System.Drawing;
 
-using Proto.Plugins.Files;
 using Proto.Core.Utilities;
 using Proto.Core;
 namespace Proto.Core

@@ -19,7 +19,7 @@ namespace Proto.Core {
         public static string Version { get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); } }
 
         public static string AppDir { get { return appDir; } }
-        public static string SettingsDir { get { return appDir + @"Settings\"; } }
+        public static string SettingsDir { get { return appDir + "Settings" + Path.DirectorySeparatorChar; } }
 
         #region private stuff
         private static Dictionary<string, string> programParameters;
@@ -151,8 +151,10 @@ namespace Proto.Core {
             mainWindow.Visible = false;
             GuiManager.MainWindow = mainWindow;
 
-            ModuleManager.RefreshAvailableModules(AppDir + "Plugins\\");
+            ModuleManager.RefreshAvailableModules(AppDir + "Plugins" + Path.DirectorySeparatorChar);
             ModuleManager.InitializeModule("Proto");
+            foreach (Module module in ModuleManager.GetAvailableModules())
+                ModuleManager.InitializeModule(module.Name);
 
             programParameters = ParseParameters(parameters);
             LoadSession();
@@ -254,6 +256,16 @@ namespace Proto.Core {
 
         private static void SetupSettingsWatcherAndSaver() {
             DirectoryInfo settingsDir = new DirectoryInfo(AppDir + @"Settings");
+
+            try {
+                settingsDir.Create();
+                settingsWatcher = new FileSystemWatcher(settingsDir.FullName, "*.xml");
+                settingsWatcher.Changed += settingsWatcher_Changed;
+                settingsWatcher.Created += settingsWatcher_Changed;
+                settingsWatcher.Deleted += settingsWatcher_Deleted;
+                settingsWatcher.Renamed += settingsWatcher_Renamed;
+                settingsWatcher.EnableRaisingEvents = true;
+            } catch { }
 
             try {
                 settingsSaveTimer = new System.Timers.Timer();
@@ -408,6 +420,10 @@ namespace Proto.Core {
         public static Boolean SendMessageToModule(String moduleName, Message msg) {
             Module mod = ModuleManager.GetModule(moduleName);
             return (mod != null && mod.ProcessMessage(msg));
+        }
+
+        public static Boolean SendMessageToModule(String moduleName, String msg) {
+            return SendMessageToModule(moduleName, new Message(msg));
         }
 
         public static Boolean SendMessageToModule(String moduleName, String msg, Object[] param) {
@@ -714,6 +730,10 @@ namespace Proto.Core {
 
         public static void HideApp(Message m) {
             GuiManager.IsProtoVisible = false;
+        }
+
+        public static void Log(Exception ex) {
+            Log(ex, true);
         }
 
         public static void Log(Exception ex, bool ignore) {

@@ -1,8 +1,6 @@
 using System.Drawing;
-using Proto.Modules.Explorer;
 using Proto.Themes;
 using System;
-using Proto.libs.SendToRecycleBin;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using Proto.Core.Utilities;

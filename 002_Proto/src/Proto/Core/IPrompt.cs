@@ -154,9 +154,9 @@ namespace Proto.Core
         {
             if (key.Key == Keys.F1)
             {
-                if (owner is HelpPrompt) 
+                if (this is HelpPrompt) 
                     return true;
-                var help = new HelpPrompt(owner, keyMappings, Description);
+                var help = new HelpPrompt(this, keyMappings, Description);
                 return true;
             }
             switch (key.Key)

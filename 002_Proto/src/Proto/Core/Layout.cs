@@ -145,7 +145,14 @@ namespace Proto.Core
 
 		public static Layout LoadLayout(string layoutName)
 		{
-			return new Proto.Themes.StandardLayoutv6();
+			switch (layoutName) {
+				case "StandardLayoutv2": return new Proto.Themes.StandardLayoutv2();
+				case "StandardLayoutv3": return new Proto.Themes.StandardLayoutv3();
+				case "StandardLayoutv4": return new Proto.Themes.StandardLayoutv4();
+				case "BreezeLayout": return new Proto.Themes.BreezeLayout();
+				case "MudLayout": return new Proto.Themes.MudLayout();
+				default: return new Proto.Themes.StandardLayout();
+			}
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Proto.Core {
             }
         }
 
-        protected override void WndProc(ref Message m) {
+        protected override void WndProc(ref System.Windows.Forms.Message m) {
             base.WndProc(ref m);
 
             if (m.Msg == WindowsShell.WM_HOTKEY) {

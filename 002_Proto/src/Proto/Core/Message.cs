@@ -8,6 +8,14 @@ namespace Proto.Core
         public Object[] Parameters { get; set; }
         public Action<Message> OnFinishedCallback { get; private set; } 
 
+        public Message(string name) : this(name, null, null)
+        {
+        }
+
+        public Message(string name, Object[] parameters) : this(name, parameters, null)
+        {
+        }
+
         public Message(string name, Object[] parameters, Action<Message> onFinish)
         {
             Name = name;

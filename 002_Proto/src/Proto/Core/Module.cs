@@ -148,7 +148,7 @@ namespace Proto.Core {
         /// <returns>true pokud byla zprava zpracovana</returns>
         public virtual bool ProcessMessage(Message m) {
             //search for hints - major part of message system
-            if (Name != "Help") Engine.SendMessageToModule("Help", "ShowHint", Name, m.Name);
+            if (Name != "Help") Engine.SendMessageToModule("Help", "ShowHint", new string[] { Name, m.Name });
 
             if (MsgCallBacks.ContainsKey(m.Name)) {
                 String[] spliced = m.Name.Split('/');

@@ -149,8 +149,6 @@ namespace Proto.Core
             centerOfWindow = new Point(rect.Width / 2, rect.Height / 2 - 30);
         }
 
-        public string Message { get; set; }
-
         public override void DrawView(Graphics g)
         {
             base.DrawView(g);

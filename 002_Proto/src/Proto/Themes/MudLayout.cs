@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 
 namespace Proto.Themes {
-    internal class MudLayout : Core.StandardLayout {
+    internal class MudLayout : StandardLayout {
         public MudLayout() {
         }
         protected override void DrawTabBackground(Graphics g, bool selected, int x, int y, Size size) {

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Proto.Core;
 using Proto.Core.Drawing;
 using Proto.Core.Controls;
-using Proto.Core.Extensions;
 using Proto.Core.Utilities;
 using Proto.Properties;
 using System.Drawing.Imaging;

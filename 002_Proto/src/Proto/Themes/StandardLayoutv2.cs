@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Proto.Core;
 using Proto.Core.Drawing;
-using Proto.Core.Extensions;
 
 namespace Proto.Themes
 {

@@ -218,7 +218,7 @@ namespace Proto.Themes
             }
             else
             {
-                Images[n.Name] = ProtoImage.LoadFromFile(string.Format(@"{0}Themes\{1}\{2}", Proto.Core.Engine.AppDir, Name, n.Attributes["src"].Value));
+                Images[n.Name] = ProtoImage.LoadFromFile(PathOperator.NormalizePath(string.Format(@"{0}Themes\{1}\{2}", Proto.Core.Engine.AppDir, Name, n.Attributes["src"].Value)));
             }
         }
 
@@ -323,7 +323,7 @@ namespace Proto.Themes
         {
             try
             {
-                GuiManager.Theme = new Theme(string.Format(@"{0}Themes\{1}\theme.xml", Engine.AppDir, themeName));
+                GuiManager.Theme = new Theme(PathOperator.NormalizePath(string.Format(@"{0}Themes\{1}\theme.xml", Engine.AppDir, themeName)));
             }
             catch (Exception e)
             {

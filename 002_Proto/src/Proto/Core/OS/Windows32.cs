@@ -30,7 +30,7 @@ namespace Proto.Core.OS
             foreach (var process in processes)
             {
                 if (process.Id != Process.GetCurrentProcess().Id)
-                    if (!process.MainWindowTitle.ToLower().Contains("exiting"))
+                    if (!(process.MainWindowTitle ?? "").ToLower().Contains("exiting"))
                         return true;
             }
 

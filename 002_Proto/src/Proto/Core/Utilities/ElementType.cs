@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
-using ListViewEx;
-using ManagedWinapi.Windows;
 
 using Proto.Core.Utilities;
 

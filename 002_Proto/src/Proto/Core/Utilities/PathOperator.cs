@@ -7,6 +7,8 @@ namespace Proto.Core.Utilities
 {
     public class PathOperator
     {
+        private static readonly char[] Separators = { '\\', Path.DirectorySeparatorChar };
+
         /// <summary>
         /// Example: GetName("c:\\windows\\hui.exe") == "hui.exe"
         /// </summary>
@@ -15,12 +17,12 @@ namespace Proto.Core.Utilities
             if (string.IsNullOrEmpty(path))
                 return string.Empty;
 
-            var lastSlash = path.LastIndexOf('\\');
+            var lastSlash = path.LastIndexOfAny(Separators);
 
             if (lastSlash == path.Length - 1)
             {
                 // Last char is a backslash, so just ignore it and retry. 
-                var lastSlashSecond = path.LastIndexOf('\\', path.Length - 2, path.Length - 2);
+                var lastSlashSecond = path.Length < 2 ? -1 : path.LastIndexOfAny(Separators, path.Length - 2, path.Length - 1);
                 if (lastSlashSecond == -1)
                     return path.Substring(0, lastSlash);
                 else
@@ -38,7 +40,7 @@ namespace Proto.Core.Utilities
 
         public static string GetParentDirName(string path)
         {
-            var arr = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            var arr = path.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
             if (arr.Length > 1)
                 return arr[arr.Length - 2];
             else
@@ -47,9 +49,9 @@ namespace Proto.Core.Utilities
 
         public static string GetExtension(string path)
         {
-            if (path.EndsWith("\\")) return String.Empty;
+            if (path.EndsWith("\\") || path.EndsWith(Path.DirectorySeparatorChar.ToString())) return String.Empty;
 
-            var name = path;
+            var name = GetName(path);
             var index = name.LastIndexOf('.');
             if (index != -1)
                 return name.Substring(index + 1);
@@ -60,11 +62,13 @@ namespace Proto.Core.Utilities
         {
             if (path == null) return "";
             var is_unc = path.StartsWith("\\\\");
-            var arr = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            var root = path.StartsWith(Path.DirectorySeparatorChar.ToString()) && !is_unc ? Path.DirectorySeparatorChar.ToString() : "";
+            var arr = path.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+            var sep = Path.DirectorySeparatorChar.ToString();
             if (arr.Length > 1)
-                return (is_unc ? @"\\" : "") + String.Join(@"\", arr, 0, arr.Length - 1) + @"\";
+                return (is_unc ? sep + sep : root) + String.Join(sep, arr, 0, arr.Length - 1) + sep;
             else
-                return (is_unc ? @"\\" : "") + "";
+                return (is_unc ? sep + sep : root) + "";
         }
 
         public static string GetNameWithoutExtension(string path)

@@ -78,8 +78,17 @@ namespace Proto.Core.Utilities
             // The key passed must be non-modifier with combination of being the last
             // non-modifier character, or the only non-modifier character
             
-            this.chr = keyToProcess[0];
-            this.key = GetKeyFromChar(this.chr);
+            if (keyToProcess.Length > 1)
+            {
+                // a key name as ToString writes it ("Return", "F5", "OemPeriod")
+                this.key = (Keys)Enum.Parse(typeof(Keys), keyToProcess, true);
+                this.chr = keysToChar.ContainsKey(this.key) ? (Char)keysToChar[this.key] : '\0';
+            }
+            else
+            {
+                this.chr = keyToProcess[0];
+                this.key = GetKeyFromChar(this.chr);
+            }
 
             // Combine
 

@@ -14,7 +14,7 @@ namespace Proto.Plugins.Help
 
 		public HelpModule()
 		{
-			this.pathToHistory = Utilities.PathOperator.GetParentDirPath(SettingsFile) + "help.history";
+			this.pathToHistory = Core.Utilities.PathOperator.GetParentDirPath(SettingsFile) + "help.history";
 		}
 
 		public override string Name
@@ -55,8 +55,20 @@ namespace Proto.Plugins.Help
 
 		Random r = new Random((int)DateTime.Now.Ticks);
 
+		private XmlNode loadedSettings;
+
+		/// <summary>
+		/// Writes back what was read, so a save keeps the hints and descriptions.
+		/// </summary>
+		protected override void SaveSettings(XmlWriter writer)
+		{
+			if (loadedSettings != null)
+				loadedSettings.WriteContentTo(writer);
+		}
+
 		protected override void LoadSettings(XmlNode file)
 		{
+			loadedSettings = file;
 			try
 			{
 				XmlNode currNode = file["hints"];
@@ -176,6 +188,11 @@ namespace Proto.Plugins.Help
 			GuiManager.MainWindow.tooltip.UseFading = true;
 
 			GuiManager.MainWindow.tooltip.Show(notificationText, GuiManager.MainWindow, 0, GuiManager.MainWindow.Height, 5000);
+		}
+
+		protected override void RegisterDefaultKeysMapping()
+		{
+			Engine.RegisterGlobalKey("ctrl F1", Name, "WhichShortCut");
 		}
 
 		public void WhichShortCut(Message m)

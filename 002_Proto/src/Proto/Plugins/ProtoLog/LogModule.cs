@@ -9,7 +9,7 @@ namespace Proto.Plugins.ProtoLog
 {
     public class LogModule : Core.Module
     {        
-        internal VerticalList<TwoColumns> Messages;
+        internal VerticalList<TwoColumns> Messages = new VerticalList<TwoColumns>(new Rectangle(25, 35, 700, 200), true, false);
 
         public override string Name { get { return "ProtoLog"; } }
         public override string ModuleDescription { get { return ""; } }
@@ -40,8 +40,6 @@ namespace Proto.Plugins.ProtoLog
         protected override void PreparePluginForUsage()
         {
             base.PreparePluginForUsage();
-
-            Messages = new VerticalList<TwoColumns>(new Rectangle(25, 35, 700, 200), true, false);
         }
 
 		protected override void RegisterDefaultKeysMapping()
@@ -60,8 +58,9 @@ namespace Proto.Plugins.ProtoLog
 
         public void RegisterMessage(Message m)
         {
-            string fontName = GuiManager.Theme.FontNames.tab;
-            string colorName = GuiManager.Theme.ColorNames.foreground;
+            // the names are fixed, so a message sent before the theme is loaded keeps them too
+            string fontName = "tab";
+            string colorName = "foreground";
             var timestamp = new ProtoControl(Point.Empty, fontName, colorName)
                                 {
                                     Text = String.Format("{0}:", DateTime.Now.ToLongTimeString())

@@ -1,7 +1,6 @@
 using System.Drawing;
 using Proto.Core;
 using Proto.Core.Controls;
-using Proto.Core.Locking;
 using Proto.Core.Utilities;
 using Proto.Plugins.FileManager;
 using System.Windows.Forms;
@@ -57,8 +56,16 @@ namespace Proto.Plugins.ProtoLog
                 return Messages.ProcessKey(key);
             }
         }
+        /// <summary>
+        /// Selects the newest entry (the list keeps the newest on top) and redraws.
+        /// </summary>
         internal void RefreshList()
         {
+            lock (Messages)
+            {
+                Messages.ProcessKey(new ProtoKey(Keys.Home));
+            }
+            Refresh();
         }
 
         public void RemoveEntry()

@@ -2,7 +2,6 @@ using System;
 using Proto.Core;
 using System.Windows.Forms;
 using Proto.Core.Controls;
-using System.Reflection;
 //runtime assemblies
 using Microsoft.Scripting.Hosting;
 using IronPython.Runtime;

@@ -10,6 +10,7 @@ namespace Proto.Plugins.Testing
     class TestingView : Tab
     {
         ElementList list;
+        private CommandLine cmdLine;
 
         public override string Name
         {
@@ -42,12 +43,24 @@ namespace Proto.Plugins.Testing
                     list.AddElement(new ListElement(String.Format("{0} - {1}", kvp.Key, kvp.Value), "", ListElementType.File));
                 }
             }
+            cmdLine = new CommandLine();
+        }
+
+        public override bool ProcessKey(ProtoKey key)
+        {
+            if (base.ProcessKey(key))
+            {
+                return true;
+            }
+            
+            return cmdLine.ProcessKey(key);
         }
         
 
         public override void DrawView(Graphics g)
         {
             list.Draw(g);
+            cmdLine.DrawCommandLine(g);
         }
 
         public void CreateFakeJob()

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Proto.Core;
+using Proto.Core.OS;
+using Xunit;
+
+namespace Proto.Tests
+{
+    /// <summary>
+    /// Starts the program once for all tests as Program.Main does (Windows32, Engine.Initialize,
+    /// Application.Run on its own STA thread) and runs test code on that UI thread.
+    /// </summary>
+    public static class ProtoApp
+    {
+        private static readonly object startLock = new object();
+        private static bool started;
+
+        public static void Start()
+        {
+            lock (startLock)
+            {
+                if (started)
+                    return;
+                // the session the program starts with: the log tab
+                string session = Path.Combine(TempDir(), "session.xml");
+                File.WriteAllText(session, "<session tabIndex=\"0\"><view module=\"ProtoLog\" /></session>");
+                var ready = new ManualResetEvent(false);
+                var ui = new Thread(() =>
+                {
+                    Engine.OS = new Windows32();
+                    Engine.Initialize(new[] { "-session", session }, new MainForm());
+                    Application.Idle += (s, e) => ready.Set();
+                    Application.Run(GuiManager.MainWindow);
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                Assert.True(ready.WaitOne(TimeSpan.FromSeconds(60)), "the main window did not load");
+                started = true;
+            }
+        }
+
+        /// <summary>Runs the action on the UI thread and returns when it is done.</summary>
+        public static void Ui(Action action)
+        {
+            Start();
+            Exception error = null;
+            GuiManager.MainWindow.Invoke(new Action(() =>
+            {
+                try { action(); } catch (Exception e) { error = e; }
+            }));
+            if (error != null)
+                throw new Exception("on the UI thread: " + error.Message, error);
+        }
+
+        public static T Ui<T>(Func<T> func)
+        {
+            T result = default(T);
+            Ui(() => { result = func(); });
+            return result;
+        }
+
+        /// <summary>Presses a key as the main window receives it (ProtoKey names, e.g. "ctrl W").</summary>
+        public static bool Press(string key)
+        {
+            return Ui(() => Engine.ProcessKey(new Proto.Core.Utilities.ProtoKey(key)));
+        }
+
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "proto-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+
+    /// <summary>Tests that share the running program run one after another.</summary>
+    [CollectionDefinition("Proto", DisableParallelization = true)]
+    public class ProtoCollection
+    {
+    }
+}
