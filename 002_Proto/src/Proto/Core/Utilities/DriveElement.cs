@@ -5,7 +5,7 @@ namespace Proto.Core.Utilities
     /// <summary>
     /// A file, folder or drive on disk, found by its path.
     /// </summary>
-    public class DriveElement
+    public partial class DriveElement
     {
         public string Path { get; private set; }
         public string Name { get; private set; }

@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace Proto.Core.Utilities
 {
-    public static class Utils
+    public static partial class Utils
     {
         /// <summary>
         /// The value of node/element's attribute converted to T; the default when the node, the element
