@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Proto.Core;
@@ -27,17 +28,32 @@ namespace Proto.Tests
                 string session = Path.Combine(TempDir(), "session.xml");
                 File.WriteAllText(session, "<session tabIndex=\"0\"><view module=\"ProtoLog\" /></session>");
                 var ready = new ManualResetEvent(false);
+                Exception failed = null;
                 var ui = new Thread(() =>
                 {
+                  try
+                  {
+                    // a fresh folder stands for the one beside Proto.exe, with the settings the build puts there
+                    string appDir = TempDir() + Path.DirectorySeparatorChar;
+                    typeof(Engine).GetField("appDir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, appDir);
+                    Directory.CreateDirectory(Engine.SettingsDir);
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Help.xml"), Engine.SettingsDir + "Help.xml");
                     Engine.OS = new Windows32();
                     Engine.Initialize(new[] { "-session", session }, new MainForm());
                     Application.Idle += (s, e) => ready.Set();
                     Application.Run(GuiManager.MainWindow);
+                  }
+                  catch (Exception e)
+                  {
+                      failed = e;
+                      ready.Set();
+                  }
                 });
                 ui.SetApartmentState(ApartmentState.STA);
                 ui.IsBackground = true;
                 ui.Start();
                 Assert.True(ready.WaitOne(TimeSpan.FromSeconds(60)), "the main window did not load");
+                Assert.Null(failed);
                 started = true;
             }
         }
@@ -65,7 +81,8 @@ namespace Proto.Tests
         /// <summary>Presses a key as the main window receives it (ProtoKey names, e.g. "ctrl W").</summary>
         public static bool Press(string key)
         {
-            return Ui(() => Engine.ProcessKey(new Proto.Core.Utilities.ProtoKey(key)));
+            var keyData = new Proto.Core.Utilities.ProtoKey(key).Key;
+            return Ui(() => Engine.ProcessKey(new Proto.Core.Utilities.ProtoKey(keyData)));
         }
 
         public static string TempDir()

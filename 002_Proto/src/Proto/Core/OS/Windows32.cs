@@ -34,7 +34,8 @@ namespace Proto.Core.OS
                         return true;
             }
 
-            return false;
+            // under Mono another Proto runs as a "mono" process: its window, titled "Proto" until it exits, tells
+            return FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, protoName) != IntPtr.Zero;
         }
 
         public void ShowActiveInstance()

@@ -381,11 +381,15 @@ namespace Proto.Core.Utilities
                 str += "shift ";
 
             // Append the key from the key member, in case it is a number
-            if (((int)key >= (int)Keys.D0) && ((int)(key) <= (int)Keys.D9))
+            if (((int)(key & Keys.KeyCode) >= (int)Keys.D0) && ((int)(key & Keys.KeyCode) <= (int)Keys.D9))
             {
-                str += ((Keys)(key)).ToString()[1];
+                str += ((Keys)(key & Keys.KeyCode)).ToString()[1];
                 return str;
             }
+
+            // Return and Enter are one value, which Mono prints as "Enter"; key mappings name it "Return"
+            if ((key & Keys.KeyCode) == Keys.Return)
+                return str + "Return";
 
             // Otherwise just cast it to a string and append it
             str += ((Keys)(key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift)).ToString();

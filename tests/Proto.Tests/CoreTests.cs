@@ -1,0 +1,184 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Proto.Core;
+using Proto.Core.Utilities;
+using Proto.Plugins.Help;
+using Proto.Plugins.ProtoLog;
+using Proto.Plugins.Testing;
+using Proto.Themes;
+using Xunit;
+
+namespace Proto.Tests
+{
+    [Collection("Proto")]
+    public class CoreTests
+    {
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void TabKeysSwitchMoveAndCloseTabsAndTheLastTabStays()
+        {
+            ProtoApp.Press("alt 0");
+            ProtoApp.Press("ctrl F7");
+            Tab testing = Engine.FocusedTab;
+            Assert.IsType<TestingView>(testing);
+            int at = Engine.Tabs.IndexOf(testing);
+
+            ProtoApp.Press("ctrl Tab");
+            Assert.NotSame(testing, Engine.FocusedTab);
+            ProtoApp.Press("ctrl shift Tab");
+            Assert.Same(testing, Engine.FocusedTab);
+            ProtoApp.Press("ctrl shift Left");
+            Assert.Equal(at - 1, Engine.Tabs.IndexOf(testing));
+
+            while (Engine.Tabs.Count > 1)
+                ProtoApp.Press("ctrl W");
+            ProtoApp.Press("ctrl W");
+            Assert.Single(Engine.Tabs);
+        }
+
+        [Fact]
+        public void UnhandledEscapeHidesTheWindow()
+        {
+            ProtoApp.Press("alt 0");
+            ProtoApp.Press("Escape");
+            Assert.False(GuiManager.IsProtoVisible);
+            ProtoApp.Ui(() => GuiManager.IsProtoVisible = true);
+        }
+
+        [Fact]
+        public void LogListsMessagesAndItsKeysRemoveCopyAndClear()
+        {
+            ProtoApp.Press("alt 0");
+            var log = Assert.IsType<LogView>(Engine.FocusedTab);
+            var module = (LogModule)log.Module;
+            ProtoApp.Ui(() => Engine.Message = "first line of the test");
+            Assert.Contains(module.Messages.Items, m => m.Column2.Text == "first line of the test");
+
+            ProtoApp.Press("ctrl C");
+            Assert.Contains("first line of the test", ProtoApp.Ui(() => Clipboard.GetText()));
+            int count = module.Messages.Items.Count;
+            ProtoApp.Press("Delete");
+            Assert.Equal(count - 1, module.Messages.Items.Count);
+            ProtoApp.Press("ctrl E");
+            Assert.Empty(module.Messages.Items);
+
+            ProtoApp.Ui(() => Engine.Log(new InvalidOperationException("logged for the test"), true));
+            Assert.Contains("logged for the test", File.ReadAllText(Engine.AppDir + "proto.log"));
+            Assert.Contains(module.Messages.Items, m => m.Column2.Text.Contains("logged for the test"));
+        }
+
+        [Fact]
+        public void F1OpensHelpWithTheModulesKeysAndDescriptionsAndEscapeClosesIt()
+        {
+            ProtoApp.Press("ctrl F7");
+            Tab testing = Engine.FocusedTab;
+            ProtoApp.Press("F1");
+            Assert.IsType<HelpPrompt>(Engine.FocusedTab);
+            var help = (HelpModule)ModuleManager.GetModule("Help");
+            Assert.Equal("Starts a fake job that reports progress.", help.messages["Testing/CreateFakeJob"]);
+            Assert.True(help.helpTexts.ContainsKey("TestingCreateNewTab"));
+            ProtoApp.Press("Escape");
+            Assert.Same(testing, Engine.FocusedTab);
+        }
+
+        [Fact]
+        public void TestingKeysStartTheFakeJobsAndASecondClickStopsOne()
+        {
+            ProtoApp.Press("ctrl F7");
+            ProtoApp.Press("2");
+            Job job = JobManager.Jobs.Last(j => j.Name == "test module2");
+            job.Clicked(0, 0);
+            job.Clicked(0, 0);
+            Assert.True(job.Aborted);
+        }
+
+        [Fact]
+        public void SettingsAreWrittenAndAnEditedFileIsReloaded()
+        {
+            ProtoApp.Start();
+            Module proto = ModuleManager.GetModule("Proto");
+            proto.SaveSettings();
+            string file = Engine.SettingsDir + "Proto.xml";
+            var doc = new XmlDocument();
+            doc.Load(file);
+            doc.DocumentElement["window"].SetAttribute("opacity", "77");
+            doc.Save(file);
+            Assert.True(WaitFor(() => ProtoModule.WindowOpacity == 77), "the settings watcher did not reload Proto.xml");
+
+            ModuleManager.GetModule("Help").SaveSettings();
+            Assert.Contains("keyShortcuts", File.ReadAllText(Engine.SettingsDir + "Help.xml"));
+        }
+
+        [Fact]
+        public void SessionKeepsEveryTabAndTheFocusedOne()
+        {
+            ProtoApp.Press("ctrl F7");
+            ProtoApp.Ui(() => Engine.SaveSession());
+            var doc = new XmlDocument();
+            doc.Load(Engine.AppDir + "session.xml");
+            Assert.Equal(Engine.SelectedTabIndex.ToString(), doc.DocumentElement.GetAttribute("tabIndex"));
+            Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
+        }
+
+        [Fact]
+        public void LayoutIsChosenByNameAndTheDefaultThemeIsComplete()
+        {
+            ProtoApp.Start();
+            Assert.Equal("MudLayout", Layout.LoadLayout("MudLayout").GetType().Name);
+            Assert.Equal("StandardLayoutv3", Layout.LoadLayout("StandardLayoutv3").GetType().Name);
+            Assert.Equal("StandardLayout", Layout.LoadLayout("unknown").GetType().Name);
+
+            var doc = new XmlDocument();
+            doc.LoadXml(Proto.Properties.Resources.DefaultZuneTheme);
+            var theme = new Theme(doc);
+            Assert.Equal(11, theme.Fonts.Count);
+            doc.DocumentElement["colors"].RemoveChild(doc.DocumentElement["colors"]["tabBorder"]);
+            Assert.Throws<Exception>(() => new Theme(doc));
+        }
+
+        [Fact]
+        public void ModulesAreFoundOnceAndUnknownNamesAndPromptsHaveNone()
+        {
+            ProtoApp.Start();
+            Assert.Same(ModuleManager.GetModule("protolog"), ModuleManager.GetModule("ProtoLog"));
+            Assert.Null(ModuleManager.GetModule("NoSuchModule"));
+            Assert.Null(ModuleManager.GetLoadedModuleByView(typeof(HelpPrompt)));
+            Assert.DoesNotContain(ModuleManager.GetAvailableModules(), m => m.Disabled);
+        }
+
+        [Fact]
+        public void KeyNamesReadAndWriteBothWays()
+        {
+            foreach (string name in new[] { "ctrl shift R", "Return", "OemPeriod", "alt 0", "F1", "ctrl alt Space" })
+                Assert.Equal(name, new ProtoKey(name).ToString().Trim());
+            Assert.Equal(Keys.Return, new ProtoKey("Return").Key);
+            var typed = new ProtoKey(Keys.Control | Keys.C);
+            Assert.True(typed.Ctrl);
+            Assert.Equal('c', typed.Character);
+        }
+
+        [Fact]
+        public void FixThemesKeepsABackupAndRenamesTheOldKeys()
+        {
+            string dir = ProtoApp.TempDir();
+            File.WriteAllText(Path.Combine(dir, "theme.xml"), "<fonts><tabFont/><bgBrush/></fonts>");
+            string exe = typeof(FixThemes.Program).Assembly.Location;
+            var p = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardInput = true });
+            p.StandardInput.Close();
+            Assert.True(p.WaitForExit(30000));
+            Assert.Equal("<fonts><tabFont/><bgBrush/></fonts>", File.ReadAllText(Path.Combine(dir, "theme.xml_bak")));
+            Assert.Equal("<fonts><tab/><windowBackground/></fonts>", File.ReadAllText(Path.Combine(dir, "theme.xml")));
+        }
+    }
+}
