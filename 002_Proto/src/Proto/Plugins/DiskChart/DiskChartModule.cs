@@ -1,11 +1,8 @@
 using System;
 using System.Windows.Forms;
 using Proto.Core;
-using Proto.Core.Settings;
 using Proto.Core.Utilities;
 using Proto.libs;
-using Proto.libs.SendToRecycleBin;
-using Proto.Modules.Explorer;
 
 namespace Proto.Plugins.DiskChart
 {
@@ -61,7 +58,7 @@ namespace Proto.Plugins.DiskChart
     public void CalculateChart(Proto.Core.Message m)
     {
       string dir = (string)m.Parameters[0];
-      var tb = CreateNewTab();
+      var tb = CreateNewTab(m);
       (tb as DiskChartView).CreateChart(dir);
     }
 
