@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using System.Collections.Generic;
 
 using Proto.Core;
-using Proto.Core.Settings;
 using Proto.Core.Controls;
 using Proto.Core.Utilities;
 

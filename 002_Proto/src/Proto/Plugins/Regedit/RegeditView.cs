@@ -5,7 +5,6 @@ using Proto.Plugins.FileManager;
 using Proto.Core.Controls;
 using Proto.Core.Utilities;
 using Microsoft.Win32;
-using Proto.Plugins.Shortcuts;
 using Proto.Core;
 using System.Xml;
 
@@ -46,11 +45,13 @@ namespace Proto.Plugins.Regedit
             shortcuts["hklm"] = "HKEY_LOCAL_MACHINE";
             shortcuts["hku"] = "HKEY_USERS";
             shortcuts["hkcc"] = "HKEY_CURRENT_CONFIG";
+            GoToDir("");
         }
 
-        public bool GoToDir(string path)
+        public override void GoToDir(string path)
         {
             Message = "";
+            path = FixPath(path.Replace(System.IO.Path.DirectorySeparatorChar, '\\'));
 
             if (activeKey != null)
             {
@@ -68,7 +69,7 @@ namespace Proto.Plugins.Regedit
                 elementList.AddElement(new ListElement("HKEY_CURRENT_CONFIG", "HKEY_CURRENT_CONFIG", ListElementType.Directory));
                 cmdLine.Text = path;
                 ApplyFilter();
-                return true;
+                return;
             }
 
             string last = null;
@@ -82,12 +83,12 @@ namespace Proto.Plugins.Regedit
             if (root == null)
             {
                 Message = "Couldn't find root element";
-                return false;
+                return;
             }
-            var subKey = path.Replace(root.Name, "").TrimStart(new char[] { '\\' });
+            var subKey = path.Replace(root.Name, "").Trim(new char[] { '\\' });
             activeKey = root.OpenSubKey(subKey, true);
 
-            AbsolutePath = path;
+            AbsolutePath = path.TrimEnd('\\') + "\\";
             Filter = "";
 
             elementList.Clear();
@@ -100,8 +101,6 @@ namespace Proto.Plugins.Regedit
             {
                 elementList.HighlightElement(last);
             }
-
-            return false;
         }
 
         private string FixPath(string path)
@@ -235,6 +234,12 @@ namespace Proto.Plugins.Regedit
             absolutePath = "";
         }
 
+        public override void SecureDelete()
+        {
+            absolutePath = "a";
+            absolutePath = "";
+        }
+
         public override object GetDataForDragAndDrop()
         {
             absolutePath = "a";
@@ -332,7 +337,6 @@ namespace Proto.Plugins.Regedit
                 {
                     var val = ((p as Prompt).Value);
                     activeKey.SetValue(valueName, val);
-                    highlighted.Path = val;
                     Message = activeKey.GetValue(valueName).ToString();
                 }));
                 prompt.TextInBackground = "new value";
