@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Proto.Core;
 using Proto.Core.Utilities;
 using Proto.Plugins.Calendar;
@@ -17,7 +18,7 @@ namespace Proto.Tests
         [Fact]
         public void CalendarArrowsMoveTheDayAndCtrlCCopiesItAltCAddsIt()
         {
-            // as the window receives alt+4 (ProtoKey("alt 4") prints "alt D4", not the mapped "alt 4")
+            // keys as the window receives them: ProtoKey("alt 4") keeps alt in Key and prints "alt D4"
             ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(Keys.Alt | Keys.D4)));
             var view = ProtoApp.Ui(() => Engine.FocusedTab) as CalendarView;
             Assert.NotNull(view);
@@ -38,7 +39,7 @@ namespace Proto.Tests
             Assert.Equal(day + Environment.NewLine + day, ProtoApp.Ui(() => Engine.OS.ClipboardGetText()));
             ProtoApp.Ui(() => view.CloseTab());
         }
-    
+
         [Fact]
         public void DiskChartShowsTheSizesBiggestFirstReturnEntersASubfolderBackLeavesIt()
         {
@@ -62,6 +63,45 @@ namespace Proto.Tests
             var big = new Proto.Core.Utilities.DriveElement(Path.Combine(dir, "big"));
             Assert.Equal(new long[] { 2, 1 }, new[] { big.GetFileCount(), big.GetFolderCount() });
             ProtoApp.Ui(() => view.CloseTab());
+        }
+
+        [Fact]
+        public void RegistryCtrlPGoesToAKeyReturnEntersItAndEditsAValueBackGoesUp()
+        {
+            // RegeditView derives from the file manager's FileView: this runs once both are built
+            if (ProtoApp.Ui(() => ModuleManager.GetModule("Regedit")) == null)
+                return;
+            string name = "ProtoTest" + Guid.NewGuid().ToString("N");
+            using (var key = Registry.CurrentUser.CreateSubKey(name + @"\Colors"))
+                key.SetValue("favourite", "red");
+            try
+            {
+                ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(Keys.Alt | Keys.D6)));
+                Tab view = ProtoApp.Ui(() => Engine.FocusedTab);
+                Func<string> path = () => ((string)view.GetType().GetProperty("AbsolutePath").GetValue(view, null)).ToLower();
+                ProtoApp.Ui(() => Engine.OS.ClipboardSetText(@"hkcu\" + name + @"\"));
+                ProtoApp.Press("ctrl P");
+                Assert.Equal(@"hkey_current_user\" + name.ToLower() + @"\", path());
+
+                ProtoApp.Press("Return");
+                Assert.Equal(@"hkey_current_user\" + name.ToLower() + @"\colors\", path());
+                Assert.Equal("red", view.Message);
+                ProtoApp.Press("Return");
+                ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(Keys.Control | Keys.Back)));
+                foreach (char c in "blue")
+                    ProtoApp.Press(c.ToString());
+                ProtoApp.Press("Return");
+                using (var key = Registry.CurrentUser.OpenSubKey(name + @"\Colors"))
+                    Assert.Equal("blue", key.GetValue("favourite"));
+
+                ProtoApp.Press("Back");
+                Assert.Equal(@"hkey_current_user\" + name.ToLower() + @"\", path());
+                ProtoApp.Ui(() => view.CloseTab());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(name);
+            }
         }
 
         private static string[] Chart(DiskChartView view)

@@ -170,6 +170,7 @@ namespace Proto.Plugins.Regedit
         {
             if (base.ProcessKey(key))
             {
+                ShowInfoAboutHighlightedElement();
                 return true;
             }
 
