@@ -104,6 +104,25 @@ namespace Proto.Tests
         }
 
         [Fact]
+        public void TrayMenuTogglesVisibilityAndHideOnFocusLostWhichIsSaved()
+        {
+            ProtoApp.Start();
+            Func<string, ToolStripMenuItem> item = name => (ToolStripMenuItem)typeof(MainForm)
+                .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GuiManager.MainWindow);
+            bool before = ProtoModule.HideOnLostFocus;
+            ProtoApp.Ui(() => item("hideOnFocusLostToolStripMenuItem").PerformClick());
+            Assert.Equal(!before, ProtoModule.HideOnLostFocus);
+            Assert.Equal(!before, item("hideOnFocusLostToolStripMenuItem").Checked);
+            Assert.True(ModuleManager.GetModule("Proto").SettingsNeedSaving);
+            ProtoApp.Ui(() => item("hideOnFocusLostToolStripMenuItem").PerformClick());
+
+            ProtoApp.Ui(() => item("toggleVisibilityToolStripMenuItem").PerformClick());
+            Assert.False(GuiManager.IsProtoVisible);
+            ProtoApp.Ui(() => item("toggleVisibilityToolStripMenuItem").PerformClick());
+            Assert.True(GuiManager.IsProtoVisible);
+        }
+
+        [Fact]
         public void SettingsAreWrittenAndAnEditedFileIsReloaded()
         {
             ProtoApp.Start();

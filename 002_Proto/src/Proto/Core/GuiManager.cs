@@ -56,7 +56,8 @@ namespace Proto.Core
       set
       {
         _isProtoVisible = value;
-        if (!MainForm.canChangeVisibility)
+        // hiding keeps the window hidden through Application.Run's show (-hidden); showing allows it
+        if (value && !MainForm.canChangeVisibility)
           MainForm.canChangeVisibility = true;
 
         Action a = new Action(() => { MainWindow.Visible = value; });
