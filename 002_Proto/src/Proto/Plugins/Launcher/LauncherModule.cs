@@ -65,19 +65,24 @@ namespace Proto.Plugins.Launcher
         {
             get
             {
-                var env = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
-                return PathOperator.ToProtoDirPath(env);
+                return ExistingDirPath(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu));
             }
         }
 
         public static string MyStartMenuPath
         {
-            get { return PathOperator.ToProtoDirPath(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu)); }
+            get { return ExistingDirPath(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu)); }
         }
 
         public static string MyDesktopMenuPath
         {
-            get { return PathOperator.ToProtoDirPath(Environment.GetFolderPath(Environment.SpecialFolder.Desktop)); }
+            get { return ExistingDirPath(Environment.GetFolderPath(Environment.SpecialFolder.Desktop)); }
+        }
+
+        // a folder that does not exist (Mono gives "" for the start menus) is left out
+        private static string ExistingDirPath(string path)
+        {
+            return !string.IsNullOrEmpty(path) && Directory.Exists(path) ? PathOperator.ToProtoDirPath(path) : null;
         }
 
         public LauncherModule()
@@ -122,6 +127,16 @@ namespace Proto.Plugins.Launcher
             KeyMappings.Add("ctrl OemPeriod", "OpenExplorerContextMenu");
         }
 
+        protected override void PreparePluginForUsage()
+        {
+            // no AppLauncher.xml yet: the defaults and watchers, and a first index
+            if (!File.Exists(SettingsFile))
+            {
+                LoadSettings(new XmlDocument().CreateElement("settings"));
+                RebuildIndex(null);
+            }
+        }
+
         protected override void LoadSettings(XmlNode file)
         {
             var shouldSaveSettings = SettingsNeedSaving;
@@ -162,12 +177,14 @@ namespace Proto.Plugins.Launcher
             }
 			
             MostlyUsed.Clear();
+            if (file["magic"] != null)
             foreach (XmlNode shortcut in file["magic"].ChildNodes)
             {
                 MostlyUsed[shortcut.Attributes["cmd"].Value] = shortcut.Attributes["link"].Value;
             }
 
             Viewers.Clear();
+            if (file["apps"] != null)
             foreach (XmlNode app in file["apps"].ChildNodes)
             {
                 string[] extensions = app.Attributes["ext"].Value.Split(new[] { ',', ' ' },
@@ -196,7 +213,7 @@ namespace Proto.Plugins.Launcher
             {
                 foreach (XmlNode node in file["excluded"].ChildNodes)
                 {
-                    ExcludedLinks.Add(node.Value);
+                    ExcludedLinks.Add(node.InnerText);
                 }
             }
 
@@ -224,10 +241,13 @@ namespace Proto.Plugins.Launcher
             {
                 watchers.Add(CreateWatcher(MyLinksLocation, false));
             }
+            watchers.RemoveAll(w => w == null);
         }
 
         private FileSystemWatcher CreateWatcher(string path, bool topDirOnly)
         {
+            if (path == null)
+                return null;
             var watcher = new FileSystemWatcher();
             watcher.Path = path;            
 
@@ -285,7 +305,7 @@ namespace Proto.Plugins.Launcher
                         }
                     }
 
-                    foreach (var key in MostlyUsed.Keys.Where((k) => k == filePath))
+                    foreach (var key in MostlyUsed.Keys.Where((k) => MostlyUsed[k] == filePath).ToList())
                     {
                         MostlyUsed.Remove(key);
                     }
@@ -497,7 +517,7 @@ namespace Proto.Plugins.Launcher
                     }
                 }
 
-                loaded.AddRange(currentElements.Where((le)=>le.Name.ToLower().EndsWith(".lnk")));
+                loaded.AddRange(currentElements.Where((le)=>le.Path.ToLower().EndsWith(".lnk")));
 
                 loaded.Sort();
 
@@ -591,8 +611,7 @@ namespace Proto.Plugins.Launcher
             }
             else if (candidates.Count == 1)
             {
-                var views = new List<LauncherView>(Engine.Tabs.OfType<LauncherView>());
-                var app = views[0].elementList.FindByName(candidates[0]);
+                var app = Elements.Find((le) => le.Name == candidates[0]);
 
                 if (app == null)
                 {
