@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows shell's context menu of files (the ShellContextMenu library over shell32's
- * IContextMenu), only what Proto calls: PopupMenu(paths, owner, x, y) shows a menu at the point and
- * waits until it closes. Its one command, Open, runs each path with the desktop's opener (xdg-open).
+ * IContextMenu), only what Proto calls: PopupMenu(paths, owner, x, y) shows a menu at the point whose
+ * one command, Open, runs each path with the desktop's opener (Process.Start, xdg-open).
  */
 using System;
 using System.Collections.Generic;
@@ -21,36 +21,16 @@ namespace ShellContextMenu
             ERROR_UNSUPPORTED_CONTEXT_MENU_ACTION
         }
 
-        /// <summary>
-        /// None when the menu closes with no command, SUCCESS when Open ran every path, Unknown when
-        /// one of them could not be opened.
-        /// </summary>
         public ContextMenuResult PopupMenu(List<string> paths, IntPtr hwnd, int x, int y)
         {
-            var result = ContextMenuResult.None;
-            using (var menu = new ContextMenuStrip())
+            var menu = new ContextMenuStrip();
+            menu.Items.Add("Open", null, (s, e) =>
             {
-                menu.Items.Add("Open", null, (s, e) =>
-                {
-                    result = ContextMenuResult.SUCCESS;
-                    foreach (string path in paths)
-                    {
-                        try
-                        {
-                            Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
-                        }
-                        catch (Exception)
-                        {
-                            result = ContextMenuResult.Unknown;
-                        }
-                    }
-                });
-                menu.Show(new Point(x, y));
-                while (menu.Visible)
-                    Application.DoEvents();
-                Application.DoEvents();
-            }
-            return result;
+                foreach (string path in paths)
+                    Process.Start(path);
+            });
+            menu.Show(new Point(x, y));
+            return ContextMenuResult.SUCCESS;
         }
     }
 }

@@ -387,8 +387,9 @@ namespace Proto.Core.Utilities
                 return str;
             }
 
-            // Otherwise just cast it to a string and append it
-            str += ((Keys)(key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift)).ToString();
+            // Otherwise just cast it to a string and append it (key 13 is "Return", as on Windows; Mono names it "Enter")
+            Keys plain = key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift;
+            str += plain == Keys.Return ? "Return" : plain.ToString();
 
             // Return the string
             return str;

@@ -426,12 +426,19 @@ namespace Proto.Plugins.Launcher
                 name = PathOperator.GetName(path);
 
             var elm = new ListElement(name, path, ListElementType.File);
-            Elements.Add(elm);
-
-            var tabs = new List<LauncherView>(Engine.Tabs.OfType<LauncherView>());
-            if (tabs.Count > 0)
+            lock (synchObject)
             {
-                tabs[0].elementList.AddElementSorted(elm);
+                // the watcher of the links folder may have indexed it already
+                if (!Elements.Exists((le) => le.Path.ToLower() == path.ToLower()))
+                {
+                    Elements.Add(elm);
+
+                    var tabs = new List<LauncherView>(Engine.Tabs.OfType<LauncherView>());
+                    if (tabs.Count > 0)
+                    {
+                        tabs[0].elementList.AddElementSorted(elm);
+                    }
+                }
             }
 
             SettingsNeedSaving = true;

@@ -242,7 +242,8 @@ namespace Proto.Plugins.Launcher
             ShellContextMenu.ShellContextMenu scm = new ShellContextMenu.ShellContextMenu();
             ShellContextMenu.ShellContextMenu.ContextMenuResult result = scm.PopupMenu(paths, GuiManager.MainWindow.Handle, GuiManager.MainWindow.Location.X, GuiManager.MainWindow.Location.Y);
 
-            if (result != ShellContextMenu.ShellContextMenu.ContextMenuResult.None && result != ShellContextMenu.ShellContextMenu.ContextMenuResult.Unknown)
+            if (result != ShellContextMenu.ShellContextMenu.ContextMenuResult.SUCCESS &&
+                result != ShellContextMenu.ShellContextMenu.ContextMenuResult.ERROR_UNSUPPORTED_CONTEXT_MENU_ACTION)
             {
                 GuiManager.ToggleProtoVisibility();
             }
