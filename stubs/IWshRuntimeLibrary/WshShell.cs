@@ -3,8 +3,8 @@
  * Proto calls: WshShell.CreateShortcut(path) -> IWshShortcut (FullName, TargetPath, Arguments,
  * WorkingDirectory, Save). A shortcut here is an executable shell script that keeps its fields in
  * "# Key=Value" lines and starts its target with the shortcut's arguments and the ones it is given
- * (a folder or document target goes to the desktop's opener, xdg-open), so Process.Start of the
- * shortcut file runs the program.
+ * (a .exe that is not executable through mono, a folder or document through the desktop's opener,
+ * xdg-open), so Process.Start of the shortcut file runs the program.
  */
 using System;
 using System.Collections.Generic;
@@ -75,7 +75,10 @@ namespace IWshRuntimeLibrary
             sb.Append("if [ -f ").Append(Quote(TargetPath)).Append(" ] && [ -x ").Append(Quote(TargetPath)).Append(" ]; then").Append('\n');
             sb.Append("    exec ").Append(Quote(TargetPath)).Append(Arguments == "" ? "" : " " + Arguments).Append(" \"$@\"").Append('\n');
             sb.Append("fi").Append('\n');
-            sb.Append("exec xdg-open ").Append(Quote(TargetPath)).Append('\n');
+            if (TargetPath.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+                sb.Append("exec mono ").Append(Quote(TargetPath)).Append(Arguments == "" ? "" : " " + Arguments).Append(" \"$@\"").Append('\n');
+            else
+                sb.Append("exec xdg-open ").Append(Quote(TargetPath)).Append('\n');
             File.WriteAllText(FullName, sb.ToString());
             // rwxr-xr-x, so the shell can run the shortcut
             chmod(FullName, Convert.ToUInt32("755", 8));
