@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Xml;
 using System.Linq;
 using Monitor.Core.Utilities;
-using ProtoCore.CompressionJob;
 using System.Threading;
 using System.Timers;
 
@@ -72,11 +71,17 @@ namespace Proto.Plugins.FileManager
            
         }
 
+        protected override void PreparePluginForUsage()
+        {
+            if (!File.Exists(SettingsFile))
+                LoadSettings((XmlNode)null);
+        }
+
         protected override void LoadSettings(XmlNode node)
         {
             // reg. expr. replacements
             RegexRenamePrompt.groups.Clear();
-            if (node != null && node.HasChildNodes)
+            if (node != null && node["rename"] != null)
             {
                 foreach (XmlNode x in node["rename"].ChildNodes)
                 {

@@ -16,9 +16,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using Proto.Plugins.FileManager.ContextMenu.Actions;
-using Proto.Core.Shared.Utils;
 using Proto.Core.Drawing;
-using Proto.Core.Controls.Base;
 using Proto.Core;
 
 namespace Proto.Plugins.FileManager

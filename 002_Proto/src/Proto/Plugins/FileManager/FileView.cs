@@ -12,7 +12,6 @@ using System.Xml;
 
 using Proto.Core.Utilities;
 using Proto.Core;
-using Proto.Core.Extensions;
 using Proto.Core.Controls;
 using Proto.Core.Prompts;
 using Proto.libs.FileSearcher;
@@ -170,7 +169,8 @@ namespace Proto.Plugins.FileManager
             {
                 do
                 {
-                    List<Tab> list = ModuleManager.GetModule("FileManager").OpenedTabs;
+                    Module module = ModuleManager.GetModule("FileManager");
+                    List<Tab> list = module == null ? new List<Tab>() : module.OpenedTabs;
                     bool check = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
                     int c = 0;
                     if (check)
@@ -232,8 +232,8 @@ namespace Proto.Plugins.FileManager
                         type = String.Format("({0}/{1}) ", d.DriveType, d.IsReady ? "Ready" : "Not ready");
                     }
                     if (label.Length > 0) label = String.Format(" '{0}' ", label);
-                    string freeSizeString = freeSize.SizeToString();
-                    string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, size.SizeToString(), type);
+                    string freeSizeString = Utils.SizeToString((decimal)freeSize);
+                    string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, Utils.SizeToString((decimal)size), type);
                     tmpList.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
                 }
                 catch { continue; }
@@ -387,7 +387,7 @@ namespace Proto.Plugins.FileManager
             lock (elementList.SyncObject) elementList.Refreshing = true;
             try
             {
-                FilesSearcher fs = FilesSearcher.Create();
+                FileSearcher fs = FileSearcher.Create();
                 foreach (string file in fs.GetFiles(dir, "*", SearchOption.TopDirectoryOnly))
                     filesAndDirs.Push(new ListElement(file, ListElementType.File));
 
@@ -437,7 +437,7 @@ namespace Proto.Plugins.FileManager
             {
                 try
                 {
-                    watcher = new FileSystemWatcher(dir.ToSystemDirPath());
+                    watcher = new FileSystemWatcher(PathOperator.ToSystemDirPath(dir));
                     watcher.Created += new FileSystemEventHandler(DirectoryContentCreated);
                     watcher.Deleted += new FileSystemEventHandler(DirectoryContentDeleted);
                     watcher.Renamed += new RenamedEventHandler(DirectoryContentRenamed);
@@ -497,7 +497,7 @@ namespace Proto.Plugins.FileManager
 
                     if (newElm != null)
                     {
-                        if (elementList.FindByPath(dir ? fullPath.ToProtoDirPath() : fullPath) == null)
+                        if (elementList.FindByPath(dir ? PathOperator.ToProtoDirPath(fullPath) : fullPath) == null)
                             elementList.AddElementSorted(newElm);
                         if (highlightNext != null)
                         {
@@ -531,11 +531,11 @@ namespace Proto.Plugins.FileManager
                 lock (elementList.SyncObject)
                 {
                     bool dir = Directory.Exists(e.FullPath);
-                    ListElement elm = elementList.FindByPath(dir ? e.OldFullPath.ToProtoDirPath() : e.OldFullPath);
+                    ListElement elm = elementList.FindByPath(dir ? PathOperator.ToProtoDirPath(e.OldFullPath) : e.OldFullPath);
                     if (elm != null)
                     {
                         elm.Name = e.Name;
-                        elm.Path = dir ? e.FullPath.ToProtoDirPath() : e.FullPath;
+                        elm.Path = dir ? PathOperator.ToProtoDirPath(e.FullPath) : e.FullPath;
                         elementList.Remove(elm);
                         elementList.AddElementSorted(elm);
                     }
@@ -697,7 +697,7 @@ namespace Proto.Plugins.FileManager
         public override object GetDataForDragAndDrop()
         {
             if (AbsolutePath == "" || AbsolutePath.StartsWith(@"\\")) return null;
-            string[] files = this.SyncGetSelectedElements().Select(l => l.Path.ToSystemDirPath()).ToArray();
+            string[] files = this.SyncGetSelectedElements().Select(l => PathOperator.ToSystemDirPath(l.Path)).ToArray();
             if (files.Length == 0)
             {
                 return null;
@@ -798,7 +798,7 @@ namespace Proto.Plugins.FileManager
                 this.blockView = false;
             };
 
-            if (elementList.SortType != ProtoSortType.Default && elementList.SortType != ProtoSortType.Extension)
+            if (elementList.SortType != ProtoSortType.FileName && elementList.SortType != ProtoSortType.Extension)
             {
                 blockingMessage = "Please wait while sorting";
                 blockView = true;
@@ -834,7 +834,7 @@ namespace Proto.Plugins.FileManager
                         this.blockView = false;
                     };
 
-                if(elementList.SortType != ProtoSortType.Default && elementList.SortType != ProtoSortType.Extension)
+                if(elementList.SortType != ProtoSortType.FileName && elementList.SortType != ProtoSortType.Extension)
                 {
                     blockingMessage = "Please wait while sorting";
                     blockView = true;
@@ -873,7 +873,7 @@ namespace Proto.Plugins.FileManager
                 return;
 
             string path = elm.Path;
-            string linkLocation = Proto.Plugins.Launcher.LauncherModule.NewLinksLocation + Path.GetFileNameWithoutExtension(path) + ".lnk";
+            string linkLocation = (string)Type.GetType("Proto.Plugins.Launcher.LauncherModule").GetProperty("NewLinksLocation").GetValue(null, null) + Path.GetFileNameWithoutExtension(path) + ".lnk";
             try
             {
                 Utils.CreateLink(path, linkLocation);
@@ -1588,8 +1588,8 @@ namespace Proto.Plugins.FileManager
                     foreach (string file in paths)
                     {
                         DriveElement elm = new DriveElement(file);
-                        totalSize += elm.GetSize();
-                        totalCount += elm.GetFileCount();
+                        totalSize += elm.Size;
+                        totalCount += elm.FileCount;
                     }
                     if (freeSize < totalSize)
                     {
@@ -1734,9 +1734,9 @@ namespace Proto.Plugins.FileManager
 
                 long tmpCopiedSize = copiedSize;
                 long sizePerSecond = tmpCopiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
-                string averageSpeedStr = sizePerSecond.SizeToString() + "/sec";
+                string averageSpeedStr = Utils.SizeToString(sizePerSecond) + "/sec";
                 error = "";
-                summary += String.Format("{0} free on {1}: {2} {3}", new DriveInfo(destination[0].ToString()).AvailableFreeSpace.SizeToString(), 
+                summary += String.Format("{0} free on {1}: {2} {3}", Utils.SizeToString(new DriveInfo(destination[0].ToString()).AvailableFreeSpace), 
                     destination[0], sw.ToLongElapsedString(), averageSpeedStr);
             }
             catch (OperationCanceledException operationCancelEx)

@@ -13,6 +13,7 @@ using Proto.Core.Utilities;
 using Proto.Plugins.FileManager.FileViewers;
 using Proto.libs.NumericStringComparer;
 using System.Linq;
+using Message = Proto.Core.Message;
 
 namespace Proto.Plugins.FileManager
 {
@@ -539,7 +540,7 @@ namespace Proto.Plugins.FileManager
                 }
             }
 
-            NumericPathComparer comparer = new NumericPathComparer();
+            Comparison<string> comparer = StringLogicalComparer.Compare;
             imageFiles.Sort(comparer);
         }
 

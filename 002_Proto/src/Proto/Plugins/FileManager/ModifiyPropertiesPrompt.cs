@@ -4,9 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Proto.Core;
 using Proto.Core.Controls;
-using Proto.Core.Locking;
 using Proto.Core.Utilities;
-using Proto.Plugins.FileManager.Views;
 using System.Windows.Forms;
 using System.Media;
 using System.Linq;
@@ -41,7 +39,7 @@ namespace Proto.Plugins.FileManager
             set
             {
                 infoVisible = value;
-                foreach (ProtoControl control in controlList)
+                foreach (ProtoControl control in en)
                 {
                     control.Visible = !value;
                 }
@@ -61,8 +59,8 @@ namespace Proto.Plugins.FileManager
             elementsToModify = elements;
             GetAttributesInfo(elements);
             GetDatesInfo(elements);
-            controlList.AddRange(datesControls);
-            controlList.AddRange(attributesControls);
+            en.AddRange(datesControls);
+            en.AddRange(attributesControls);
             FocusControl(datesControls[0]);
             CalculateSize();
         }
@@ -126,7 +124,7 @@ namespace Proto.Plugins.FileManager
             decimal size = 0;
             foreach (ListElement item in elementsToModify)
             {
-                size += item.GetDriveElement().GetSize();
+                size += item.GetDriveElement().Size;
             }
 
             lock (sizeNfo)

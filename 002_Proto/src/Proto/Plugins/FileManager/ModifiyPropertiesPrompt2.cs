@@ -84,7 +84,7 @@ namespace Proto.Plugins.FileManager
             ListElement totalSizeElm = list.FindNameLike(name);
             if (totalSizeElm == null)
             {
-                decimal size = l.GetSize();
+                decimal size = l.Size;
                 totalSizeElm = new ListElement(name + Utils.SizeToString(size) + " (" + size + " bytes)", size.ToString(), ListElementType.Directory);
                 totalSizeElm.Path = totalSizeElm.Path.Replace("\\", "");
                
@@ -93,7 +93,7 @@ namespace Proto.Plugins.FileManager
             else
             {
                 decimal tmp = Decimal.Parse(totalSizeElm.Path);
-                tmp += l.GetSize();
+                tmp += l.Size;
                 totalSizeElm.Name = name + Utils.SizeToString(tmp);
                 totalSizeElm.Path = tmp.ToString();
             }

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Text;
 using Proto.Core.Utilities;
+using System.Windows.Forms;
 
 namespace Proto.Plugins.FileManager
 {
@@ -334,14 +335,14 @@ namespace Proto.Plugins.FileManager
         {
             if (key.ToString() == "ctrl S") // save regex group
             {
-                new RegexRenameGroupsPrompt(owner, "", "",
+                new RegexRenameGroupsPrompt(this, "", "",
                     LoadGroup, false,
                     input.Text, regex.Text);
                 return true;
             }
             else if (key.ToString() == "ctrl L")
             {
-                new RegexRenameGroupsPrompt(owner, "", "",
+                new RegexRenameGroupsPrompt(this, "", "",
                     LoadGroup, true,
                     "", "");
                 return true;
@@ -426,7 +427,7 @@ namespace Proto.Plugins.FileManager
                             var path = Path.Combine(PathOperator.GetParentDirPath(el.Path),
                                 newName);
                             if (el.Type == ListElementType.Directory)
-                                path += @"\";
+                                path += Path.DirectorySeparatorChar;
                             if (el.Path != path)
                             {
                                 var op = el.Path;

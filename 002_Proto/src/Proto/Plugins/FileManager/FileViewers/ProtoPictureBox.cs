@@ -10,7 +10,6 @@
 using System.Windows.Forms;
 using System.Drawing;
 using Proto.Core;
-using Proto.Core.Shared.Global;
 
 namespace Proto.Plugins.FileManager.FileViewers
 {
