@@ -148,7 +148,7 @@ namespace Proto.Core.Controls
                 {
                     return null;
                 }
-                return this.elements[num];
+                return this.VisibleElements[num];
             }
         }
 
@@ -211,7 +211,7 @@ namespace Proto.Core.Controls
             int num = ~this.elements.BinarySearch(l, new ElementListComparator(this));
             if (num < 0)
             {
-                num *= -1;
+                num = ~num;
                 if (this.elements.Count > num)
                 {
                     this.elements.RemoveAt(num);

@@ -597,7 +597,7 @@ namespace Proto.Plugins.FileManager
             CloseEveryTabThatBeginsWith(fprompt.OriginalPath);
 
             if (original.Type == ElementType.Directory)
-                newPath += "\\";
+                newPath += Path.DirectorySeparatorChar;
 
             bool success = false;
             try

@@ -187,7 +187,7 @@ namespace Proto.Plugins.FileManager
                     }
                     else
                     {
-                        drivesSemaphore.WaitOne();
+                        drivesSemaphore.WaitOne(RefreshDrivesInterval);
                     }
                 }
                 while (!j.ShouldStop);
@@ -215,7 +215,7 @@ namespace Proto.Plugins.FileManager
             {
                 try
                 {
-                    string name = d.Name.ToLower().Substring(0, d.Name.Length - 1);
+                    string name = PathOperator.ToProtoDirPath(d.Name);
                     string label = "";
                     double freeSize = 0, size = 0;
                     string type = "";
@@ -313,8 +313,8 @@ namespace Proto.Plugins.FileManager
             bool goingBack = PathOperator.GetParentDirPath(curDir).ToLower() == dir.ToLower(); //ToLower() because of drive indicator
 
             CloseFileWatcher();
-            if (!dir.EndsWith(@"\") && dir != "")
-                dir += @"\";
+            if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()) && dir != "")
+                dir += Path.DirectorySeparatorChar;
 
             if (dir == "")
             {
@@ -361,14 +361,14 @@ namespace Proto.Plugins.FileManager
                 return;
             }
 
-            if (dir.EndsWith(@"..\"))
+            if (dir.EndsWith(".." + Path.DirectorySeparatorChar))
             {
                 dir = PathOperator.GetParentDirPath(dir);
                 GoToDir(dir);
                 return;
             }
 
-            if (dir.EndsWith(@".\"))
+            if (dir.EndsWith("." + Path.DirectorySeparatorChar))
             {
                 Engine.Message = "Very funny... really...";
                 return;
@@ -392,7 +392,7 @@ namespace Proto.Plugins.FileManager
                     filesAndDirs.Push(new ListElement(file, ListElementType.File));
 
                 foreach (string file in fs.GetDirectories(dir, "*", SearchOption.TopDirectoryOnly))
-                    filesAndDirs.Push(new ListElement(file, ListElementType.Directory));
+                    filesAndDirs.Push(new ListElement(PathOperator.ToProtoDirPath(file), ListElementType.Directory));
 
                 lock (elementList.SyncObject)
                 {
@@ -492,7 +492,7 @@ namespace Proto.Plugins.FileManager
                     else if (elm.Type == ElementType.Directory)
                     {
                         dir = true;
-                        newElm = new ListElement(name, fullPath, ListElementType.Directory);
+                        newElm = new ListElement(name, PathOperator.ToProtoDirPath(fullPath), ListElementType.Directory);
                     }
 
                     if (newElm != null)
@@ -630,11 +630,11 @@ namespace Proto.Plugins.FileManager
                     this.Filter += key.Character;
                     return ApplyFilter();
                 }
-                else if(key.Character == '\\')
+                else if(key.Character == Path.DirectorySeparatorChar)
                 {
-                    if (!(this.AbsolutePath + this.Filter).EndsWith("\\") && Directory.Exists(this.AbsolutePath + this.Filter))
+                    if (!(this.AbsolutePath + this.Filter).EndsWith(Path.DirectorySeparatorChar.ToString()) && Directory.Exists(this.AbsolutePath + this.Filter))
                     {
-                        GoToDir(this.AbsolutePath + this.Filter + '\\');
+                        GoToDir(this.AbsolutePath + this.Filter + Path.DirectorySeparatorChar);
                         return true;
                     }
                     else
@@ -862,7 +862,7 @@ namespace Proto.Plugins.FileManager
             ListElement lmSelected = this.SyncGetHighlightedElement();
             string lmDir = "";
             if (lmSelected != null && lmSelected.Type == ListElementType.Directory)
-                lmDir = lmSelected.Name + "\\";
+                lmDir = lmSelected.Name + Path.DirectorySeparatorChar;
             new SymLinkPrompt(this, this.AbsolutePath + lmDir);
         }
 
@@ -1657,7 +1657,7 @@ namespace Proto.Plugins.FileManager
                         dirCounter++;
 
                         string name = PathOperator.GetName(file);
-                        path = destination + name + @"\";
+                        path = destination + name + Path.DirectorySeparatorChar;
                         //count name duplicates
                         if (file == path)
                         {
@@ -1672,7 +1672,7 @@ namespace Proto.Plugins.FileManager
                             }
                             do
                             {
-                                path = destination + name + newNumber.ToString().PadLeft(minDigits, '0') + @"\";
+                                path = destination + name + newNumber.ToString().PadLeft(minDigits, '0') + Path.DirectorySeparatorChar;
                                 ++newNumber;
                             }
                             while (Directory.Exists(path));
@@ -1927,7 +1927,7 @@ namespace Proto.Plugins.FileManager
             if (list.Length == 0) return;
             string path = list[0].Trim().Trim('\"').Trim();
             string name = "";
-            if(!path.EndsWith(@"\"))
+            if(!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 //file
                 name = PathOperator.GetName(path);
@@ -1954,15 +1954,15 @@ namespace Proto.Plugins.FileManager
             }
             else
             {
-                string[] splitted = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] splitted = path.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 if (splitted.Length > 0)
                 {
-                    string temporaryPath = "";
+                    string temporaryPath = path.StartsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
                     string temporaryPathToGo = "";
                     foreach (string part in splitted)
                     {
                         temporaryPathToGo = temporaryPath;
-                        temporaryPath += part + '\\';
+                        temporaryPath += part + Path.DirectorySeparatorChar;
                         if (!Directory.Exists(temporaryPath)) break;
                     }
                     if (Directory.Exists(temporaryPathToGo))
