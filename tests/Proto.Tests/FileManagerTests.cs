@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Drawing;
+using System.Drawing.Imaging;
 using Proto.Core;
+using Proto.Core.Controls;
+using Proto.Core.Utilities;
 using Proto.Plugins.FileManager;
 using Xunit;
 
@@ -39,7 +43,31 @@ namespace Proto.Tests
         static void Type(string text)
         {
             foreach (char c in text)
-                ProtoApp.Ui(() => Engine.ProcessKey(new Proto.Core.Utilities.ProtoKey(c)));
+                ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(c)));
+        }
+
+        static void Select(FileView tab, params string[] names)
+        {
+            ProtoApp.Ui(() =>
+            {
+                tab.elementList.DeselectAll();
+                foreach (string name in names)
+                    tab.elementList.ToggleSelectElement(name);
+            });
+        }
+
+        static string Clipboard
+        {
+            get { return ProtoApp.Ui(() => Engine.OS.ClipboardGetText()); }
+            set { ProtoApp.Ui(() => Engine.OS.ClipboardSetText(value)); }
+        }
+
+        /// <summary>Answers the prompt that the key opened with the value.</summary>
+        static void Answer(string key, string value)
+        {
+            ProtoApp.Press(key);
+            ProtoApp.Ui(() => ((Prompt)Engine.FocusedTab).Value = value);
+            ProtoApp.Press("Return");
         }
 
         [Fact]
@@ -65,6 +93,139 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl Back");
             Type("?b\\d+");
             Assert.Equal(new[] { "b12.txt" }, Names(tab));
+        }
+    
+        [Fact]
+        public void C2_CopiesNamesAndCreatesFoldersAndFilesFromTheClipboard()
+        {
+            string dir = ProtoApp.TempDir();
+            File.WriteAllText(Path.Combine(dir, "one.txt"), "1");
+            File.WriteAllText(Path.Combine(dir, "two.txt"), "2");
+            var tab = Open(dir);
+
+            Select(tab, "one.txt", "two.txt");
+            ProtoApp.Press("ctrl C");
+            Assert.Equal(new[] { Path.Combine(dir, "one.txt"), Path.Combine(dir, "two.txt") }, Utils.GetFileListFromClipboard());
+            Select(tab, "two.txt");
+            ProtoApp.Press("ctrl shift C");
+            Assert.Equal("two.txt", Clipboard);
+
+            Clipboard = "d1\nd2";
+            ProtoApp.Press("alt N");
+            Clipboard = "f1.txt";
+            ProtoApp.Press("ctrl alt N");
+            Assert.True(Directory.Exists(Path.Combine(dir, "d1")) && Directory.Exists(Path.Combine(dir, "d2")));
+            Assert.True(File.Exists(Path.Combine(dir, "f1.txt")));
+
+            Clipboard = Path.Combine(dir, "d1") + Sep;
+            ProtoApp.Press("ctrl P");
+            WaitFor(() => tab.AbsolutePath == Path.Combine(dir, "d1") + Sep && !tab.readingDir);
+        }
+
+        [Fact]
+        public void C3_PastesCopiesAndMovesTheClipboardsFilesHere()
+        {
+            string src = ProtoApp.TempDir(), dest = ProtoApp.TempDir();
+            File.WriteAllText(Path.Combine(src, "a.txt"), "aaa");
+            Directory.CreateDirectory(Path.Combine(src, "folder", "inner"));
+            File.WriteAllText(Path.Combine(src, "folder", "inner", "b.txt"), "bbb");
+            File.WriteAllText(Path.Combine(src, "m.txt"), "mmm");
+            var tab = Open(dest);
+
+            Clipboard = Path.Combine(src, "a.txt") + "\n" + Path.Combine(src, "folder") + Sep;
+            ProtoApp.Press("ctrl V");
+            WaitFor(() => File.Exists(Path.Combine(dest, "folder", "inner", "b.txt")));
+            Assert.Equal("aaa", File.ReadAllText(Path.Combine(dest, "a.txt")));
+            Assert.True(File.Exists(Path.Combine(src, "a.txt")));
+
+            Clipboard = Path.Combine(src, "m.txt");
+            ProtoApp.Press("ctrl X");
+            WaitFor(() => File.Exists(Path.Combine(dest, "m.txt")) && !File.Exists(Path.Combine(src, "m.txt")));
+        }
+
+        [Fact]
+        public void C4_CreatesAndRenamesWithConversionAndRegex()
+        {
+            string dir = ProtoApp.TempDir();
+            using (var bmp = new Bitmap(4, 4))
+                bmp.Save(Path.Combine(dir, "pic.png"), ImageFormat.Png);
+            File.WriteAllText(Path.Combine(dir, "b1.txt"), "");
+            File.WriteAllText(Path.Combine(dir, "b2.txt"), "");
+            var tab = Open(dir);
+
+            Answer("ctrl N", "newdir");
+            Answer("ctrl shift N", "new.txt");
+            Assert.True(Directory.Exists(Path.Combine(dir, "newdir")));
+            Assert.True(File.Exists(Path.Combine(dir, "new.txt")));
+
+            WaitFor(() => Names(tab).Contains("new.txt"));
+            ProtoApp.Ui(() => tab.elementList.HighlightElementExactly("new.txt", false));
+            Answer("ctrl R", "renamed.txt");
+            Assert.True(File.Exists(Path.Combine(dir, "renamed.txt")));
+            Assert.Equal("Successfully renamed", Engine.Message);
+
+            ProtoApp.Ui(() => tab.elementList.HighlightElementExactly("pic.png", false));
+            Answer("ctrl R", "pic.jpg");
+            Assert.Equal("Successfully converted (png -> jpg)", Engine.Message);
+            using (var img = Image.FromFile(Path.Combine(dir, "pic.jpg")))
+                Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
+            Assert.False(File.Exists(Path.Combine(dir, "pic.png")));
+
+            Select(tab, "b1.txt", "b2.txt");
+            ProtoApp.Press("ctrl shift R");
+            Type("b(\\d)");
+            ProtoApp.Press("Tab");
+            Type("c$1");
+            ProtoApp.Press("Return");
+            ProtoApp.Press("Escape");
+            Assert.True(File.Exists(Path.Combine(dir, "c1.txt")) && File.Exists(Path.Combine(dir, "c2.txt")));
+        }
+
+        [Fact]
+        public void C5_DeletesToTheRecycleBinForGoodAndScrambled()
+        {
+            string dir = ProtoApp.TempDir(), data = ProtoApp.TempDir();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            foreach (string name in new[] { "bin.txt", "gone.txt", "secret.txt" })
+                File.WriteAllText(Path.Combine(dir, name), name);
+            var tab = Open(dir);
+
+            Select(tab, "bin.txt");
+            ProtoApp.Press("Delete");
+            Select(tab, "gone.txt");
+            ProtoApp.Press("shift Delete");
+            Select(tab, "secret.txt");
+            ProtoApp.Press("alt Delete");
+            WaitFor(() => Directory.GetFileSystemEntries(dir).Length == 0);
+            Assert.Equal("bin.txt", File.ReadAllText(Path.Combine(data, "Trash", "files", "bin.txt")));
+            Assert.Contains("Path=" + Path.Combine(dir, "bin.txt"), File.ReadAllText(Path.Combine(data, "Trash", "info", "bin.txt.trashinfo")));
+        }
+
+        [Fact]
+        public void C6_SortsByChosenTypeAndOrderAndColoursFromSettings()
+        {
+            string dir = ProtoApp.TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.md"), "12345");
+            File.WriteAllText(Path.Combine(dir, "b.txt"), "1");
+            File.WriteAllText(Path.Combine(dir, "c.txt"), "123");
+            var tab = Open(dir);
+
+            ProtoApp.Press("ctrl S");
+            while (ProtoApp.Ui(() => ((SelectSortingPrompt)Engine.FocusedTab).SortType) != ProtoSortType.Size)
+                ProtoApp.Press("Down");
+            ProtoApp.Press("Return");
+            WaitFor(() => Names(tab)[0] == "b.txt");
+            Assert.Equal(new[] { "b.txt", "c.txt", "a.md" }, Names(tab));
+            ProtoApp.Press("ctrl shift S");
+            WaitFor(() => Names(tab)[0] == "a.md");
+
+            File.WriteAllText(ModuleManager.GetModule("FileManager").SettingsFile,
+                "<settings><colors><def color=\"FF0000\" ext=\"md\" /></colors></settings>");
+            ModuleManager.ReloadSettings("FileManager");
+            Assert.Equal(Color.Red.ToArgb(), ((SolidBrush)FileView.ExtColors.GetBrush("md")).Color.ToArgb());
+            bool before = FileView.UseColoring;
+            ProtoApp.Press("ctrl I");
+            Assert.Equal(!before, ProtoApp.Ui(() => tab.elementList.UseColors));
         }
     }
 }

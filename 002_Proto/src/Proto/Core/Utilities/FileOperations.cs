@@ -151,7 +151,8 @@ namespace Proto.Core.Utilities
 
                         // When the conversion is unsupported or fails, the original file is still
                         // moved to newPath unchanged, and fileConverted stays false.
-                        bool moveResult = Move(path, newPath);
+                        // A conversion that already wrote newPath leaves nothing to move.
+                        bool moveResult = path == newPath || Move(path, newPath);
 
                         if (convResult)
                         {

@@ -630,11 +630,11 @@ namespace Proto.Plugins.FileManager
                             bool nameNotChanged = PathOperator.GetNameWithoutExtension(fprompt.OriginalPath) == PathOperator.GetNameWithoutExtension(newPath);
                             if (nameNotChanged)
                             {
-                                info = String.Format("Successfully renamed and converted ({0} -> {1})", ext1, ext2);
+                                info = String.Format("Successfully converted ({0} -> {1})", ext1, ext2);
                             }
                             else
                             {
-                                info = String.Format("Successfully converted ({0} -> {1})", ext1, ext2);
+                                info = String.Format("Successfully renamed and converted ({0} -> {1})", ext1, ext2);
                             }
                         }
                     }

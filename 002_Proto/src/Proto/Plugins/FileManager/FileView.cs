@@ -597,6 +597,7 @@ namespace Proto.Plugins.FileManager
                         if (Filter.Length == 1)
                             this.isRegex = false;
                         Filter = Filter.Remove(Filter.Length - 1);
+                        return ApplyFilter();
                     }
                     else if (!Char.IsControl(key.Character))
                     {
@@ -1214,9 +1215,21 @@ namespace Proto.Plugins.FileManager
                 Message openTab = new Message("OpenTabGoToLocation", new object[] { AbsolutePath }, null);
                 Engine.SendMessageToModule(Module.Name, openTab);
                 FileView nextTab = openTab.Parameters[0] as FileView;
-                nextTab.elementList.HighlightElement(this.elementList.HighlightedElmIndex);
-                foreach (ListElement elm in this.elementList.GetSelectedElements())
-                    nextTab.elementList.ToggleSelectElement(this.elementList.Elements.IndexOf(elm));
+                string dir = AbsolutePath;
+                int highlighted = this.elementList.HighlightedElmIndex;
+                List<string> selected = this.elementList.GetSelectedElements().Select(elm => elm.Name).ToList();
+                // the new tab lists its folder in a job: select there once it is listed
+                JobManager.StartNewJob(new Job(Module.Name, "Duplicating tab", "", false, j =>
+                {
+                    while ((nextTab.readingDir || nextTab.AbsolutePath != dir) && !j.ShouldStop)
+                        Thread.Sleep(50);
+                    lock (nextTab.elementList.SyncObject)
+                    {
+                        nextTab.elementList.HighlightElement(highlighted);
+                        foreach (string name in selected)
+                            nextTab.elementList.ToggleSelectElement(name);
+                    }
+                }));
             }
         }
 
@@ -1834,7 +1847,7 @@ namespace Proto.Plugins.FileManager
                 (job.Tag as Stopwatch).Start();
                 return CopyProgressResult.ProgressContinue;
             }
-            uint per = (uint)((double)copiedSize / (double)totalSize * 100);
+            uint per = totalSize > 0 ? (uint)((double)copiedSize / (double)totalSize * 100) : 0;
             if ((job.Tag as Stopwatch).ElapsedMilliseconds > 1000 || per >= 100)
             {
                 job.Progress = per;
@@ -1842,7 +1855,7 @@ namespace Proto.Plugins.FileManager
                 (job.Tag as Stopwatch).Reset();
                 (job.Tag as Stopwatch).Start();
                 double perMilisec = (double)(DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
-                job.ETA = (int)(perMilisec * (totalSize - copiedSize));
+                job.ETA = (int)(perMilisec * Math.Max(totalSize - copiedSize, 0));
             }
             return CopyProgressResult.ProgressContinue;
         }

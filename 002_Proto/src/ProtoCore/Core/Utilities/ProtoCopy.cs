@@ -51,6 +51,15 @@ namespace ProtoCore.Core.Utilities
                     progressCallback(copiedSize, totalSize, fileNum, fileCount, j);
                 }
 
+                if (j.ShouldStop || cancel)
+                {
+                    // stopped: no half-copied file is left, and the next copy runs again
+                    cancel = false;
+                    destination.Close();
+                    File.Delete(destinationPath);
+                    return false;
+                }
+
                 // success!
                 return true;
             }
