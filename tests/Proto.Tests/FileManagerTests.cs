@@ -91,8 +91,25 @@ namespace Proto.Tests
             Type("bet");
             Assert.Equal(new[] { "beta.txt" }, Names(tab));
             ProtoApp.Press("ctrl Back");
-            Type("?b\\d+");
+            Type("?b\\d");
             Assert.Equal(new[] { "b12.txt" }, Names(tab));
+            ProtoApp.Press("Back");
+            ProtoApp.Press("Back");
+            Assert.Equal(new[] { "b12.txt", "beta.txt" }, Names(tab));
+            ProtoApp.Press("ctrl Back");
+
+            File.WriteAllText(Path.Combine(dir, "new.txt"), "");
+            WaitFor(() => Names(tab).Contains("new.txt"));
+
+            Select(tab, "beta.txt");
+            ProtoApp.Press("ctrl shift T");
+            var copy = (FileView)Engine.FocusedTab;
+            Assert.NotSame(tab, copy);
+            WaitFor(() => ProtoApp.Ui(() => copy.elementList.GetSelectedElements().Select(e => e.Name).SequenceEqual(new[] { "beta.txt" })));
+            ProtoApp.Ui(() => copy.elementList.HighlightElement("alpha"));
+            ProtoApp.Press("shift Return");
+            var third = (FileView)Engine.FocusedTab;
+            WaitFor(() => third.AbsolutePath == dir + Sep + "alpha" + Sep && copy.AbsolutePath == dir + Sep);
         }
     
         [Fact]
@@ -226,6 +243,44 @@ namespace Proto.Tests
             bool before = FileView.UseColoring;
             ProtoApp.Press("ctrl I");
             Assert.Equal(!before, ProtoApp.Ui(() => tab.elementList.UseColors));
+        }
+    
+        [Fact]
+        public void FileOperationsRefuseTakenNamesAndUnsupportedConversions()
+        {
+            string dir = ProtoApp.TempDir();
+            string a = Path.Combine(dir, "a.txt"), b = Path.Combine(dir, "b.txt");
+            File.WriteAllText(a, "a");
+            File.WriteAllText(b, "b");
+            bool converted;
+            string ext;
+
+            Assert.Throws<Exception>(() => FileOperations.Instance.Rename(a, b, true, out converted, out ext));
+            Assert.False(FileOperations.Instance.Move(a, b));
+            string path = a;
+            Assert.False(FileOperations.Instance.Convert(ref path, "png"));
+            Assert.Equal(a, path);
+            Assert.Equal("a", File.ReadAllText(a));
+            Assert.Equal("b", File.ReadAllText(b));
+        }
+
+        [Fact]
+        public void ProtoCopyStopsWithoutALeftoverFileAndCopiesAgainAfterwards()
+        {
+            string dir = ProtoApp.TempDir();
+            string src = Path.Combine(dir, "src.bin"), dest = Path.Combine(dir, "dest.bin");
+            File.WriteAllBytes(src, new byte[300000]);
+            var copy = new ProtoCore.Core.Utilities.ProtoCopy();
+            var job = new Job("FileManager", "test", "", j => { });
+            long copied = 0;
+            Copying.CopyProgressCallback progress = (c, t, n, count, j) => Copying.CopyProgressResult.ProgressContinue;
+
+            copy.Cancel();
+            Assert.False(copy.Copy(src, dest, ref copied, 300000, 1, 1, progress, job));
+            Assert.False(File.Exists(dest));
+            Assert.True(copy.Copy(src, dest, ref copied, 300000, 1, 1, progress, job));
+            Assert.Equal(300000, new FileInfo(dest).Length);
+            Assert.False(copy.Copy(Path.Combine(dir, "missing"), dest, ref copied, 0, 1, 1, progress, job));
         }
     }
 }
