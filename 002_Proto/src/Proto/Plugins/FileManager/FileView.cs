@@ -215,7 +215,7 @@ namespace Proto.Plugins.FileManager
             {
                 try
                 {
-                    string name = PathOperator.ToProtoDirPath(d.Name);
+                    string name = PathOperator.ToProtoDirPath(char.ToLower(d.Name[0]) + d.Name.Substring(1));
                     string label = "";
                     double freeSize = 0, size = 0;
                     string type = "";
@@ -1445,7 +1445,7 @@ namespace Proto.Plugins.FileManager
         {
             Job job = new Job(this.Module.Name, "Ejecting drive", "desc", true, j =>
             {
-                string root = SyncGetHighlightedElement().Path[0] + "";
+                string root = SyncGetHighlightedElement().Path;
                 DriveInfo d = new DriveInfo(root);
                 FileModule.CloseEveryTabThatBeginsWith(root);
                 if (EjectMedia.Eject(root))
