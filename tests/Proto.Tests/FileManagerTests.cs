@@ -193,6 +193,8 @@ namespace Proto.Tests
             Type("b(\\d)");
             ProtoApp.Press("Tab");
             Type("c$1");
+            Answer("ctrl S", "group");
+            Assert.Contains(RegexRenamePrompt.groups, g => g.Key == "group" && g.Value.Single().Value == "c$1");
             ProtoApp.Press("Return");
             ProtoApp.Press("Escape");
             Assert.True(File.Exists(Path.Combine(dir, "c1.txt")) && File.Exists(Path.Combine(dir, "c2.txt")));
