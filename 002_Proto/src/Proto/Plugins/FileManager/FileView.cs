@@ -874,7 +874,7 @@ namespace Proto.Plugins.FileManager
                 return;
 
             string path = elm.Path;
-            string linkLocation = (string)Type.GetType("Proto.Plugins.Launcher.LauncherModule").GetProperty("NewLinksLocation").GetValue(null, null) + Path.GetFileNameWithoutExtension(path) + ".lnk";
+            string linkLocation = Proto.Plugins.Launcher.LauncherModule.NewLinksLocation + Path.GetFileNameWithoutExtension(path) + ".lnk";
             try
             {
                 Utils.CreateLink(path, linkLocation);
