@@ -387,8 +387,10 @@ namespace Proto.Core.Utilities
                 return str;
             }
 
-            // Otherwise just cast it to a string and append it
-            str += ((Keys)(key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift)).ToString();
+            // Otherwise just cast it to a string and append it (Return and Enter are one value:
+            // the name is Return, whichever one the runtime gives)
+            Keys plain = (Keys)(key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift);
+            str += plain == Keys.Return ? "Return" : plain.ToString();
 
             // Return the string
             return str;

@@ -13,6 +13,7 @@ using System.Drawing;
 using Proto.Core.Utilities;
 using System.Windows.Forms;
 using System.Net.Mail;
+using TextBox = Proto.Core.Controls.TextBox;
 
 namespace Proto.Plugins.AskLing
 {

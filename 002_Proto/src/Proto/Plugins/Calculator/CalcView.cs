@@ -496,6 +496,7 @@ namespace Proto.Plugins.Calculator
 			} else {
 				if (selectedElement != -1) {
 					History.RemoveAt (selectedElement);
+					Module.SettingsNeedSaving = true;
 					if (selectedElement >= History.Count) {
 						selectedElement = History.Count - 1;
 					}
@@ -534,7 +535,7 @@ namespace Proto.Plugins.Calculator
 
 
 			SizeF size;
-			if (result == "= ?") {
+			if (result == " = ?") {
 				size = TextRenderer.MeasureText ("", Core.GuiManager.Theme.Fonts ["file"]);
 			} else {
 				size = TextRenderer.MeasureText (result, Core.GuiManager.Theme.Fonts ["file"]);

@@ -139,12 +139,24 @@ namespace Proto.Plugins.ProcessManager
 					pi.Values.Add(Utils.SizeToString(p.VirtualMemorySize64));
 					pi.Values.Add(Utils.SizeToString(p.WorkingSet64));
 					pi.Values.Add(p.Responding.ToString());
+					procList.Add(pi);
 				}
 							
 				procList.Sort(delegate(LogItem a, LogItem b) 	
 				{
 					return string.Compare(a.Values[1], b.Values[1], true);
 				});
+
+				// the refilled list keeps the filter and the selected process
+				string selectedId = list.SelectedItem == null ? null : list.SelectedItem.Values[0];
+				list.Clear();
+				procList.ForEach(list.Add);
+				list.ApplyFilter(cmdLine.Text);
+				int selectedIndex = list.VisibleItems.FindIndex(item => item.Values[0] == selectedId);
+				for (int i = 0; i < selectedIndex; i++)
+				{
+					list.ProcessKey(new ProtoKey(Keys.Down));
+				}
 			}
 		}
 	}
@@ -163,6 +175,17 @@ namespace Proto.Plugins.ProcessManager
 		public override void Draw(Graphics g, Point p)
         {
             base.Draw(g, p);
+			int x = p.X;
+			for (int i = 0; i < Values.Count && i < ColumnWidths.Length; i++)
+			{
+				GuiManager.Layout.DrawLabel(g, Values[i], FontName, Focused ? "highlighted" : ColorName, "background", x, p.Y);
+				x += ColumnWidths[i];
+			}
         }
+
+		public override string ToString()
+		{
+			return string.Join(" ", Values.ToArray());
+		}
 	}
 }
