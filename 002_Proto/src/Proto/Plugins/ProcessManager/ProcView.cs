@@ -126,6 +126,9 @@ namespace Proto.Plugins.ProcessManager
 				
 				foreach (Process p in processes)
 				{
+					// a process that ends while its row is read (Mono reads each value then) is left out
+					try
+					{
 					if (p.ProcessName == "System" || p.ProcessName == "Idle")
 					{
 						continue;
@@ -140,6 +143,10 @@ namespace Proto.Plugins.ProcessManager
 					pi.Values.Add(Utils.SizeToString(p.WorkingSet64));
 					pi.Values.Add(p.Responding.ToString());
 					procList.Add(pi);
+					}
+					catch (InvalidOperationException)
+					{
+					}
 				}
 							
 				procList.Sort(delegate(LogItem a, LogItem b) 	
