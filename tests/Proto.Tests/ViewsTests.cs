@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Proto.Core;
+using Proto.Core.Controls;
+using Proto.Core.Utilities;
+using Proto.Plugins.Calculator;
+using Proto.Plugins.JobsManager;
+using Proto.Plugins.NetworkMastah;
+using Proto.Plugins.ProcessManager;
+using Xunit;
+
+namespace Proto.Tests
+{
+    /// <summary>Calculator, network, processes and jobs views, each opened by its global key.</summary>
+    [Collection("Proto")]
+    public class ViewsTests
+    {
+        private static void Type(string text)
+        {
+            foreach (char c in text)
+                ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(c)));
+        }
+
+        /// <summary>alt and a digit, as the window receives it (ProtoKey("alt 1") prints "alt D1").</summary>
+        private static void PressAlt(Keys digit)
+        {
+            ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(Keys.Alt | digit)));
+        }
+
+        private static T Field<T>(object view, string name)
+        {
+            return (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !ProtoApp.Ui(condition); i++)
+                Thread.Sleep(100);
+            return ProtoApp.Ui(condition);
+        }
+
+        [Fact]
+        public void CalculatorEvaluatesExpressionsAndConvertsUnits()
+        {
+            PressAlt(Keys.D1);
+            Assert.IsType<CalcView>(Engine.FocusedTab);
+
+            Type("sqrt(16)+2*3^2");
+            ProtoApp.Press("Return");
+            Type("10 km in m");
+            ProtoApp.Press("Return");
+            Type("1+");
+            ProtoApp.Press("Return");
+
+            Assert.Equal("10 km in m = 10000 m", CalcView.History[0]);
+            Assert.Equal("sqrt(16)+2*3^2 = 22", CalcView.History[1]);
+            ProtoApp.Press("ctrl Back");
+        }
+
+        [Fact]
+        public void CalculatorHistoryIsKeptInItsSettings()
+        {
+            PressAlt(Keys.D1);
+            Type("md5 abc");
+            ProtoApp.Press("Return");
+            Proto.Core.Module calculator = Engine.FocusedTab.Module;
+            Assert.True(calculator.SettingsNeedSaving);
+
+            calculator.SaveSettings();
+            CalcView.History = new List<string>();
+            calculator.LoadSettings();
+
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", CalcView.History[0]);
+            int count = CalcView.History.Count;
+            ProtoApp.Press("Up");
+            ProtoApp.Press("shift Delete");
+            Assert.True(calculator.SettingsNeedSaving);
+            Assert.Equal(count - 1, CalcView.History.Count);
+            Assert.NotEqual("900150983cd24fb0d6963f7d28e17f72", CalcView.History[0]);
+        }
+
+        [Fact]
+        public void NetworkViewCopiesThisHostsName()
+        {
+            PressAlt(Keys.D2);
+            Assert.IsType<NetworkMastahView>(Engine.FocusedTab);
+
+            Assert.True(WaitFor(() =>
+            {
+                Engine.ProcessKey(new ProtoKey("ctrl C"));
+                return Engine.OS.ClipboardGetText() == Dns.GetHostName();
+            }));
+            ProtoApp.Press("ctrl W");
+        }
+
+        [Fact]
+        public void ProcessListHoldsThisProcessAndKillsTheSelectedOne()
+        {
+            Process child = Process.Start(new ProcessStartInfo("sleep", "61") { UseShellExecute = false });
+            try
+            {
+                PressAlt(Keys.D3);
+                var view = Assert.IsType<ProcView>(Engine.FocusedTab);
+                var list = Field<VerticalList<LogItem>>(view, "list");
+                string ownId = Process.GetCurrentProcess().Id.ToString();
+                Assert.True(WaitFor(() => list.Items.Any(item => item.Values[0] == ownId)));
+
+                Type("sleep");
+                Assert.True(WaitFor(() => list.VisibleItems.Any(item => item.Values[0] == child.Id.ToString())));
+                ProtoApp.Ui(() =>
+                {
+                    int index = list.VisibleItems.FindIndex(item => item.Values[0] == child.Id.ToString());
+                    for (int i = 0; i < index; i++)
+                        Engine.ProcessKey(new ProtoKey("Down"));
+                    Engine.ProcessKey(new ProtoKey("Delete"));
+                });
+
+                Assert.True(child.WaitForExit(5000));
+                ProtoApp.Press("ctrl W");
+            }
+            finally
+            {
+                if (!child.HasExited)
+                    child.Kill();
+            }
+        }
+
+        [Fact]
+        public void JobsListShowsAndStopsAJob()
+        {
+            Job job = JobManager.StartNewJob(new Job("Testing", "ViewsTestJob", "", j =>
+            {
+                while (!j.ShouldStop)
+                    Thread.Sleep(50);
+            }));
+
+            PressAlt(Keys.D5);
+            var view = Assert.IsType<JobView>(Engine.FocusedTab);
+            Type("viewstestjob");
+            var list = Field<ElementList>(view, "elmList");
+            Assert.Equal("ViewsTestJob (0%) [Testing]", ProtoApp.Ui(() => list.HighlightedElement.Name));
+
+            ProtoApp.Press("Delete");
+
+            Assert.True(job.Aborted);
+            Assert.True(WaitFor(() => !JobManager.Jobs.Contains(job)));
+            ProtoApp.Press("ctrl W");
+        }
+    }
+}
