@@ -1,6 +1,6 @@
 /*
- * Shows a file-view tab for a remote file server that the user picks through a prompt. The
- * constructor creates the prompt with OK and cancel callbacks: OK records the selected connection
+ * Shows a file-view tab for a remote file server that the user picks through a prompt. Init
+ * creates the prompt with OK and cancel callbacks: OK records the selected connection
  * setting, and cancel closes the tab. Until a setting is chosen, the tab title asks for a server;
  * after that it reads user@host. The file-operation overrides only call the base file view.
  */
@@ -46,6 +46,12 @@ namespace Proto.Plugins.Ftp
 
         public FtpView()
         {
+        }
+
+        // the prompt attaches itself in the tab's place in Engine.Tabs, where the tab is from Init on
+        public override void Init()
+        {
+            base.Init();
             this.prompt = new FtpPrompt(this, onOK, onCancel);
         }
 
