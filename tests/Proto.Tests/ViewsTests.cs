@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -11,6 +12,7 @@ using Proto.Core.Controls;
 using Proto.Core.Utilities;
 using Proto.Plugins.Calculator;
 using Proto.Plugins.JobsManager;
+using Proto.Plugins.Links;
 using Proto.Plugins.NetworkMastah;
 using Proto.Plugins.ProcessManager;
 using Xunit;
@@ -150,6 +152,25 @@ namespace Proto.Tests
 
             Assert.True(job.Aborted);
             Assert.True(WaitFor(() => !JobManager.Jobs.Contains(job)));
+            ProtoApp.Press("ctrl W");
+        }
+
+        [Fact]
+        public void BookmarksAreReadFromAndKeptInTheirSettings()
+        {
+            Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
+            string dir = ProtoApp.TempDir();
+            File.WriteAllText(bookmarks.SettingsFile, "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
+            bookmarks.LoadSettings();
+
+            PressAlt(Keys.D7);
+            var view = Assert.IsType<BookmarksView>(Engine.FocusedTab);
+            Type("zqx");
+            Assert.Equal(dir, ProtoApp.Ui(() => view.elementList.HighlightedElement.Path));
+            ProtoApp.Press("Delete");
+            bookmarks.SaveSettings();
+
+            Assert.DoesNotContain("zqxbookmark", File.ReadAllText(bookmarks.SettingsFile));
             ProtoApp.Press("ctrl W");
         }
     }

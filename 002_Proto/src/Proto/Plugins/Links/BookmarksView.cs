@@ -188,7 +188,7 @@ namespace Proto.Plugins.Links
 			ShellContextMenu.ShellContextMenu scm = new ShellContextMenu.ShellContextMenu();
 			ShellContextMenu.ShellContextMenu.ContextMenuResult result = scm.PopupMenu(paths, GuiManager.MainWindow.Handle, GuiManager.MainWindow.Location.X, GuiManager.MainWindow.Location.Y);
 
-			if (result != ShellContextMenu.ShellContextMenu.ContextMenuResult.ERROR && result != ShellContextMenu.ShellContextMenu.ContextMenuResult.ERROR_UNSUPPORTED_CONTEXT_MENU_ACTION)
+			if (result == ShellContextMenu.ShellContextMenu.ContextMenuResult.SUCCESS)
 			{
 				GuiManager.ToggleProtoVisibility();
 			}
