@@ -151,6 +151,20 @@ namespace Proto.Tests
         }
 
         [Fact]
+        public void SessionSavedUnderAPromptKeepsTheTabBelowIt()
+        {
+            ProtoApp.Press("ctrl T");
+            ProtoApp.Press("F1");
+            Assert.True(Engine.FocusedTab.SavesSession);
+            ProtoApp.Ui(() => Engine.SaveSession());
+            ProtoApp.Press("Escape");
+            var doc = new XmlDocument();
+            doc.Load(Engine.AppDir + "session.xml");
+            Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
+            Assert.All(doc.DocumentElement.ChildNodes.Cast<XmlElement>(), v => Assert.NotEmpty(v.GetAttribute("module")));
+        }
+
+        [Fact]
         public void LayoutIsChosenByNameAndTheDefaultThemeIsComplete()
         {
             ProtoApp.Start();

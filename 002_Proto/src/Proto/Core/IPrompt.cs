@@ -67,6 +67,8 @@ namespace Proto.Core
         {
             IsClosed = false;
             owner = t;
+            // the prompt stands for its tab: the tab's module and session go on through it
+            Module = t.Module;
 
             // detach tab, attach dialog
             Engine.Tabs[Engine.Tabs.IndexOf(t)] = this;
@@ -195,6 +197,11 @@ namespace Proto.Core
             this.IsClosed = true;
             Engine.Tabs[Engine.Tabs.IndexOf(this)] = owner;
             OnClose();
+        }
+
+        public override void SaveSession(System.Xml.XmlTextWriter writer)
+        {
+            owner.SaveSession(writer);
         }
 
         #region Overriden Tab properties
