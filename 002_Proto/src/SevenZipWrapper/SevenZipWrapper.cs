@@ -9,4 +9,8 @@ namespace SevenZipWrapper
     public class ExtractFailedException : Exception
     {
     }
+
+    public class CompressionFailedException : Exception
+    {
+    }
 }

@@ -43,7 +43,7 @@ namespace Proto.Plugins.FileSearch
                 }
                 else
                 {
-                    string[] dirs = searcher.GetAll(path, "*", SearchOption.AllDirectories);
+                    var dirs = searcher.GetAll(path, "*", SearchOption.AllDirectories);
 
                     foreach (string p in dirs)
                     {

@@ -88,14 +88,14 @@ namespace Proto.Plugins.FileSearch
         }
 
         /// <summary>
-        /// Matches album, title or any album artist by substring. Only the tag text is lowered and
-        /// the pattern is used as passed, so a lower-case pattern is expected. Files TagLib# cannot
-        /// open give false.
+        /// Matches album, title or any album artist by substring, both sides lowered. Files TagLib#
+        /// cannot open give false.
         /// </summary>
         private bool CheckIfItFits(string file, string pattern)
         {
             try
             {
+                pattern = pattern.ToLower();
                 var musicFile = TagLib.File.Create(file);
                 var tag = musicFile.Tag;
                 if ((tag.Album ?? "").ToLower().Contains(pattern)

@@ -1,11 +1,6 @@
 using System;
-using System.Windows.Forms;
 using Proto.Core;
-using Proto.Core.Extension;
-using Proto.Core.Tabs;
 using Proto.Core.Utilities;
-using Proto.Core.FileSystemUtils;
-using Proto.Core.Tabs.ListItems;
 
 namespace Proto.Plugins.Thumbnails
 {

@@ -263,18 +263,20 @@ namespace Proto.Plugins.Thumbnails {
 
         private IEnumerable<Thumbnail> GetSelectedImages() {
             var selected = images.Where(t => t.Selected);
-            if (selected.Any()) return selected;
+            if (selected.Any() || highlightedIndex < 0) return selected;
             return new Thumbnail[] { images[highlightedIndex] };
         }
 
         public virtual void CreateSymolicLink() { }
         public virtual void GoUp()  { }
         public virtual void ExecuteElm()  {
-            Engine.SendMessageToModule("FileModule", "Execute", GetPathsAsArray());
+            Engine.SendMessageToModule("FileManager", "Execute", GetPathsAsArray());
         }
         public virtual void OpenFolderInExplorer()  { }
         public virtual void OpenFolderInNewTab()  { }
-        public virtual void OpenWithProgram()  { }
+        public virtual void OpenWithProgram()  {
+            Engine.SendMessageToModule("AppLauncher", "OpenFilesWith", GetPathsAsArray());
+        }
         public virtual void CopyPath()  {
             string[] paths = GetPathsAsArray();
             Engine.SendMessageToModule("FileManager", "CopyPathToClipboard", paths);
