@@ -36,7 +36,8 @@ namespace Proto.Core.Utilities
                 if (new string(reader.ReadChars(4)) != "8BPS")
                     throw new IOException("Not a Photoshop file");
                 reader.BaseStream.Position = 26;
-                reader.BaseStream.Position += reader.ReadUInt32();
+                uint colorModeDataLength = reader.ReadUInt32();
+                reader.BaseStream.Position += colorModeDataLength;
                 long end = reader.ReadUInt32() + reader.BaseStream.Position;
                 ImageResource thumbnail = null;
                 while (reader.BaseStream.Position < end)
