@@ -49,7 +49,7 @@ namespace Proto.Plugins.FileSearch
          Message msg = new Message("GetFileColoring", null, null);
          Engine.SendMessageToModule("FileManager", msg);
          elementList.ExtensionColors = msg.Parameters[0] as ExtColorCollection;
-         elementList.UseColors       = msg.Parameters != null;
+         elementList.UseColors       = msg.Parameters[0] != null;
       }
 
       ~SearchView()
@@ -330,7 +330,7 @@ namespace Proto.Plugins.FileSearch
          }
          if(element == null)
             return;
-         if(element.Type == ElementType.File)
+         if(element.Type == ListElementType.File)
          {
             base.ExecuteElm();
             return;

@@ -62,11 +62,11 @@ namespace Proto.Plugins.FileSearch
                         // Locking on the list's SyncObject lets several searches add to the same
                         // ElementList, and the finally block releases the lock even if AddElement
                         // throws.
-                        Monitor.Enter(_syncObject = list.SyncObject, ref _lockTaken);
+                        System.Threading.Monitor.Enter(_syncObject = list.SyncObject, ref _lockTaken);
 
                         list.AddElement(new ListElement(s, ListElementType.File));
                     }
-                    finally { if (_lockTaken) Monitor.Exit(_syncObject); }
+                    finally { if (_lockTaken) System.Threading.Monitor.Exit(_syncObject); }
 
                     files++;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Proto.Core;
-using Proto.Core.External;
 using Proto.Core.Prompts;
 using Proto.Core.Utilities;
 

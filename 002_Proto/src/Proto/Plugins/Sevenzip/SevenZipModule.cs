@@ -4,7 +4,6 @@ using System.Linq;
 using Proto.Core;
 using System.IO;
 using SevenZipWrapper;
-using System.Reflection;
 using Proto.Core.Prompts;
 
 namespace Proto.Plugins.Sevenzip
@@ -90,7 +89,7 @@ namespace Proto.Plugins.Sevenzip
 				}
 				catch (ExtractFailedException)
 				{
-					Engine.Message = string.Format("Failed to extract '{0}'", Utilities.PathOperator.GetName(pathToArchive));
+					Engine.Message = string.Format("Failed to extract '{0}'", Core.Utilities.PathOperator.GetName(pathToArchive));
 				}
 				catch (Exception e)
 				{
