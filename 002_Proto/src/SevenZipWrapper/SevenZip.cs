@@ -68,15 +68,15 @@ namespace SevenZipWrapper
 					// A password prompt in the output ends extraction with
 					// PasswordNeededException.
 					if (line.ToLower().Contains("enter pass")) throw new PasswordNeededException(pathToArchive, output, pass);
-					// The first five output lines are skipped, and the first blank line after them
-					// stops progress reading.
+					// The first five output lines are skipped, and so are blank lines: Debian's 7z
+					// (p7zip 16.02) has blank lines before the password prompt.
 					if (f < 5)
 					{
 						f++;
 						continue;
 					}
 					if (line == "")
-						break;
+						continue;
 
 					// progress
 					if (progressFeedback != null)

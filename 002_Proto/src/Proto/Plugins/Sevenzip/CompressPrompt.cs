@@ -75,6 +75,8 @@ namespace Proto.Plugins.Sevenzip
                 }
 
                 enteringPassword = !enteringPassword;
+                // the key switches fields; it types no "p"
+                return true;
             }
             return base.ProcessKey(key);
         }
