@@ -16,11 +16,6 @@ namespace Proto.Plugins.FileSearch
             get { return "FileSearch"; }
         }
 
-        public override string ModuleDescription
-        {
-            get { return "Search results: Return opens, Delete deletes, ctrl F searches within them."; }
-        }
-
         public override Type TabType
         {
             get { return typeof(SearchView); }
