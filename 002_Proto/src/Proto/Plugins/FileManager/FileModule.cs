@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Xml;
 using System.Linq;
 using Monitor.Core.Utilities;
-using ProtoCore.CompressionJob;
 using System.Threading;
 using System.Timers;
 
@@ -72,11 +71,17 @@ namespace Proto.Plugins.FileManager
            
         }
 
+        protected override void PreparePluginForUsage()
+        {
+            if (!File.Exists(SettingsFile))
+                LoadSettings((XmlNode)null);
+        }
+
         protected override void LoadSettings(XmlNode node)
         {
             // reg. expr. replacements
             RegexRenamePrompt.groups.Clear();
-            if (node != null && node.HasChildNodes)
+            if (node != null && node["rename"] != null)
             {
                 foreach (XmlNode x in node["rename"].ChildNodes)
                 {
@@ -592,7 +597,7 @@ namespace Proto.Plugins.FileManager
             CloseEveryTabThatBeginsWith(fprompt.OriginalPath);
 
             if (original.Type == ElementType.Directory)
-                newPath += "\\";
+                newPath += Path.DirectorySeparatorChar;
 
             bool success = false;
             try
@@ -625,11 +630,11 @@ namespace Proto.Plugins.FileManager
                             bool nameNotChanged = PathOperator.GetNameWithoutExtension(fprompt.OriginalPath) == PathOperator.GetNameWithoutExtension(newPath);
                             if (nameNotChanged)
                             {
-                                info = String.Format("Successfully renamed and converted ({0} -> {1})", ext1, ext2);
+                                info = String.Format("Successfully converted ({0} -> {1})", ext1, ext2);
                             }
                             else
                             {
-                                info = String.Format("Successfully converted ({0} -> {1})", ext1, ext2);
+                                info = String.Format("Successfully renamed and converted ({0} -> {1})", ext1, ext2);
                             }
                         }
                     }

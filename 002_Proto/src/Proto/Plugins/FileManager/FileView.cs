@@ -12,7 +12,6 @@ using System.Xml;
 
 using Proto.Core.Utilities;
 using Proto.Core;
-using Proto.Core.Extensions;
 using Proto.Core.Controls;
 using Proto.Core.Prompts;
 using Proto.libs.FileSearcher;
@@ -170,7 +169,8 @@ namespace Proto.Plugins.FileManager
             {
                 do
                 {
-                    List<Tab> list = ModuleManager.GetModule("FileManager").OpenedTabs;
+                    Module module = ModuleManager.GetModule("FileManager");
+                    List<Tab> list = module == null ? new List<Tab>() : module.OpenedTabs;
                     bool check = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
                     int c = 0;
                     if (check)
@@ -187,7 +187,7 @@ namespace Proto.Plugins.FileManager
                     }
                     else
                     {
-                        drivesSemaphore.WaitOne();
+                        drivesSemaphore.WaitOne(RefreshDrivesInterval);
                     }
                 }
                 while (!j.ShouldStop);
@@ -215,7 +215,7 @@ namespace Proto.Plugins.FileManager
             {
                 try
                 {
-                    string name = d.Name.ToLower().Substring(0, d.Name.Length - 1);
+                    string name = PathOperator.ToProtoDirPath(char.ToLower(d.Name[0]) + d.Name.Substring(1));
                     string label = "";
                     double freeSize = 0, size = 0;
                     string type = "";
@@ -232,8 +232,8 @@ namespace Proto.Plugins.FileManager
                         type = String.Format("({0}/{1}) ", d.DriveType, d.IsReady ? "Ready" : "Not ready");
                     }
                     if (label.Length > 0) label = String.Format(" '{0}' ", label);
-                    string freeSizeString = freeSize.SizeToString();
-                    string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, size.SizeToString(), type);
+                    string freeSizeString = Utils.SizeToString((decimal)freeSize);
+                    string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, Utils.SizeToString((decimal)size), type);
                     tmpList.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
                 }
                 catch { continue; }
@@ -313,8 +313,8 @@ namespace Proto.Plugins.FileManager
             bool goingBack = PathOperator.GetParentDirPath(curDir).ToLower() == dir.ToLower(); //ToLower() because of drive indicator
 
             CloseFileWatcher();
-            if (!dir.EndsWith(@"\") && dir != "")
-                dir += @"\";
+            if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()) && dir != "")
+                dir += Path.DirectorySeparatorChar;
 
             if (dir == "")
             {
@@ -361,14 +361,14 @@ namespace Proto.Plugins.FileManager
                 return;
             }
 
-            if (dir.EndsWith(@"..\"))
+            if (dir.EndsWith(".." + Path.DirectorySeparatorChar))
             {
                 dir = PathOperator.GetParentDirPath(dir);
                 GoToDir(dir);
                 return;
             }
 
-            if (dir.EndsWith(@".\"))
+            if (dir.EndsWith("." + Path.DirectorySeparatorChar))
             {
                 Engine.Message = "Very funny... really...";
                 return;
@@ -387,12 +387,12 @@ namespace Proto.Plugins.FileManager
             lock (elementList.SyncObject) elementList.Refreshing = true;
             try
             {
-                FilesSearcher fs = FilesSearcher.Create();
+                FileSearcher fs = FileSearcher.Create();
                 foreach (string file in fs.GetFiles(dir, "*", SearchOption.TopDirectoryOnly))
                     filesAndDirs.Push(new ListElement(file, ListElementType.File));
 
                 foreach (string file in fs.GetDirectories(dir, "*", SearchOption.TopDirectoryOnly))
-                    filesAndDirs.Push(new ListElement(file, ListElementType.Directory));
+                    filesAndDirs.Push(new ListElement(PathOperator.ToProtoDirPath(file), ListElementType.Directory));
 
                 lock (elementList.SyncObject)
                 {
@@ -437,7 +437,7 @@ namespace Proto.Plugins.FileManager
             {
                 try
                 {
-                    watcher = new FileSystemWatcher(dir.ToSystemDirPath());
+                    watcher = new FileSystemWatcher(PathOperator.ToSystemDirPath(dir));
                     watcher.Created += new FileSystemEventHandler(DirectoryContentCreated);
                     watcher.Deleted += new FileSystemEventHandler(DirectoryContentDeleted);
                     watcher.Renamed += new RenamedEventHandler(DirectoryContentRenamed);
@@ -492,12 +492,12 @@ namespace Proto.Plugins.FileManager
                     else if (elm.Type == ElementType.Directory)
                     {
                         dir = true;
-                        newElm = new ListElement(name, fullPath, ListElementType.Directory);
+                        newElm = new ListElement(name, PathOperator.ToProtoDirPath(fullPath), ListElementType.Directory);
                     }
 
                     if (newElm != null)
                     {
-                        if (elementList.FindByPath(dir ? fullPath.ToProtoDirPath() : fullPath) == null)
+                        if (elementList.FindByPath(dir ? PathOperator.ToProtoDirPath(fullPath) : fullPath) == null)
                             elementList.AddElementSorted(newElm);
                         if (highlightNext != null)
                         {
@@ -531,11 +531,11 @@ namespace Proto.Plugins.FileManager
                 lock (elementList.SyncObject)
                 {
                     bool dir = Directory.Exists(e.FullPath);
-                    ListElement elm = elementList.FindByPath(dir ? e.OldFullPath.ToProtoDirPath() : e.OldFullPath);
+                    ListElement elm = elementList.FindByPath(dir ? PathOperator.ToProtoDirPath(e.OldFullPath) : e.OldFullPath);
                     if (elm != null)
                     {
                         elm.Name = e.Name;
-                        elm.Path = dir ? e.FullPath.ToProtoDirPath() : e.FullPath;
+                        elm.Path = dir ? PathOperator.ToProtoDirPath(e.FullPath) : e.FullPath;
                         elementList.Remove(elm);
                         elementList.AddElementSorted(elm);
                     }
@@ -597,6 +597,7 @@ namespace Proto.Plugins.FileManager
                         if (Filter.Length == 1)
                             this.isRegex = false;
                         Filter = Filter.Remove(Filter.Length - 1);
+                        return ApplyFilter();
                     }
                     else if (!Char.IsControl(key.Character))
                     {
@@ -630,11 +631,11 @@ namespace Proto.Plugins.FileManager
                     this.Filter += key.Character;
                     return ApplyFilter();
                 }
-                else if(key.Character == '\\')
+                else if(key.Character == Path.DirectorySeparatorChar)
                 {
-                    if (!(this.AbsolutePath + this.Filter).EndsWith("\\") && Directory.Exists(this.AbsolutePath + this.Filter))
+                    if (!(this.AbsolutePath + this.Filter).EndsWith(Path.DirectorySeparatorChar.ToString()) && Directory.Exists(this.AbsolutePath + this.Filter))
                     {
-                        GoToDir(this.AbsolutePath + this.Filter + '\\');
+                        GoToDir(this.AbsolutePath + this.Filter + Path.DirectorySeparatorChar);
                         return true;
                     }
                     else
@@ -697,7 +698,7 @@ namespace Proto.Plugins.FileManager
         public override object GetDataForDragAndDrop()
         {
             if (AbsolutePath == "" || AbsolutePath.StartsWith(@"\\")) return null;
-            string[] files = this.SyncGetSelectedElements().Select(l => l.Path.ToSystemDirPath()).ToArray();
+            string[] files = this.SyncGetSelectedElements().Select(l => PathOperator.ToSystemDirPath(l.Path)).ToArray();
             if (files.Length == 0)
             {
                 return null;
@@ -798,7 +799,7 @@ namespace Proto.Plugins.FileManager
                 this.blockView = false;
             };
 
-            if (elementList.SortType != ProtoSortType.Default && elementList.SortType != ProtoSortType.Extension)
+            if (elementList.SortType != ProtoSortType.FileName && elementList.SortType != ProtoSortType.Extension)
             {
                 blockingMessage = "Please wait while sorting";
                 blockView = true;
@@ -834,7 +835,7 @@ namespace Proto.Plugins.FileManager
                         this.blockView = false;
                     };
 
-                if(elementList.SortType != ProtoSortType.Default && elementList.SortType != ProtoSortType.Extension)
+                if(elementList.SortType != ProtoSortType.FileName && elementList.SortType != ProtoSortType.Extension)
                 {
                     blockingMessage = "Please wait while sorting";
                     blockView = true;
@@ -862,7 +863,7 @@ namespace Proto.Plugins.FileManager
             ListElement lmSelected = this.SyncGetHighlightedElement();
             string lmDir = "";
             if (lmSelected != null && lmSelected.Type == ListElementType.Directory)
-                lmDir = lmSelected.Name + "\\";
+                lmDir = lmSelected.Name + Path.DirectorySeparatorChar;
             new SymLinkPrompt(this, this.AbsolutePath + lmDir);
         }
 
@@ -1214,9 +1215,21 @@ namespace Proto.Plugins.FileManager
                 Message openTab = new Message("OpenTabGoToLocation", new object[] { AbsolutePath }, null);
                 Engine.SendMessageToModule(Module.Name, openTab);
                 FileView nextTab = openTab.Parameters[0] as FileView;
-                nextTab.elementList.HighlightElement(this.elementList.HighlightedElmIndex);
-                foreach (ListElement elm in this.elementList.GetSelectedElements())
-                    nextTab.elementList.ToggleSelectElement(this.elementList.Elements.IndexOf(elm));
+                string dir = AbsolutePath;
+                int highlighted = this.elementList.HighlightedElmIndex;
+                List<string> selected = this.elementList.GetSelectedElements().Select(elm => elm.Name).ToList();
+                // the new tab lists its folder in a job: select there once it is listed
+                JobManager.StartNewJob(new Job(Module.Name, "Duplicating tab", "", false, j =>
+                {
+                    while ((nextTab.readingDir || nextTab.AbsolutePath != dir) && !j.ShouldStop)
+                        Thread.Sleep(50);
+                    lock (nextTab.elementList.SyncObject)
+                    {
+                        nextTab.elementList.HighlightElement(highlighted);
+                        foreach (string name in selected)
+                            nextTab.elementList.ToggleSelectElement(name);
+                    }
+                }));
             }
         }
 
@@ -1432,7 +1445,7 @@ namespace Proto.Plugins.FileManager
         {
             Job job = new Job(this.Module.Name, "Ejecting drive", "desc", true, j =>
             {
-                string root = SyncGetHighlightedElement().Path[0] + "";
+                string root = SyncGetHighlightedElement().Path;
                 DriveInfo d = new DriveInfo(root);
                 FileModule.CloseEveryTabThatBeginsWith(root);
                 if (EjectMedia.Eject(root))
@@ -1588,8 +1601,8 @@ namespace Proto.Plugins.FileManager
                     foreach (string file in paths)
                     {
                         DriveElement elm = new DriveElement(file);
-                        totalSize += elm.GetSize();
-                        totalCount += elm.GetFileCount();
+                        totalSize += elm.Size;
+                        totalCount += elm.FileCount;
                     }
                     if (freeSize < totalSize)
                     {
@@ -1657,7 +1670,7 @@ namespace Proto.Plugins.FileManager
                         dirCounter++;
 
                         string name = PathOperator.GetName(file);
-                        path = destination + name + @"\";
+                        path = destination + name + Path.DirectorySeparatorChar;
                         //count name duplicates
                         if (file == path)
                         {
@@ -1672,7 +1685,7 @@ namespace Proto.Plugins.FileManager
                             }
                             do
                             {
-                                path = destination + name + newNumber.ToString().PadLeft(minDigits, '0') + @"\";
+                                path = destination + name + newNumber.ToString().PadLeft(minDigits, '0') + Path.DirectorySeparatorChar;
                                 ++newNumber;
                             }
                             while (Directory.Exists(path));
@@ -1734,9 +1747,9 @@ namespace Proto.Plugins.FileManager
 
                 long tmpCopiedSize = copiedSize;
                 long sizePerSecond = tmpCopiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
-                string averageSpeedStr = sizePerSecond.SizeToString() + "/sec";
+                string averageSpeedStr = Utils.SizeToString(sizePerSecond) + "/sec";
                 error = "";
-                summary += String.Format("{0} free on {1}: {2} {3}", new DriveInfo(destination[0].ToString()).AvailableFreeSpace.SizeToString(), 
+                summary += String.Format("{0} free on {1}: {2} {3}", Utils.SizeToString(new DriveInfo(destination[0].ToString()).AvailableFreeSpace), 
                     destination[0], sw.ToLongElapsedString(), averageSpeedStr);
             }
             catch (OperationCanceledException operationCancelEx)
@@ -1834,7 +1847,7 @@ namespace Proto.Plugins.FileManager
                 (job.Tag as Stopwatch).Start();
                 return CopyProgressResult.ProgressContinue;
             }
-            uint per = (uint)((double)copiedSize / (double)totalSize * 100);
+            uint per = totalSize > 0 ? (uint)((double)copiedSize / (double)totalSize * 100) : 0;
             if ((job.Tag as Stopwatch).ElapsedMilliseconds > 1000 || per >= 100)
             {
                 job.Progress = per;
@@ -1842,7 +1855,7 @@ namespace Proto.Plugins.FileManager
                 (job.Tag as Stopwatch).Reset();
                 (job.Tag as Stopwatch).Start();
                 double perMilisec = (double)(DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
-                job.ETA = (int)(perMilisec * (totalSize - copiedSize));
+                job.ETA = (int)(perMilisec * Math.Max(totalSize - copiedSize, 0));
             }
             return CopyProgressResult.ProgressContinue;
         }
@@ -1927,7 +1940,7 @@ namespace Proto.Plugins.FileManager
             if (list.Length == 0) return;
             string path = list[0].Trim().Trim('\"').Trim();
             string name = "";
-            if(!path.EndsWith(@"\"))
+            if(!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 //file
                 name = PathOperator.GetName(path);
@@ -1954,15 +1967,15 @@ namespace Proto.Plugins.FileManager
             }
             else
             {
-                string[] splitted = path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] splitted = path.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 if (splitted.Length > 0)
                 {
-                    string temporaryPath = "";
+                    string temporaryPath = path.StartsWith(Path.DirectorySeparatorChar.ToString()) ? Path.DirectorySeparatorChar.ToString() : "";
                     string temporaryPathToGo = "";
                     foreach (string part in splitted)
                     {
                         temporaryPathToGo = temporaryPath;
-                        temporaryPath += part + '\\';
+                        temporaryPath += part + Path.DirectorySeparatorChar;
                         if (!Directory.Exists(temporaryPath)) break;
                     }
                     if (Directory.Exists(temporaryPathToGo))

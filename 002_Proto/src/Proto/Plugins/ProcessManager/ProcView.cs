@@ -126,6 +126,9 @@ namespace Proto.Plugins.ProcessManager
 				
 				foreach (Process p in processes)
 				{
+					// a process that ends while its row is read (Mono reads each value then) is left out
+					try
+					{
 					if (p.ProcessName == "System" || p.ProcessName == "Idle")
 					{
 						continue;
@@ -139,12 +142,28 @@ namespace Proto.Plugins.ProcessManager
 					pi.Values.Add(Utils.SizeToString(p.VirtualMemorySize64));
 					pi.Values.Add(Utils.SizeToString(p.WorkingSet64));
 					pi.Values.Add(p.Responding.ToString());
+					procList.Add(pi);
+					}
+					catch (InvalidOperationException)
+					{
+					}
 				}
 							
 				procList.Sort(delegate(LogItem a, LogItem b) 	
 				{
 					return string.Compare(a.Values[1], b.Values[1], true);
 				});
+
+				// the refilled list keeps the filter and the selected process
+				string selectedId = list.SelectedItem == null ? null : list.SelectedItem.Values[0];
+				list.Clear();
+				procList.ForEach(list.Add);
+				list.ApplyFilter(cmdLine.Text);
+				int selectedIndex = list.VisibleItems.FindIndex(item => item.Values[0] == selectedId);
+				for (int i = 0; i < selectedIndex; i++)
+				{
+					list.ProcessKey(new ProtoKey(Keys.Down));
+				}
 			}
 		}
 	}
@@ -163,6 +182,17 @@ namespace Proto.Plugins.ProcessManager
 		public override void Draw(Graphics g, Point p)
         {
             base.Draw(g, p);
+			int x = p.X;
+			for (int i = 0; i < Values.Count && i < ColumnWidths.Length; i++)
+			{
+				GuiManager.Layout.DrawLabel(g, Values[i], FontName, Focused ? "highlighted" : ColorName, "background", x, p.Y);
+				x += ColumnWidths[i];
+			}
         }
+
+		public override string ToString()
+		{
+			return string.Join(" ", Values.ToArray());
+		}
 	}
 }
