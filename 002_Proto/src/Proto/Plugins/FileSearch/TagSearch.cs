@@ -62,11 +62,11 @@ namespace Proto.Plugins.FileSearch
                         // Locking on the list's SyncObject lets several searches add to the same
                         // ElementList, and the finally block releases the lock even if AddElement
                         // throws.
-                        Monitor.Enter(_syncObject = list.SyncObject, ref _lockTaken);
+                        System.Threading.Monitor.Enter(_syncObject = list.SyncObject, ref _lockTaken);
 
                         list.AddElement(new ListElement(s, ListElementType.File));
                     }
-                    finally { if (_lockTaken) Monitor.Exit(_syncObject); }
+                    finally { if (_lockTaken) System.Threading.Monitor.Exit(_syncObject); }
 
                     files++;
                 }
@@ -88,14 +88,14 @@ namespace Proto.Plugins.FileSearch
         }
 
         /// <summary>
-        /// Matches album, title or any album artist by substring. Only the tag text is lowered and
-        /// the pattern is used as passed, so a lower-case pattern is expected. Files TagLib# cannot
-        /// open give false.
+        /// Matches album, title or any album artist by substring, both sides lowered. Files TagLib#
+        /// cannot open give false.
         /// </summary>
         private bool CheckIfItFits(string file, string pattern)
         {
             try
             {
+                pattern = pattern.ToLower();
                 var musicFile = TagLib.File.Create(file);
                 var tag = musicFile.Tag;
                 if ((tag.Album ?? "").ToLower().Contains(pattern)
