@@ -73,7 +73,8 @@ namespace Proto.Plugins.FileManager
 
         protected override void PreparePluginForUsage()
         {
-            if (!File.Exists(SettingsFile))
+            // only the file manager's own settings: the modules built on it keep theirs apart
+            if (HasSettings && !File.Exists(SettingsFile))
                 LoadSettings((XmlNode)null);
         }
 

@@ -26,11 +26,6 @@ namespace Proto.Plugins.FileSearch
             get { return false; }
         }
 
-        // the file manager's settings stay its own
-        protected override void PreparePluginForUsage()
-        {
-        }
-
         public void FindInDir(Message m)
         {
             (Engine.CreateNewTab(Name) as SearchView).SearchIn(m.Parameters as string[]);
