@@ -163,7 +163,8 @@ namespace Proto.Core {
             SetupSettingsWatcherAndSaver();
 
             // look for updates
-            CheckForNewerVersion();
+            if (ProtoModule.CheckForNewVersionAtStartup)
+                CheckForNewerVersion();
 
             if (!programParameters.ContainsKey("hidden"))
                 GuiManager.IsProtoVisible = true;
@@ -236,9 +237,6 @@ namespace Proto.Core {
         }
 
         public static void CheckForNewerVersion() {
-            if (!(bool)ProtoModule.CheckForNewVersionAtStartup)
-                return;
-
             Job job1 = new Job("Proto", "Checking for update...", "", (j) => CheckForNewerVersion(j));
             JobManager.StartNewJob(job1);
         }

@@ -260,22 +260,7 @@ namespace Proto.Core
         {
 			try 
             {
-                string description = System.Uri.EscapeUriString(descriptionTextBox.Text);
-                string stack = System.Uri.EscapeUriString(exception);
-                string version = System.Uri.EscapeUriString(Engine.Version);
-                const string url = "http://fendenor.pl/proto/bugreport.aspx";
-                string data = string.Format("s={0}&d={1}&v={2}&a={3}&sys={4}",
-                    stack, 
-                    description, 
-                    version,
-                    authorTextBox.Text,
-                    System.Environment.OSVersion.ToString());
-
-                string result = ProtoWebRequest.Post(url + "?" + data); 
-
-                var id = result;
-
-                var bug = string.Format("http://fendenor.pl/proto/viewbug.aspx?id={0}", id);
+                var bug = SendReport();
 
                 // report may have been sent, open issue on website
                 Thread t = new Thread(() => 
@@ -290,6 +275,29 @@ namespace Proto.Core
 
             this.CloseForm();
 		}
+
+        /// <summary>
+        /// Posts the report and returns the address of its bug page
+        /// </summary>
+        internal string SendReport()
+        {
+                string description = System.Uri.EscapeDataString(descriptionTextBox.Text);
+                string stack = System.Uri.EscapeDataString(exception);
+                string version = System.Uri.EscapeDataString(Engine.Version);
+                const string url = "http://fendenor.pl/proto/bugreport.aspx";
+                string data = string.Format("s={0}&d={1}&v={2}&a={3}&sys={4}",
+                    stack, 
+                    description, 
+                    version,
+                    System.Uri.EscapeDataString(authorTextBox.Text),
+                    System.Environment.OSVersion.ToString());
+
+                string result = ProtoWebRequest.Post(url + "?" + data); 
+
+                var id = result;
+
+                return string.Format("http://fendenor.pl/proto/viewbug.aspx?id={0}", id);
+        }
 
         /// <summary>
         /// Shows more info

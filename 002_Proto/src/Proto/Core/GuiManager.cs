@@ -148,7 +148,7 @@ namespace Proto.Core
       {
         if (MainWindow.InvokeRequired)
         {
-          MainWindow.Invoke(new Action(GuiManager.RefreshMainWindow));
+          MainWindow.BeginInvoke(new Action(GuiManager.RefreshMainWindow));
           return;
         }
         MainWindow.Invalidate();

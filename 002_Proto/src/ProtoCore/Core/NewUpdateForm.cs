@@ -69,7 +69,7 @@ namespace ProtoCore.Core
 		private string[] InsertLineBetweenModules(string[] lines)
 		{
 			List<string> changes = new List<string>(lines);
-			string moduleName = GetModuleName(lines[0]);
+			string moduleName = lines.Length > 0 ? GetModuleName(lines[0]) : null;
 			for (int i = 0; i < changes.Count; i++)
 			{
 				string current = GetModuleName(changes[i]);
