@@ -326,9 +326,7 @@ namespace Proto.Core
             // save this thing before closing, because it will fail after it's closed
             bool doRestart = this.checkBox1.Checked;
 
-            this.Close();
-
-            // Restart the app
+            // Restart the app (closing exits Proto)
             if (doRestart)
             {
                 try
@@ -340,6 +338,8 @@ namespace Proto.Core
 
                 }
             }
+
+            this.Close();
         }
 
        // focus on textbox
