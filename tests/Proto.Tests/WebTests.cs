@@ -105,8 +105,7 @@ namespace Proto.Tests
         {
             ProtoApp.Start();
             Module proto = ModuleManager.GetModule("Proto");
-            if (!File.Exists(proto.SettingsFile))
-                proto.SaveSettings();
+            proto.SaveSettings();
             var doc = new XmlDocument();
             doc.Load(proto.SettingsFile);
             ((XmlElement)doc.DocumentElement["proxy"]).SetAttribute("address", address);
