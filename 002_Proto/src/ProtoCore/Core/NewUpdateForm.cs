@@ -157,6 +157,7 @@ namespace ProtoCore.Core
 			changesButton.Visible = true;
 			textBox1.Visible = true;
 			UpdateList(newFeatures);
+			AutoSize = false; // an auto-sized form keeps its anchored controls in place when resized (Mono)
 			Size = new Size(670, 455);
 			CenterToScreen();
 			Refresh();
