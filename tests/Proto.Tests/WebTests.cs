@@ -101,16 +101,28 @@ namespace Proto.Tests
             return server;
         }
 
+        /// <summary>Sets the proxy in Proto.xml and reloads it, again while the settings watcher or another run holds the file.</summary>
         private static void SetProxy(string address)
         {
             ProtoApp.Start();
             Module proto = ModuleManager.GetModule("Proto");
-            proto.SaveSettings();
-            var doc = new XmlDocument();
-            doc.Load(proto.SettingsFile);
-            ((XmlElement)doc.DocumentElement["proxy"]).SetAttribute("address", address);
-            doc.Save(proto.SettingsFile);
-            ModuleManager.ReloadSettings("Proto");
+            string url = "http://updates.example/";
+            for (int i = 0; i < 50 && (ProtoModule.GetProxy(url)?.GetProxy(new Uri(url)).Authority ?? "") != address || i == 0; i++)
+            {
+                try
+                {
+                    proto.SaveSettings();
+                    var doc = new XmlDocument();
+                    doc.Load(proto.SettingsFile);
+                    ((XmlElement)doc.DocumentElement["proxy"]).SetAttribute("address", address);
+                    doc.Save(proto.SettingsFile);
+                    ModuleManager.ReloadSettings("Proto");
+                }
+                catch (Exception e) when (e is IOException || e is XmlException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         /// <summary>Clicks "Check for update" in the tray menu and waits for the check's job to end.</summary>
