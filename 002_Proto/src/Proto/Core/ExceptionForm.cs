@@ -260,22 +260,7 @@ namespace Proto.Core
         {
 			try 
             {
-                string description = System.Uri.EscapeUriString(descriptionTextBox.Text);
-                string stack = System.Uri.EscapeUriString(exception);
-                string version = System.Uri.EscapeUriString(Engine.Version);
-                const string url = "http://fendenor.pl/proto/bugreport.aspx";
-                string data = string.Format("s={0}&d={1}&v={2}&a={3}&sys={4}",
-                    stack, 
-                    description, 
-                    version,
-                    authorTextBox.Text,
-                    System.Environment.OSVersion.ToString());
-
-                string result = ProtoWebRequest.Post(url + "?" + data); 
-
-                var id = result;
-
-                var bug = string.Format("http://fendenor.pl/proto/viewbug.aspx?id={0}", id);
+                var bug = SendReport();
 
                 // report may have been sent, open issue on website
                 Thread t = new Thread(() => 
@@ -290,6 +275,29 @@ namespace Proto.Core
 
             this.CloseForm();
 		}
+
+        /// <summary>
+        /// Posts the report and returns the address of its bug page
+        /// </summary>
+        internal string SendReport()
+        {
+                string description = System.Uri.EscapeDataString(descriptionTextBox.Text);
+                string stack = System.Uri.EscapeDataString(exception);
+                string version = System.Uri.EscapeDataString(Engine.Version);
+                const string url = "http://fendenor.pl/proto/bugreport.aspx";
+                string data = string.Format("s={0}&d={1}&v={2}&a={3}&sys={4}",
+                    stack, 
+                    description, 
+                    version,
+                    System.Uri.EscapeDataString(authorTextBox.Text),
+                    System.Environment.OSVersion.ToString());
+
+                string result = ProtoWebRequest.Post(url + "?" + data); 
+
+                var id = result;
+
+                return string.Format("http://fendenor.pl/proto/viewbug.aspx?id={0}", id);
+        }
 
         /// <summary>
         /// Shows more info
@@ -318,9 +326,7 @@ namespace Proto.Core
             // save this thing before closing, because it will fail after it's closed
             bool doRestart = this.checkBox1.Checked;
 
-            this.Close();
-
-            // Restart the app
+            // Restart the app (closing exits Proto)
             if (doRestart)
             {
                 try
@@ -332,6 +338,8 @@ namespace Proto.Core
 
                 }
             }
+
+            this.Close();
         }
 
        // focus on textbox
