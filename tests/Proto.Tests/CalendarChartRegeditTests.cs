@@ -61,7 +61,7 @@ namespace Proto.Tests
             Assert.Equal("big", view.HighlightedItem.Element.Name);
 
             var big = new Proto.Core.Utilities.DriveElement(Path.Combine(dir, "big"));
-            Assert.Equal(new long[] { 2, 1 }, new[] { big.GetFileCount(), big.GetFolderCount() });
+            Assert.Equal(new long[] { 2, 1 }, new[] { big.FileCount, big.FolderCount });
             ProtoApp.Ui(() => view.CloseTab());
         }
 

@@ -85,7 +85,7 @@ namespace Proto.Plugins.DiskChart
           list.AddRange(paths.Select(p => new ChartItem { Element = new DriveElement(p) }));
         for (int i = 0; i < paths.Length && !job.ShouldStop; i++)
         {
-          long size = list[i].Element.GetSize();
+          long size = list[i].Element.Size;
           lock (list)
             list[i].Size = size;
           job.Progress = (uint)((i + 1) * 100 / paths.Length);
