@@ -11,6 +11,8 @@ using Proto.Core;
 using Proto.Core.Controls;
 using Proto.Core.Utilities;
 using Proto.Plugins.Calculator;
+using Proto.Plugins.FileManager;
+using Proto.Plugins.Ftp;
 using Proto.Plugins.JobsManager;
 using Proto.Plugins.Links;
 using Proto.Plugins.NetworkMastah;
@@ -171,6 +173,44 @@ namespace Proto.Tests
             bookmarks.SaveSettings();
 
             Assert.DoesNotContain("zqxbookmark", File.ReadAllText(bookmarks.SettingsFile));
+            ProtoApp.Press("ctrl W");
+        }
+
+        [Fact]
+        public void BookmarkOfAFolderOpensAFileTabThere()
+        {
+            Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
+            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
+            File.WriteAllText(bookmarks.SettingsFile, "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" /></settings>");
+            bookmarks.LoadSettings();
+
+            PressAlt(Keys.D7);
+            Type("zqy");
+            ProtoApp.Press("Return");
+
+            var tab = Assert.IsType<FileView>(Engine.FocusedTab);
+            Assert.True(WaitFor(() => tab.AbsolutePath == dir && !tab.readingDir));
+            Assert.DoesNotContain(Engine.Tabs, t => t is BookmarksView);
+            ProtoApp.Press("ctrl W");
+        }
+
+        [Fact]
+        public void FtpPromptListsTheSavedConnectionsAndTheChosenOneTitlesTheTab()
+        {
+            Proto.Core.Module ftp = ModuleManager.GetModule("Ftp");
+            File.WriteAllText(ftp.SettingsFile, "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
+                "<connection user=\"bob\" host=\"ftp.two\" /></settings>");
+            ftp.LoadSettings();
+
+            PressAlt(Keys.D8);
+            var prompt = Assert.IsType<FtpPrompt>(Engine.FocusedTab);
+            var list = Field<VerticalList<ProtoControl>>(prompt, "list");
+            Assert.Equal(new[] { "anna@ftp.one (SFTP)", "bob@ftp.two (FTP)" }, list.Items.Select(i => i.Text));
+            ProtoApp.Press("Down");
+            ProtoApp.Press("Return");
+
+            Assert.IsType<FtpView>(Engine.FocusedTab);
+            Assert.Equal("bob@ftp.two", Engine.FocusedTab.Name);
             ProtoApp.Press("ctrl W");
         }
     }
