@@ -49,6 +49,14 @@ namespace Proto.Tests
             return ProtoApp.Ui(condition);
         }
 
+        /// <summary>Writes the module's settings file and loads it, after the settings watcher's own reload of it.</summary>
+        private static void WriteSettings(string module, string xml)
+        {
+            File.WriteAllText(ModuleManager.GetModule(module).SettingsFile, xml);
+            Thread.Sleep(500);
+            ModuleManager.GetModule(module).LoadSettings();
+        }
+
         [Fact]
         public void CalculatorEvaluatesExpressionsAndConvertsUnits()
         {
@@ -160,10 +168,10 @@ namespace Proto.Tests
         [Fact]
         public void BookmarksAreReadFromAndKeptInTheirSettings()
         {
+            ProtoApp.Start();
             Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
             string dir = ProtoApp.TempDir();
-            File.WriteAllText(bookmarks.SettingsFile, "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
-            bookmarks.LoadSettings();
+            WriteSettings("Bookmarks", "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
 
             PressAlt(Keys.D7);
             var view = Assert.IsType<BookmarksView>(Engine.FocusedTab);
@@ -177,30 +185,48 @@ namespace Proto.Tests
         }
 
         [Fact]
-        public void BookmarkOfAFolderOpensAFileTabThere()
+        public void BookmarkOfAFolderOpensAFileTabThereAndOfAFileOpensItWithTheOpener()
         {
-            Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
+            ProtoApp.Start();
             string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
-            File.WriteAllText(bookmarks.SettingsFile, "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" /></settings>");
-            bookmarks.LoadSettings();
+            File.WriteAllText(dir + "notes.txt", "");
+            // the desktop's opener, first in PATH, writes down what it opens
+            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
+            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            WriteSettings("Bookmarks", "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" />" +
+                "<link name=\"zqyfile\" path=\"" + dir + "notes.txt\" /></settings>");
 
             PressAlt(Keys.D7);
-            Type("zqy");
+            Type("zqyfo");
             ProtoApp.Press("Return");
-
             var tab = Assert.IsType<FileView>(Engine.FocusedTab);
-            Assert.True(WaitFor(() => tab.AbsolutePath == dir && !tab.readingDir));
+            Assert.True(WaitFor(() => tab.AbsolutePath == dir && !tab.readingDir), tab.AbsolutePath);
             Assert.DoesNotContain(Engine.Tabs, t => t is BookmarksView);
             ProtoApp.Press("ctrl W");
+
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                PressAlt(Keys.D7);
+                Type("zqyfi");
+                ProtoApp.Press("Return");
+                Assert.True(WaitFor(() => File.Exists(dir + "opened")), Engine.Message);
+                Assert.Equal(dir + "notes.txt", File.ReadAllText(dir + "opened").Trim());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                ProtoApp.Ui(() => GuiManager.IsProtoVisible = true);
+            }
         }
 
         [Fact]
         public void FtpPromptListsTheSavedConnectionsAndTheChosenOneTitlesTheTab()
         {
-            Proto.Core.Module ftp = ModuleManager.GetModule("Ftp");
-            File.WriteAllText(ftp.SettingsFile, "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
+            ProtoApp.Start();
+            WriteSettings("Ftp", "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
                 "<connection user=\"bob\" host=\"ftp.two\" /></settings>");
-            ftp.LoadSettings();
 
             PressAlt(Keys.D8);
             var prompt = Assert.IsType<FtpPrompt>(Engine.FocusedTab);
