@@ -33,7 +33,7 @@ namespace Proto.Plugins.Ftp
                 list.Add(new ProtoControl { Text = setting.ToString(), Tag = setting });
             en.Add(list);
             FocusControl(list);
-            owner.Message = list.Items.Count == 0 ? "No saved connections: add them to Settings/Ftp.xml" : "Choose a saved connection";
+            Message = list.Items.Count == 0 ? "No saved connections: add them to Settings/Ftp.xml" : "Choose a saved connection";
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Proto.Plugins.ProcessManager
 			    });
 
 			list = new VerticalList<LogItem>();
-			LogItem.ColumnWidths = new int[] {40, 220, 50, 70, 130, 130, 100, 40};
+			LogItem.ColumnWidths = new int[] {60, 220, 50, 70, 130, 130, 100, 40};
 			
 			GetProcesses();
 			
