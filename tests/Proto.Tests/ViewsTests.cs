@@ -211,8 +211,7 @@ namespace Proto.Tests
                 PressAlt(Keys.D7);
                 Type("zqyfi");
                 ProtoApp.Press("Return");
-                Assert.True(WaitFor(() => File.Exists(dir + "opened")), Engine.Message);
-                Assert.Equal(dir + "notes.txt", File.ReadAllText(dir + "opened").Trim());
+                Assert.True(WaitFor(() => File.Exists(dir + "opened") && File.ReadAllText(dir + "opened").Trim() == dir + "notes.txt"), Engine.Message);
             }
             finally
             {
