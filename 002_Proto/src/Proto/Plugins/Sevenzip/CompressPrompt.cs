@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Proto.Core;
-using Proto.Core.External;
 using Proto.Core.Prompts;
 using Proto.Core.Utilities;
 
@@ -76,6 +75,8 @@ namespace Proto.Plugins.Sevenzip
                 }
 
                 enteringPassword = !enteringPassword;
+                // the key switches fields; it types no "p"
+                return true;
             }
             return base.ProcessKey(key);
         }
