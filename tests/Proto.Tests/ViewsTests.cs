@@ -76,6 +76,28 @@ namespace Proto.Tests
         }
 
         [Fact]
+        public void CalculatorComputesACurrencyFromTheRateTheWebAnswers()
+        {
+            string root = ProtoApp.TempDir();
+            string quote = Path.Combine(root, "download.finance.yahoo.com", "d", "quotes.csv?s=EURUSD=X&f=l1&e=.cs");
+            Directory.CreateDirectory(Path.GetDirectoryName(quote));
+            File.WriteAllText(quote, "1.25\r\n");
+            var server = WebTests.StartProxy(root);
+            try
+            {
+                PressAlt(Keys.D1);
+                Type("m 10 EUR in USD");
+                ProtoApp.Press("Return");
+                Assert.True(WaitFor(() => CalcView.History.FirstOrDefault() == "10 EUR = 12.5 USD"), Field<string>(Engine.FocusedTab, "result"));
+            }
+            finally
+            {
+                server.Stop();
+                WebTests.SetProxy("");
+            }
+        }
+
+        [Fact]
         public void CalculatorHistoryIsKeptInItsSettings()
         {
             PressAlt(Keys.D1);

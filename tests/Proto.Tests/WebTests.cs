@@ -93,7 +93,7 @@ namespace Proto.Tests
         }
 
         /// <summary>The stand-in web server of stubs/ on a free port, set as the proxy in Proto.xml.</summary>
-        private static Stubs.WebServer StartProxy(string root)
+        internal static Stubs.WebServer StartProxy(string root)
         {
             var server = new Stubs.WebServer(root, 0);
             server.Start();
@@ -102,7 +102,7 @@ namespace Proto.Tests
         }
 
         /// <summary>Sets the proxy in Proto.xml and reloads it, again while the settings watcher or another run holds the file.</summary>
-        private static void SetProxy(string address)
+        internal static void SetProxy(string address)
         {
             ProtoApp.Start();
             Module proto = ModuleManager.GetModule("Proto");
