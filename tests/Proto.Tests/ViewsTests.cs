@@ -11,6 +11,8 @@ using Proto.Core;
 using Proto.Core.Controls;
 using Proto.Core.Utilities;
 using Proto.Plugins.Calculator;
+using Proto.Plugins.FileManager;
+using Proto.Plugins.Ftp;
 using Proto.Plugins.JobsManager;
 using Proto.Plugins.Links;
 using Proto.Plugins.NetworkMastah;
@@ -47,6 +49,14 @@ namespace Proto.Tests
             return ProtoApp.Ui(condition);
         }
 
+        /// <summary>Writes the module's settings file and loads it, after the settings watcher's own reload of it.</summary>
+        private static void WriteSettings(string module, string xml)
+        {
+            File.WriteAllText(ModuleManager.GetModule(module).SettingsFile, xml);
+            Thread.Sleep(500);
+            ModuleManager.GetModule(module).LoadSettings();
+        }
+
         [Fact]
         public void CalculatorEvaluatesExpressionsAndConvertsUnits()
         {
@@ -63,6 +73,28 @@ namespace Proto.Tests
             Assert.Equal("10 km in m = 10000 m", CalcView.History[0]);
             Assert.Equal("sqrt(16)+2*3^2 = 22", CalcView.History[1]);
             ProtoApp.Press("ctrl Back");
+        }
+
+        [Fact]
+        public void CalculatorComputesACurrencyFromTheRateTheWebAnswers()
+        {
+            string root = ProtoApp.TempDir();
+            string quote = Path.Combine(root, "download.finance.yahoo.com", "d", "quotes.csv?s=EURUSD=X&f=l1&e=.cs");
+            Directory.CreateDirectory(Path.GetDirectoryName(quote));
+            File.WriteAllText(quote, "1.25\r\n");
+            var server = WebTests.StartProxy(root);
+            try
+            {
+                PressAlt(Keys.D1);
+                Type("m 10 EUR in USD");
+                ProtoApp.Press("Return");
+                Assert.True(WaitFor(() => CalcView.History.FirstOrDefault() == "10 EUR = 12.5 USD"), Field<string>(Engine.FocusedTab, "result"));
+            }
+            finally
+            {
+                server.Stop();
+                WebTests.SetProxy("");
+            }
         }
 
         [Fact]
@@ -158,10 +190,10 @@ namespace Proto.Tests
         [Fact]
         public void BookmarksAreReadFromAndKeptInTheirSettings()
         {
+            ProtoApp.Start();
             Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
             string dir = ProtoApp.TempDir();
-            File.WriteAllText(bookmarks.SettingsFile, "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
-            bookmarks.LoadSettings();
+            WriteSettings("Bookmarks", "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
 
             PressAlt(Keys.D7);
             var view = Assert.IsType<BookmarksView>(Engine.FocusedTab);
@@ -171,6 +203,61 @@ namespace Proto.Tests
             bookmarks.SaveSettings();
 
             Assert.DoesNotContain("zqxbookmark", File.ReadAllText(bookmarks.SettingsFile));
+            ProtoApp.Press("ctrl W");
+        }
+
+        [Fact]
+        public void BookmarkOfAFolderOpensAFileTabThereAndOfAFileOpensItWithTheOpener()
+        {
+            ProtoApp.Start();
+            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
+            File.WriteAllText(dir + "notes.txt", "");
+            // the desktop's opener, first in PATH, writes down what it opens
+            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
+            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            WriteSettings("Bookmarks", "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" />" +
+                "<link name=\"zqyfile\" path=\"" + dir + "notes.txt\" /></settings>");
+
+            PressAlt(Keys.D7);
+            Type("zqyfo");
+            ProtoApp.Press("Return");
+            var tab = Assert.IsType<FileView>(Engine.FocusedTab);
+            Assert.True(WaitFor(() => tab.AbsolutePath == dir && !tab.readingDir), tab.AbsolutePath);
+            Assert.DoesNotContain(Engine.Tabs, t => t is BookmarksView);
+            ProtoApp.Press("ctrl W");
+
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                PressAlt(Keys.D7);
+                Type("zqyfi");
+                ProtoApp.Press("Return");
+                Assert.True(WaitFor(() => File.Exists(dir + "opened") && File.ReadAllText(dir + "opened").Trim() == dir + "notes.txt"), Engine.Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                ProtoApp.Ui(() => GuiManager.IsProtoVisible = true);
+            }
+        }
+
+        [Fact]
+        public void FtpPromptListsTheSavedConnectionsAndTheChosenOneTitlesTheTab()
+        {
+            ProtoApp.Start();
+            WriteSettings("Ftp", "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
+                "<connection user=\"bob\" host=\"ftp.two\" /></settings>");
+
+            PressAlt(Keys.D8);
+            var prompt = Assert.IsType<FtpPrompt>(Engine.FocusedTab);
+            var list = Field<VerticalList<ProtoControl>>(prompt, "list");
+            Assert.Equal(new[] { "anna@ftp.one (SFTP)", "bob@ftp.two (FTP)" }, list.Items.Select(i => i.Text));
+            ProtoApp.Press("Down");
+            ProtoApp.Press("Return");
+
+            Assert.IsType<FtpView>(Engine.FocusedTab);
+            Assert.Equal("bob@ftp.two", Engine.FocusedTab.Name);
             ProtoApp.Press("ctrl W");
         }
     }
