@@ -479,16 +479,18 @@ namespace Proto.Core {
                 return;
 
             savingSession = true;
+            XmlTextWriter sessionWriter = null;
 
             try {
-                XmlTextWriter sessionWriter = new XmlTextWriter(AppDir + "session.xml", Encoding.UTF8);
+                sessionWriter = new XmlTextWriter(AppDir + "session.xml", Encoding.UTF8);
                 sessionWriter.Formatting = Formatting.Indented;
                 sessionWriter.WriteStartDocument();
                 sessionWriter.WriteStartElement("session");
                 sessionWriter.WriteAttributeString("tabIndex", FocusedTabIndex.ToString());
 
                 lock (tabList) {
-                    foreach (Tab tab in tabList) {
+                    // a copy: prompts swap themselves in and out of the list from the UI thread
+                    foreach (Tab tab in tabList.ToArray()) {
                         if (tab.SavesSession) {
                             try {
                                 sessionWriter.WriteStartElement("view");
@@ -510,6 +512,9 @@ namespace Proto.Core {
             } catch (Exception ex) {
                 Log(ex, true);
             } finally {
+                // a writer left open would keep every later save out of the file
+                if (sessionWriter != null)
+                    sessionWriter.Close();
                 savingSession = false;
             }
         }
