@@ -129,10 +129,22 @@ namespace Proto.Tests
             Module proto = ModuleManager.GetModule("Proto");
             proto.SaveSettings();
             string file = Engine.SettingsDir + "Proto.xml";
-            var doc = new XmlDocument();
-            doc.Load(file);
-            doc.DocumentElement["window"].SetAttribute("opacity", "77");
-            doc.Save(file);
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    // the watcher may still be reading the file just saved
+                    var doc = new XmlDocument();
+                    doc.Load(file);
+                    doc.DocumentElement["window"].SetAttribute("opacity", "77");
+                    doc.Save(file);
+                    break;
+                }
+                catch (IOException) when (i < 30)
+                {
+                    Thread.Sleep(100);
+                }
+            }
             Assert.True(WaitFor(() => ProtoModule.WindowOpacity == 77), "the settings watcher did not reload Proto.xml");
 
             ModuleManager.GetModule("Help").SaveSettings();
