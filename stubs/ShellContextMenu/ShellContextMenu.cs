@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows shell's context menu of files (the ShellContextMenu library over shell32's
  * IContextMenu), only what Proto calls: PopupMenu(paths, owner, x, y) shows a menu at the point whose
- * one command, Open, runs each path with the desktop's opener (Process.Start, xdg-open).
+ * one command, Open, runs each path with the desktop's opener (xdg-open).
  */
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace ShellContextMenu
             menu.Items.Add("Open", null, (s, e) =>
             {
                 foreach (string path in paths)
-                    Process.Start(path);
+                    Process.Start("xdg-open", "'" + path.Replace("'", "'\\''") + "'");
             });
             menu.Show(new Point(x, y));
             return ContextMenuResult.SUCCESS;

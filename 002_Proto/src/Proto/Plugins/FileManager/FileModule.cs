@@ -706,7 +706,7 @@ namespace Proto.Plugins.FileManager
                            procInfo.WorkingDirectory = PathOperator.GetParentDirPath(path);
                            procInfo.UseShellExecute = true;
                            procInfo.LoadUserProfile = true;
-                           proc.StartInfo = procInfo;
+                           proc.StartInfo = Utils.ShellStartInfo(procInfo);
                            proc.Start();
                        }
                        catch (Win32Exception)

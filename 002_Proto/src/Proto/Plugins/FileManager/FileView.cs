@@ -1106,7 +1106,7 @@ namespace Proto.Plugins.FileManager
                 {
                     if (highlighted.Type == ListElementType.File)
                     {
-                        string ext = Path.GetExtension(highlighted.Path).Replace(".", "");
+                        string ext = Path.GetExtension(highlighted.Path).Replace(".", "").ToLower();
                         if (Array.IndexOf(ProtoImage.ImageFormats, ext) != -1)
                         {
                             try

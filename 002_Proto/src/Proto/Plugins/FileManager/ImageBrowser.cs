@@ -320,7 +320,7 @@ namespace Proto.Plugins.FileManager
             Engine.SendMessageToModule("Proto", "BringToTop", null);
             Message renameMsg = new Message("Rename", new string[] { path }, delegate(Message msg)
             {
-                string name = msg.Parameters[0] as string;
+                string name = PathOperator.GetName(msg.Parameters[2] as string);
                 string parent = PathOperator.GetParentDirPath(path);
 
                 LoadImage(parent + name);

@@ -7,8 +7,8 @@ using Proto.Core.Utilities;
 namespace Proto.Plugins.FileManager
 {
     /// <summary>
-    /// Asks for the target of a symbolic link and makes the link, named as the target, in the
-    /// given folder (Windows' CreateSymbolicLink).
+    /// Asks for the target of a symbolic link, then for its name (the target's name offered), and
+    /// makes the link in the given folder (Windows' CreateSymbolicLink).
     /// </summary>
     public class SymLinkPrompt : Prompt
     {
@@ -23,13 +23,20 @@ namespace Proto.Plugins.FileManager
             {
                 string target = Value.Trim().Trim('"');
                 bool isDir = Directory.Exists(target);
-                string link = dir + PathOperator.GetName(target);
                 if (!isDir && !File.Exists(target))
+                {
                     Engine.Message = String.Format("Path '{0}' couldn't be found", target);
-                else if (CreateSymbolicLink(PathOperator.ToSystemDirPath(link), PathOperator.ToSystemDirPath(target), isDir ? 1 : 0))
-                    Engine.Message = "Symbolic link created";
-                else
-                    Engine.Message = String.Format("Can't create symbolic link (error {0})", Marshal.GetLastWin32Error());
+                    return;
+                }
+                var name = new Prompt(t, "Please provide the name of the symbolic link: ", PathOperator.GetName(target), n =>
+                {
+                    string link = dir + (n as Prompt).Value.Trim();
+                    if (CreateSymbolicLink(PathOperator.ToSystemDirPath(link), PathOperator.ToSystemDirPath(target), isDir ? 1 : 0))
+                        Engine.Message = "Symbolic link created";
+                    else
+                        Engine.Message = String.Format("Can't create symbolic link (error {0})", Marshal.GetLastWin32Error());
+                });
+                name.TextInBackground = "symbolic link";
             };
         }
     }

@@ -131,7 +131,7 @@ namespace Proto.Plugins.Links
                         ProcessStartInfo pi    = new ProcessStartInfo(fPath);
                         pi.LoadUserProfile     = true;
                         pi.WorkingDirectory    = PathOperator.GetParentDirPath(fPath);
-                        Process.Start(pi);
+                        Process.Start(Utils.ShellStartInfo(pi));
                         Engine.CloseTab(this);
                     }
                     catch (System.ComponentModel.Win32Exception)

@@ -7,6 +7,7 @@ using Proto.Core.Controls;
 using Proto.Core.Utilities;
 using Proto.Plugins.FileManager.ContextMenu.Actions;
 using Proto.Plugins.FileManager.ContextMenu.Actions.Hash;
+using Proto.Plugins.FileManager.ContextMenu.Actions.Foobar2000;
 
 namespace ProtoCore.Plugins.FileManager
 {
@@ -41,6 +42,7 @@ namespace ProtoCore.Plugins.FileManager
                 plugins.Add(new Join());
                 plugins.Add(new GetHash(new Md5Hasher()));
                 plugins.Add(new GetHash(new Sha1Hasher()));
+                plugins.Add(new EnqueueInFoobar2000());
 
                 plugins.Sort((a, b) => a.Name.ToLower().CompareTo(b.Name.ToLower()));
                 plugins.AddRange(LoadIronScripts());
@@ -129,7 +131,6 @@ namespace ProtoCore.Plugins.FileManager
             {
                 dict[cmd.Text] = list.HighlightedElement.Name;
                 ModuleManager.GetModule("FileManager").SettingsNeedSaving = true;
-                Close();
                 IFileAction plug = list.HighlightedElement.Tag as IFileAction;
 
                 try

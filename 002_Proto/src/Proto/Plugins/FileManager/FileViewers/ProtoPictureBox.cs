@@ -168,12 +168,15 @@ namespace Proto.Plugins.FileManager.FileViewers
         {
             var img = Image;
             // The checkerboard is inset by one pixel on each side so it stays under the image's
-            // edges. Painting requires Image to be set.
+            // edges. With no Image only the info box is painted.
+            if (img != null)
+            {
             e.Graphics.FillRectangle(transparentBgBrush, imageLocation.X + 1, imageLocation.Y + 1,
                                      img.Width * (zoom / 100f) - 2,
                                      img.Height * (zoom / 100f) - 2);
             e.Graphics.DrawImage(img, imageLocation.X, imageLocation.Y, img.Width * (zoom / 100f),
                                  img.Height * (zoom / 100f));
+            }
 
             var font = GuiManager.Theme.Fonts[GuiManager.Theme.FontNames.hint];
             var additionalInfoSize = GuiManager.Layout.MeasureText(AdditionalInfo, font);

@@ -21,12 +21,12 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions.Foobar2000
 
         public override string DefaultExtensionsSupported
         {
-            get { return "./mp3/ogg/wma/wav/m4a/acc/flac"; }
+            get { return "./mp3/ogg/wma/wav/m4a/aac/flac"; }
         }
 
         public override void Action(IEnumerable<DriveElement> elements)
         {
-            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles), @"foobar2000\foobar2000.exe");
+            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles), "foobar2000", "foobar2000.exe");
 
             EnqueueInAudioPlayer(path, "/ADD /immediate \"{0}\"", elements);
 
@@ -34,7 +34,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions.Foobar2000
 
         public override bool IsAvailableFor(IEnumerable<DriveElement> elements)
         {
-            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles), @"foobar2000\foobar2000.exe");
+            var path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles), "foobar2000", "foobar2000.exe");
 
             return File.Exists(path);
         }
