@@ -40,7 +40,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions
             var first = files.First();
 
             var src = first.Path;
-            var name = PathOperator.GetNameWithoutExtension(src) + "_joined" + PathOperator.GetExtension(src);
+            var name = PathOperator.GetNameWithoutExtension(src) + "_joined" + Path.GetExtension(src);
             var destDir = PathOperator.GetParentDirPath(src);
 
             var p = new ProvideFileNamePrompt(Engine.FocusedTab, "Please provide new file name", name, (prompt) =>
