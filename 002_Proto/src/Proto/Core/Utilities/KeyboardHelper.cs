@@ -5,9 +5,8 @@ namespace Proto.Core.Utilities
     public static class KeyboardHelper
     {
         /// <summary>
-        /// The character a key code with its modifiers types: letters in the case shift gives (with
-        /// ctrl their control character, as on Windows: ctrl S types "\x13"), digits, space; "" for a
-        /// key with no character of its own.
+        /// The character a key code with its modifiers types: letters in the case shift gives, digits,
+        /// space; "" for a key with no character of its own.
         /// </summary>
         public static string CodeToString(int code)
         {
@@ -17,8 +16,6 @@ namespace Proto.Core.Utilities
 
             if (key >= Keys.A && key <= Keys.Z)
             {
-                if ((keyData & Keys.Control) == Keys.Control && (keyData & Keys.Alt) != Keys.Alt)
-                    return ((char)(key - Keys.A + 1)).ToString();
                 string letter = key.ToString();
                 return shift ? letter : letter.ToLower();
             }

@@ -257,7 +257,8 @@ namespace Proto.Plugins.FileManager
 
         public override bool ProcessKey(ProtoKey key)
         {
-            if (key.Key != Keys.Escape)
+            // the prompt's own ctrl keys (ctrl S, ctrl I, ctrl C) would be typed into the date field
+            if (key.Key != Keys.Escape && !(key.Ctrl && key.Key != Keys.Back))
             {
                 if (base.ProcessKey(key))
                     return true;
