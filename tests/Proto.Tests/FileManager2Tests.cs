@@ -131,7 +131,7 @@ namespace Proto.Tests
         {
             string dir = ProtoApp.TempDir();
             File.WriteAllText(Path.Combine(dir, "note.txt"), "text");
-            foreach (string name in new[] { "a1.png", "a2.png" })
+            foreach (string name in new[] { "a1.png", "a2.png", "UP.PNG" })
                 using (var bmp = new Bitmap(4, 4))
                     bmp.Save(Path.Combine(dir, name));
             var tab = Open(dir);
@@ -139,6 +139,11 @@ namespace Proto.Tests
             Select(tab, "note.txt");
             ProtoApp.Press("ctrl H");
             ProtoApp.Ui(() => Engine.ProtoForms.OfType<FileTextEditor>().Single().Close());
+
+            // ctrl alt C reads an image by its extension in any case
+            ProtoApp.Ui(() => tab.elementList.HighlightElementExactly("UP.PNG", false));
+            ProtoApp.Press("ctrl alt C");
+            WaitFor(() => Engine.Message == "Image copied successfully");
 
             Select(tab, "a1.png");
             ProtoApp.Press("ctrl H");
