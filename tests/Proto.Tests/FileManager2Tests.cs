@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -97,30 +96,21 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl S");
             WaitFor(() => File.GetLastWriteTime(Path.Combine(dir, "f.txt")) == new DateTime(2021, 3, 3, 10, 30, 0));
 
-            // the look-up goes through the proxy setting to a page this test serves
-            var listener = new HttpListener();
-            int port = new Random().Next(20000, 30000);
-            listener.Prefixes.Add("http://*:" + port + "/");
-            listener.Start();
-            var proxy = typeof(ProtoModule).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Static);
-            proxy.SetValue(null, "127.0.0.1:" + port);
+            // the look-up goes through the proxy set in Proto.xml to the stand-in web server
+            string root = ProtoApp.TempDir();
+            Directory.CreateDirectory(Path.Combine(root, "filext.com", "file-extension"));
+            File.WriteAllText(Path.Combine(root, "filext.com", "file-extension", "txt"),
+                "<div id=\"extended-info\"><div><strong>Type</strong>Text document</div><div><strong>Company</strong>x</div></div>\n\n");
+            var server = WebTests.StartProxy(root);
             try
             {
-                listener.BeginGetContext(r =>
-                {
-                    var ctx = listener.EndGetContext(r);
-                    byte[] page = System.Text.Encoding.UTF8.GetBytes(ctx.Request.Url.AbsolutePath.EndsWith("/txt")
-                        ? "<div id=\"extended-info\"><div><strong>Type</strong>Text document</div><div><strong>Company</strong>x</div></div>\n\n" : "");
-                    ctx.Response.OutputStream.Write(page, 0, page.Length);
-                    ctx.Response.Close();
-                }, null);
                 ProtoApp.Press("ctrl I");
                 WaitFor(() => ProtoApp.Press("ctrl C") && Clipboard == "Text document");
             }
             finally
             {
-                proxy.SetValue(null, "");
-                listener.Close();
+                server.Stop();
+                WebTests.SetProxy("");
                 ProtoApp.Press("Escape");
                 ProtoApp.Press("Escape");
             }

@@ -69,7 +69,7 @@ namespace ProtoCore.Core
 		private string[] InsertLineBetweenModules(string[] lines)
 		{
 			List<string> changes = new List<string>(lines);
-			string moduleName = GetModuleName(lines[0]);
+			string moduleName = lines.Length > 0 ? GetModuleName(lines[0]) : null;
 			for (int i = 0; i < changes.Count; i++)
 			{
 				string current = GetModuleName(changes[i]);
@@ -157,6 +157,7 @@ namespace ProtoCore.Core
 			changesButton.Visible = true;
 			textBox1.Visible = true;
 			UpdateList(newFeatures);
+			AutoSize = false; // an auto-sized form keeps its anchored controls in place when resized (Mono)
 			Size = new Size(670, 455);
 			CenterToScreen();
 			Refresh();

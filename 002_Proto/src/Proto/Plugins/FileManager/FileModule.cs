@@ -706,8 +706,8 @@ namespace Proto.Plugins.FileManager
                            procInfo.WorkingDirectory = PathOperator.GetParentDirPath(path);
                            procInfo.UseShellExecute = true;
                            procInfo.LoadUserProfile = true;
-                           proc.StartInfo = Utils.ShellStartInfo(procInfo);
-                           proc.Start();
+                           proc.StartInfo = procInfo;
+                           Shell32.ShellExecute.Start(proc.StartInfo);
                        }
                        catch (Win32Exception)
                        {
