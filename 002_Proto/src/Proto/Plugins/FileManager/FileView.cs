@@ -1300,7 +1300,8 @@ namespace Proto.Plugins.FileManager
                     string newName = PathOperator.GetName(newPath);
                     lock (elementList.SyncObject)
                     {
-                        if (elementList.FindByPath(newPath) == null)
+                        // the folder watcher may have taken the old name out already
+                        if (elementList.FindByPath(newPath) == null && elementList.FindByPath(oldPath) != null)
                         {
                             ListElement tmp = elementList.FindByPath(oldPath);
                             tmp.Name = newName;
