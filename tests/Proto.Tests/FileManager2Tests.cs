@@ -229,7 +229,7 @@ namespace Proto.Tests
             ProtoApp.Press("alt Return");
             WaitFor(() => File.ReadAllText(log).EndsWith("\n" + dir + "\n"));
             ProtoApp.Press("ctrl U");
-            WaitFor(() => File.ReadAllText(log).Split('\n').Length == 4);
+            WaitFor(() => File.ReadAllText(log) == Path.Combine(dir, "note.txt") + "\n" + dir + "\n" + dir + "\n");
             ProtoApp.Ui(() => GuiManager.IsProtoVisible = true);
         }
     }
