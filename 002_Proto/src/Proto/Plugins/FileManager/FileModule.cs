@@ -707,7 +707,7 @@ namespace Proto.Plugins.FileManager
                            procInfo.UseShellExecute = true;
                            procInfo.LoadUserProfile = true;
                            proc.StartInfo = procInfo;
-                           proc.Start();
+                           Shell32.ShellExecute.Start(proc.StartInfo);
                        }
                        catch (Win32Exception)
                        {
