@@ -363,7 +363,7 @@ namespace Proto.Core {
         }
 
         public static void GoToWebsite(Object sender, EventArgs e) {
-            Process.Start("http://updates.example/proto/downloads.aspx");
+            Shell32.ShellExecute.Start(new ProcessStartInfo("http://updates.example/proto/downloads.aspx"));
         }
 
         public static void SaveEverythingKillThreads() {

@@ -265,7 +265,7 @@ namespace Proto.Core
                 // report may have been sent, open issue on website
                 Thread t = new Thread(() => 
                 { 
-                    System.Diagnostics.Process.Start(bug); 
+                    Shell32.ShellExecute.Start(new System.Diagnostics.ProcessStartInfo(bug)); 
                 } );
                 t.Start();
             }

@@ -93,7 +93,7 @@ namespace ProtoCore.Core
 			Visible = false;
 			try
 			{
-				Process.Start("http://downloads.example/proto/downloads.aspx");
+				Shell32.ShellExecute.Start(new ProcessStartInfo("http://downloads.example/proto/downloads.aspx"));
 			}
 			catch { }
 			Close();		
