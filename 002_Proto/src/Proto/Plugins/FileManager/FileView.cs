@@ -1290,7 +1290,6 @@ namespace Proto.Plugins.FileManager
         {
             var elm = this.SyncGetHighlightedElement();
             if (elm == null) return;
-            string oldPath = elm.Path;
             var message = new Message("Rename", new string[] { elm.Path }, m2 =>
             {
                 object[] pass = m2.Parameters;
@@ -1302,9 +1301,9 @@ namespace Proto.Plugins.FileManager
                     {
                         if (elementList.FindByPath(newPath) == null)
                         {
-                            ListElement tmp = elementList.FindByPath(oldPath);
-                            tmp.Name = newName;
-                            tmp.Path = newPath;
+                            // the folder watcher may have taken the old entry out already
+                            elm.Name = newName;
+                            elm.Path = newPath;
                             elementList.Remove(elm);
                             elementList.AddElementSorted(elm);
                         }
