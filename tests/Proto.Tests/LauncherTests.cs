@@ -37,7 +37,8 @@ namespace Proto.Tests
             ProtoApp.Press("alt Space");
             var view = ProtoApp.Ui(() => (LauncherView)Engine.FocusedTab);
             ProtoApp.Press("F5");
-            WaitFor(() => Engine.Message.StartsWith("Index rebuild "));
+            // an aborted earlier rebuild also ends with "Index rebuild ": this one lists this folder
+            WaitFor(() => Engine.Message.StartsWith("Index rebuild ") && view.elementList.FindByPath(links + "Editor.lnk") != null);
             return view;
         }
 
