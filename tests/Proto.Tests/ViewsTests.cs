@@ -107,6 +107,7 @@ namespace Proto.Tests
             Assert.True(calculator.SettingsNeedSaving);
 
             calculator.SaveSettings();
+            Thread.Sleep(500); // the settings watcher's own reload of the saved file, which would replace the list below
             CalcView.History = new List<string>();
             calculator.LoadSettings();
 
