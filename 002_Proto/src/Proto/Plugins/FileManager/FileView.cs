@@ -1290,7 +1290,6 @@ namespace Proto.Plugins.FileManager
         {
             var elm = this.SyncGetHighlightedElement();
             if (elm == null) return;
-            string oldPath = elm.Path;
             var message = new Message("Rename", new string[] { elm.Path }, m2 =>
             {
                 object[] pass = m2.Parameters;
@@ -1303,9 +1302,9 @@ namespace Proto.Plugins.FileManager
                         // the folder watcher may have taken the old name out already
                         if (elementList.FindByPath(newPath) == null && elementList.FindByPath(oldPath) != null)
                         {
-                            ListElement tmp = elementList.FindByPath(oldPath);
-                            tmp.Name = newName;
-                            tmp.Path = newPath;
+                            // the folder watcher may have taken the old entry out already
+                            elm.Name = newName;
+                            elm.Path = newPath;
                             elementList.Remove(elm);
                             elementList.AddElementSorted(elm);
                         }
