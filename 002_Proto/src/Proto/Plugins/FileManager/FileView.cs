@@ -1299,8 +1299,7 @@ namespace Proto.Plugins.FileManager
                     string newName = PathOperator.GetName(newPath);
                     lock (elementList.SyncObject)
                     {
-                        // the folder watcher may have taken the old name out already
-                        if (elementList.FindByPath(newPath) == null && elementList.FindByPath(oldPath) != null)
+                        if (elementList.FindByPath(newPath) == null)
                         {
                             // the folder watcher may have taken the old entry out already
                             elm.Name = newName;
