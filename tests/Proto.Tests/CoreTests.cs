@@ -20,9 +20,7 @@ namespace Proto.Tests
     {
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
+            return ProtoApp.WaitFor(condition);
         }
 
         [Fact]

@@ -30,9 +30,7 @@ namespace Proto.Tests
 
         static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(100);
-            Assert.True(condition(), "timed out");
+            Assert.True(ProtoApp.WaitFor(condition), "timed out");
         }
 
         static string[] Names(FileView tab)

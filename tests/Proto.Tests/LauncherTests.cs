@@ -57,10 +57,7 @@ namespace Proto.Tests
 
         private static void WaitFor(Func<bool> condition)
         {
-            bool done = false;
-            for (int i = 0; i < 100 && !(done = condition()); i++)
-                Thread.Sleep(100);
-            Assert.True(done);
+            Assert.True(ProtoApp.WaitFor(condition));
         }
 
         private string Output(string name)

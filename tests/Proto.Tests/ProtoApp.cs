@@ -87,6 +87,28 @@ namespace Proto.Tests
             return Ui(() => Engine.ProcessKey(new Proto.Core.Utilities.ProtoKey(keyData)));
         }
 
+        /// <summary>
+        /// Polls the condition for up to ten seconds; a file still being written by the program
+        /// (IOException) counts as not yet.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    if (condition())
+                        return true;
+                }
+                catch (IOException)
+                {
+                }
+                if (i == 100)
+                    return false;
+                Thread.Sleep(100);
+            }
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "proto-test-" + Guid.NewGuid().ToString("N"));

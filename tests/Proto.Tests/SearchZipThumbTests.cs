@@ -23,9 +23,7 @@ namespace Proto.Tests
     {
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
+            return ProtoApp.WaitFor(condition);
         }
 
         /// <summary>Opens a file tab on dir as the program does, waits for the listing and highlights name.</summary>

@@ -44,9 +44,7 @@ namespace Proto.Tests
 
         private static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !ProtoApp.Ui(condition); i++)
-                Thread.Sleep(100);
-            return ProtoApp.Ui(condition);
+            return ProtoApp.WaitFor(() => ProtoApp.Ui(condition));
         }
 
         /// <summary>Writes the module's settings file and loads it, after the settings watcher's own reload of it.</summary>
