@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -86,6 +88,15 @@ namespace Proto.Tests
             var help = (HelpModule)ModuleManager.GetModule("Help");
             Assert.Equal("Starts a fake job that reports progress.", help.messages["Testing/CreateFakeJob"]);
             Assert.True(help.helpTexts.ContainsKey("TestingCreateNewTab"));
+            // the build time is the link time in Proto.exe's header, that of this build
+            var built = DateTime.ParseExact(Regex.Match(Engine.Message, @"build: (.*)\)").Groups[1].Value, "HH:mm dd/MM/yyyy", CultureInfo.InvariantCulture);
+            Assert.True(Math.Abs((DateTime.Now - built).TotalDays) < 2, Engine.Message);
+
+            // ctrl C on a row copies its shortcut and description
+            ProtoApp.Press("Down");
+            ProtoApp.Press("ctrl C");
+            Assert.StartsWith(string.Format("Shortcut: F1{0}Short name: {0}Description: Sh", Environment.NewLine),
+                ProtoApp.Ui(() => Engine.OS.ClipboardGetText()));
             ProtoApp.Press("Escape");
             Assert.Same(testing, Engine.FocusedTab);
         }
@@ -152,12 +163,20 @@ namespace Proto.Tests
         [Fact]
         public void SessionKeepsEveryTabAndTheFocusedOne()
         {
+            // a file tab focused after a Testing tab, which the session leaves out
             ProtoApp.Press("ctrl F7");
+            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
+            var m = new Proto.Core.Message("OpenTabGoToLocation", new object[] { dir }, null);
+            ProtoApp.Ui(() => Engine.SendMessageToModule("FileManager", m));
+            var tab = (Tab)m.Parameters[0];
+            Assert.True(WaitFor(() => ProtoApp.Ui(() => Engine.FocusedTab == tab && ((Proto.Plugins.FileManager.FileView)tab).AbsolutePath == dir)));
             ProtoApp.Ui(() => Engine.SaveSession());
             var doc = new XmlDocument();
             doc.Load(Engine.AppDir + "session.xml");
-            Assert.Equal(Engine.SelectedTabIndex.ToString(), doc.DocumentElement.GetAttribute("tabIndex"));
             Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
+            int index = int.Parse(doc.DocumentElement.GetAttribute("tabIndex"));
+            Assert.Equal(dir, ((XmlElement)doc.DocumentElement.ChildNodes[index]).GetAttribute("dir"));
+            ProtoApp.Press("ctrl W");
         }
 
         [Fact]
@@ -188,6 +207,32 @@ namespace Proto.Tests
             Assert.Equal(11, theme.Fonts.Count);
             doc.DocumentElement["colors"].RemoveChild(doc.DocumentElement["colors"]["tabBorder"]);
             Assert.Throws<Exception>(() => new Theme(doc));
+        }
+
+        [Fact]
+        public void TheThemeNamedInTheSettingsIsTheOnlyOneLoadedAtStart()
+        {
+            ProtoApp.Start();
+            Directory.CreateDirectory(Engine.AppDir + "Themes/Plain");
+            File.WriteAllText(Engine.AppDir + "Themes/Plain/theme.xml", Proto.Properties.Resources.DefaultZuneTheme);
+            string file = Engine.SettingsDir + "Proto.xml";
+            string before = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, "<settings><update checkAtStartup=\"False\" /><theme name=\"Plain\" layout=\"StandardLayout\" /></settings>");
+                Thread.Sleep(500);
+                // the module's start, with the default name it has before Proto.xml is read: prepared, then its settings read
+                typeof(ProtoModule).GetField("themeName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, "Zune");
+                ProtoApp.Ui(() => { Engine.Message = ""; ModuleManager.GetModule("Proto").Init(); });
+                Assert.DoesNotContain("Error loading theme", Engine.Message);
+                Assert.Equal("Plain", GuiManager.Theme.Name);
+            }
+            finally
+            {
+                File.WriteAllText(file, before);
+                Thread.Sleep(500);
+                ModuleManager.GetModule("Proto").LoadSettings();
+            }
         }
 
         [Fact]

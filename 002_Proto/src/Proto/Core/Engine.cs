@@ -486,11 +486,21 @@ namespace Proto.Core {
                 sessionWriter.Formatting = Formatting.Indented;
                 sessionWriter.WriteStartDocument();
                 sessionWriter.WriteStartElement("session");
-                sessionWriter.WriteAttributeString("tabIndex", FocusedTabIndex.ToString());
-
                 lock (tabList) {
                     // a copy: prompts swap themselves in and out of the list from the UI thread
-                    foreach (Tab tab in tabList.ToArray()) {
+                    Tab[] tabs = tabList.ToArray();
+
+                    // the focused tab's index among the tabs written below; when it is not written
+                    // itself, the nearest written one before it
+                    int tabIndex = 0;
+                    for (int i = 0; i < FocusedTabIndex && i < tabs.Length; i++)
+                        if (tabs[i].SavesSession)
+                            tabIndex++;
+                    if (tabIndex > 0 && (FocusedTabIndex >= tabs.Length || !tabs[FocusedTabIndex].SavesSession))
+                        tabIndex--;
+                    sessionWriter.WriteAttributeString("tabIndex", tabIndex.ToString());
+
+                    foreach (Tab tab in tabs) {
                         if (tab.SavesSession) {
                             try {
                                 sessionWriter.WriteStartElement("view");

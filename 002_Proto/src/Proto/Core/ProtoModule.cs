@@ -55,7 +55,9 @@ namespace Proto.Core
         {
             // a first run has no Proto.xml: the defaults apply and are written out
             SettingsNeedSaving = !System.IO.File.Exists(SettingsFile);
-            ApplyThemeAndLayout();
+            // the theme and layout are applied once: here on a first run, else by LoadSettings from Proto.xml
+            if (SettingsNeedSaving)
+                ApplyThemeAndLayout();
         }
 
         protected override void LoadSettings(XmlNode node)

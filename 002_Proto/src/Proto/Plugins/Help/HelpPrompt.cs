@@ -276,11 +276,12 @@ namespace Proto.Plugins.Help
         {
             if (list.SelectedItem != null)
             {
-                var desc = GetDescription(list.SelectedItem.Tag as Item);
+                var item = list.SelectedItem.Tag as Item;
+                var desc = GetDescription(item);
 
                 // Arguments are numbered from 1 because {0} is the newline, which gives three
                 // lines with an empty Short name.
-                var copyText = string.Format("Shortcut: {1}{0}Short name: {2}{0}Description: {3}", Environment.NewLine, list.SelectedItem.Text, "", desc);
+                var copyText = string.Format("Shortcut: {1}{0}Short name: {2}{0}Description: {3}", Environment.NewLine, item == null ? "" : item.KeyCombination, "", desc);
 
                 Engine.OS.ClipboardSetText(copyText);
 
