@@ -141,6 +141,35 @@ namespace Proto.Tests
         }
 
         [Fact]
+        public void RebuildLeavesOutASecondLinkToAProgramAndALinkToNowhere()
+        {
+            var view = OpenIndexed();
+            Utils.CreateLink(links + "Editor.sh", links + "Editor again.lnk");
+            Utils.CreateLink(links + "gone.sh", links + "Gone.lnk");
+            // the folder's watcher lists them first
+            WaitFor(() => view.elementList.FindByPath(links + "Editor again.lnk") != null && view.elementList.FindByPath(links + "Gone.lnk") != null);
+            ProtoApp.Ui(() => Engine.Message = "");
+            ProtoApp.Press("F5");
+            WaitFor(() => Engine.Message.StartsWith("Index rebuild "));
+            Assert.Equal(new[] { "Editor", "Viewer" }, view.elementList.Elements.Select(e => e.Name));
+        }
+
+        [Fact]
+        public void ReloadsAtOnceLogNoErrorFromTheFolderWatchers()
+        {
+            OpenIndexed();
+            // Mono has no start menus: those watchers are never made
+            WriteSettings("<settings><links machineName=\"" + Environment.MachineName + "\" myLinks=\"" + links +
+                          "\" indexMenuStart=\"True\" indexDesktop=\"False\" /></settings>");
+            string log = Engine.AppDir + "proto.log";
+            int before = File.Exists(log) ? File.ReadAllText(log).Length : 0;
+            // as the settings watcher's reload meets another
+            System.Threading.Tasks.Parallel.For(0, 200, i => Launcher.LoadSettings());
+            string logged = File.Exists(log) ? File.ReadAllText(log).Substring(before) : "";
+            Assert.DoesNotContain("Watcher", logged);
+        }
+
+        [Fact]
         public void AddLinkFromTheFileManagerAddsARunnableShortcut()
         {
             OpenIndexed();

@@ -226,22 +226,23 @@ namespace Proto.Plugins.Launcher
         {
             DisposeWatchers();
 
-            watchers = new List<FileSystemWatcher>();
+            var created = new List<FileSystemWatcher>();
 
             if (IndexMenuStart)
             {
-                watchers.Add(CreateWatcher(MyStartMenuPath, false));
-                watchers.Add(CreateWatcher(AllUsersStartMenuPath, false));
+                created.Add(CreateWatcher(MyStartMenuPath, false));
+                created.Add(CreateWatcher(AllUsersStartMenuPath, false));
             }
             if (IndexDesktop)
             {
-                watchers.Add(CreateWatcher(MyDesktopMenuPath, true));
+                created.Add(CreateWatcher(MyDesktopMenuPath, true));
             }
             if (MyLinksLocation != null)
             {
-                watchers.Add(CreateWatcher(MyLinksLocation, false));
+                created.Add(CreateWatcher(MyLinksLocation, false));
             }
-            watchers.RemoveAll(w => w == null);
+            // only the watchers that exist, and the list whole: a reload may dispose it meanwhile
+            watchers = created.Where(w => w != null).ToList();
         }
 
         private FileSystemWatcher CreateWatcher(string path, bool topDirOnly)
@@ -269,14 +270,16 @@ namespace Proto.Plugins.Launcher
 
         private void DisposeWatchers()
         {
-            if (watchers != null)
+            // taken out first, so two reloads at once never walk the same list
+            var disposed = Interlocked.Exchange(ref watchers, null);
+            if (disposed != null)
             {
-                foreach (FileSystemWatcher watcher in watchers)
+                foreach (FileSystemWatcher watcher in disposed)
                 {
                     watcher.EnableRaisingEvents = false;
                     watcher.Dispose();
                 }
-                watchers.Clear();
+                disposed.Clear();
             }
         }
 
@@ -576,7 +579,7 @@ namespace Proto.Plugins.Launcher
                 for (int j = i + 1; j < list.Count; j++)
                 {
                     var current = shell.CreateShortcut(list[j].Path) as IWshRuntimeLibrary.IWshShortcut;
-                    if (current.FullName == shortcutReference.FullName || !System.IO.File.Exists(current.FullName)) //duplicate or link to nowhere
+                    if (current.TargetPath == shortcutReference.TargetPath || !System.IO.File.Exists(current.TargetPath)) //duplicate or link to nowhere
                         d.Add(list[j]);
                 }
 
