@@ -241,6 +241,55 @@ namespace Proto.Tests
             }
         }
 
+        /// <summary>ctrl OemPeriod, whose menu holds the UI thread until it closes; the open menu and the pressed key's end.</summary>
+        private static ContextMenuStrip OpenContextMenu(out IAsyncResult done)
+        {
+            var key = new ProtoKey(new ProtoKey("ctrl OemPeriod").Key);
+            done = GuiManager.MainWindow.BeginInvoke(new Action(() => Engine.ProcessKey(key)));
+            var toolStrips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ContextMenuStrip menu = null;
+            Assert.True(WaitFor(() => (menu = toolStrips.Select(w => w.Target).OfType<ContextMenuStrip>().FirstOrDefault(m => m.Visible)) != null));
+            return menu;
+        }
+
+        [Fact]
+        public void ContextMenuOfABookmarkHidesTheWindowOnlyWhenOpenRan()
+        {
+            ProtoApp.Start();
+            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
+            File.WriteAllText(dir + "notes.txt", "");
+            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
+            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            WriteSettings("Bookmarks", "<settings><link name=\"zqzfile\" path=\"" + dir + "notes.txt\" /></settings>");
+            PressAlt(Keys.D7);
+            Type("zqz");
+
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                IAsyncResult done;
+                var menu = OpenContextMenu(out done);
+                Assert.True(GuiManager.IsProtoVisible);
+                ProtoApp.Ui(() => menu.Close());
+                Assert.True(done.AsyncWaitHandle.WaitOne(10000));
+                Assert.True(GuiManager.IsProtoVisible);
+
+                menu = OpenContextMenu(out done);
+                Assert.False(done.IsCompleted);
+                ProtoApp.Ui(() => menu.Items[0].PerformClick());
+                Assert.True(done.AsyncWaitHandle.WaitOne(10000));
+                Assert.False(GuiManager.IsProtoVisible);
+                Assert.True(ProtoApp.WaitFor(() => File.Exists(dir + "opened") && File.ReadAllText(dir + "opened").Trim() == dir + "notes.txt"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                ProtoApp.Ui(() => GuiManager.IsProtoVisible = true);
+                ProtoApp.Press("ctrl W");
+            }
+        }
+
         [Fact]
         public void FtpPromptListsTheSavedConnectionsAndTheChosenOneTitlesTheTab()
         {
