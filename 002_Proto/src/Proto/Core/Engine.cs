@@ -492,13 +492,11 @@ namespace Proto.Core {
 
                     // the focused tab's index among the tabs written below; when it is not written
                     // itself, the nearest written one before it
-                    int tabIndex = 0;
-                    for (int i = 0; i < FocusedTabIndex && i < tabs.Length; i++)
+                    int tabIndex = -1;
+                    for (int i = 0; i <= FocusedTabIndex && i < tabs.Length; i++)
                         if (tabs[i].SavesSession)
                             tabIndex++;
-                    if (tabIndex > 0 && (FocusedTabIndex >= tabs.Length || !tabs[FocusedTabIndex].SavesSession))
-                        tabIndex--;
-                    sessionWriter.WriteAttributeString("tabIndex", tabIndex.ToString());
+                    sessionWriter.WriteAttributeString("tabIndex", Math.Max(tabIndex, 0).ToString());
 
                     foreach (Tab tab in tabs) {
                         if (tab.SavesSession) {
