@@ -205,15 +205,21 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl W");
         }
 
+        /// <summary>A folder with notes.txt and the desktop's opener, xdg-open, which writes down what it opens in "opened" (put first in PATH).</summary>
+        private static string FolderWithNotesAndAnOpener()
+        {
+            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
+            File.WriteAllText(dir + "notes.txt", "");
+            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
+            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            return dir;
+        }
+
         [Fact]
         public void BookmarkOfAFolderOpensAFileTabThereAndOfAFileOpensItWithTheOpener()
         {
             ProtoApp.Start();
-            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
-            File.WriteAllText(dir + "notes.txt", "");
-            // the desktop's opener, first in PATH, writes down what it opens
-            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
-            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            string dir = FolderWithNotesAndAnOpener();
             WriteSettings("Bookmarks", "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" />" +
                 "<link name=\"zqyfile\" path=\"" + dir + "notes.txt\" /></settings>");
 
@@ -256,10 +262,7 @@ namespace Proto.Tests
         public void ContextMenuOfABookmarkHidesTheWindowOnlyWhenOpenRan()
         {
             ProtoApp.Start();
-            string dir = ProtoApp.TempDir() + Path.DirectorySeparatorChar;
-            File.WriteAllText(dir + "notes.txt", "");
-            File.WriteAllText(dir + "xdg-open", "#!/bin/sh\necho \"$@\" > '" + dir + "opened'\n");
-            Process.Start("chmod", "+x " + dir + "xdg-open").WaitForExit();
+            string dir = FolderWithNotesAndAnOpener();
             WriteSettings("Bookmarks", "<settings><link name=\"zqzfile\" path=\"" + dir + "notes.txt\" /></settings>");
             PressAlt(Keys.D7);
             Type("zqz");
