@@ -142,14 +142,14 @@ namespace Proto.Tests
             {
                 try
                 {
-                    // the watcher may still be reading the file just saved
+                    // the watcher may still be reading the file just saved, or the saver writing it again
                     var doc = new XmlDocument();
                     doc.Load(file);
                     doc.DocumentElement["window"].SetAttribute("opacity", "77");
                     doc.Save(file);
                     break;
                 }
-                catch (IOException) when (i < 30)
+                catch (Exception e) when ((e is IOException || e is XmlException) && i < 30)
                 {
                     Thread.Sleep(100);
                 }
@@ -210,29 +210,51 @@ namespace Proto.Tests
         }
 
         [Fact]
-        public void TheThemeNamedInTheSettingsIsTheOnlyOneLoadedAtStart()
+        public void TheThemeNamedInTheSettingsLoadsAtStartAndOnlyAMissingOneIsReported()
         {
             ProtoApp.Start();
             Directory.CreateDirectory(Engine.AppDir + "Themes/Plain");
             File.WriteAllText(Engine.AppDir + "Themes/Plain/theme.xml", Proto.Properties.Resources.DefaultZuneTheme);
+            // the default theme Zune is shipped with the build
+            Assert.Equal("|Zune|StandardLayout", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /></settings>"));
+            Assert.Equal("|Plain|StandardLayout", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /><theme name=\"Plain\" layout=\"StandardLayout\" /></settings>"));
+            Assert.StartsWith("Error loading theme 'Gone'", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /><theme name=\"Gone\" layout=\"StandardLayout\" /></settings>"));
+        }
+
+        [Fact]
+        public void AProtoXmlThatCannotBeReadStartsWithTheDefaultThemeAndLayout()
+        {
+            ProtoApp.Start();
+            Assert.Equal("|Zune|StandardLayout", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /><!-- cut short"));
+        }
+
+        // the Proto module's start with the given Proto.xml, as a fresh start has it: the default theme name, no theme or layout yet;
+        // gives the message it left, the theme and the layout, then puts the settings back. As while the program saves them,
+        // the settings watcher leaves the file alone meanwhile
+        private static string StartProtoModuleWith(string settings)
+        {
             string file = Engine.SettingsDir + "Proto.xml";
             string before = File.ReadAllText(file);
-            try
+            Module proto = ModuleManager.GetModule("Proto");
+            proto.SettingsAreBeingSaved = true;
+            string started = ProtoApp.Ui(() =>
             {
-                File.WriteAllText(file, "<settings><update checkAtStartup=\"False\" /><theme name=\"Plain\" layout=\"StandardLayout\" /></settings>");
-                Thread.Sleep(500);
-                // the module's start, with the default name it has before Proto.xml is read: prepared, then its settings read
+                File.WriteAllText(file, settings);
                 typeof(ProtoModule).GetField("themeName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, "Zune");
-                ProtoApp.Ui(() => { Engine.Message = ""; ModuleManager.GetModule("Proto").Init(); });
-                Assert.DoesNotContain("Error loading theme", Engine.Message);
-                Assert.Equal("Plain", GuiManager.Theme.Name);
-            }
-            finally
-            {
+                Engine.Message = "";
+                GuiManager.Theme = null;
+                GuiManager.Layout = null;
+                proto.Init();
+                string result = Engine.Message + "|" + GuiManager.Theme?.Name + "|" + GuiManager.Layout?.GetType().Name;
                 File.WriteAllText(file, before);
-                Thread.Sleep(500);
-                ModuleManager.GetModule("Proto").LoadSettings();
-            }
+                proto.LoadSettings();
+                // the file is back as it was: nothing for the saver to write
+                proto.SettingsNeedSaving = false;
+                return result;
+            });
+            Thread.Sleep(500);
+            proto.SettingsAreBeingSaved = false;
+            return started;
         }
 
         [Fact]

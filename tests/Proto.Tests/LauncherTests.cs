@@ -145,9 +145,9 @@ namespace Proto.Tests
         {
             var view = OpenIndexed();
             Utils.CreateLink(links + "Editor.sh", links + "Editor again.lnk");
-            Utils.CreateLink(links + "gone.sh", links + "Gone.lnk");
-            // the folder's watcher lists them first
-            WaitFor(() => view.elementList.FindByPath(links + "Editor again.lnk") != null && view.elementList.FindByPath(links + "Gone.lnk") != null);
+            Utils.CreateLink(links + "gone.sh", links + "Abandoned.lnk");
+            // the folder's watcher lists them first; the broken link sorts before all others
+            WaitFor(() => view.elementList.FindByPath(links + "Editor again.lnk") != null && view.elementList.FindByPath(links + "Abandoned.lnk") != null);
             ProtoApp.Ui(() => Engine.Message = "");
             ProtoApp.Press("F5");
             WaitFor(() => Engine.Message.StartsWith("Index rebuild "));

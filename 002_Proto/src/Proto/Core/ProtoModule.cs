@@ -55,9 +55,8 @@ namespace Proto.Core
         {
             // a first run has no Proto.xml: the defaults apply and are written out
             SettingsNeedSaving = !System.IO.File.Exists(SettingsFile);
-            // the theme and layout are applied once: here on a first run, else by LoadSettings from Proto.xml
-            if (SettingsNeedSaving)
-                ApplyThemeAndLayout();
+            // the defaults apply first, so a Proto.xml that is missing or can't be read still gives a theme and layout
+            ApplyThemeAndLayout();
         }
 
         protected override void LoadSettings(XmlNode node)

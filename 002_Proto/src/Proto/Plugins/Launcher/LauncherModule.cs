@@ -575,11 +575,13 @@ namespace Proto.Plugins.Launcher
             for (int i = 0; i < list.Count; i++)
             {
 				var shortcutReference = shell.CreateShortcut(list[i].Path) as IWshRuntimeLibrary.IWshShortcut;
+                if (!System.IO.File.Exists(shortcutReference.TargetPath)) //link to nowhere
+                    d.Add(list[i]);
                 //shortcuts pointing to the same files
                 for (int j = i + 1; j < list.Count; j++)
                 {
                     var current = shell.CreateShortcut(list[j].Path) as IWshRuntimeLibrary.IWshShortcut;
-                    if (current.TargetPath == shortcutReference.TargetPath || !System.IO.File.Exists(current.TargetPath)) //duplicate or link to nowhere
+                    if (current.TargetPath == shortcutReference.TargetPath) //duplicate
                         d.Add(list[j]);
                 }
 
