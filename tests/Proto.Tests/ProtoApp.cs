@@ -39,8 +39,7 @@ namespace Proto.Tests
                     Directory.CreateDirectory(Engine.SettingsDir);
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Help.xml"), Engine.SettingsDir + "Help.xml");
                     Directory.CreateDirectory(appDir + "Themes/Zune");
-                    if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Themes", "Zune", "theme.xml")))
-                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Themes", "Zune", "theme.xml"), appDir + "Themes/Zune/theme.xml");
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Themes", "Zune", "theme.xml"), appDir + "Themes/Zune/theme.xml");
                     // no update check at start: a test's web request goes to its own stand-in server
                     File.WriteAllText(Engine.SettingsDir + "Proto.xml", "<settings><update checkAtStartup=\"False\" /></settings>");
                     Engine.OS = new Windows32();
