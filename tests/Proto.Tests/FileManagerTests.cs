@@ -108,6 +108,26 @@ namespace Proto.Tests
             ProtoApp.Press("shift Return");
             var third = (FileView)Engine.FocusedTab;
             WaitFor(() => third.AbsolutePath == dir + Sep + "alpha" + Sep && copy.AbsolutePath == dir + Sep);
+
+            // shift Right / shift Left select the listed names while a filter hides the others between them
+            string mixed = ProtoApp.TempDir();
+            for (int i = 1; i <= 40; i++)
+                File.WriteAllText(Path.Combine(mixed, i.ToString("00") + (i % 2 == 0 ? "q" : "p") + ".txt"), "");
+            var filtered = Open(mixed);
+            Type("?q");
+            string[] listed = Names(filtered);
+            Func<string[]> selected = () => ProtoApp.Ui(() => filtered.elementList.GetSelectedElements().Select(e => e.Name).ToArray());
+            ProtoApp.Press("shift Right");
+            int next = ProtoApp.Ui(() => filtered.elementList.HighlightedElmIndex);
+            Assert.Equal(listed.Take(next), selected());
+            ProtoApp.Press("shift Left");
+            Assert.Equal(new[] { listed[0], listed[next] }, selected());
+            // ctrl A selects all, again selects none, and ctrl shift A brings the whole selection back
+            ProtoApp.Press("ctrl A");
+            ProtoApp.Press("ctrl A");
+            Assert.Empty(selected());
+            ProtoApp.Press("ctrl shift A");
+            Assert.Equal(listed, selected());
         }
     
         [Fact]

@@ -128,8 +128,8 @@ namespace Proto.Core.Controls
             }
 
             // if allowed character file is specified, then ignore given key if character is not 
-            // allowed
-            if (allowedChars != null)
+            // allowed (control keys still edit and move the caret)
+            if (allowedChars != null && !Char.IsControl(key.Character))
             {
                 if (key.Character.ToString().IndexOfAny(allowedChars) == -1)
                 {

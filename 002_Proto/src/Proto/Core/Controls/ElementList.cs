@@ -426,7 +426,7 @@ namespace Proto.Core.Controls
             {
                 for (int i = highlightedElmIndex; i > highlightedElmIndex2; i--)
                 {
-                    ListElement elementAt = this.GetElementAt(i);
+                    ListElement elementAt = this.VisibleElements[i];
                     this.ToggleSelectElement(elementAt);
                 }
             }
@@ -441,7 +441,7 @@ namespace Proto.Core.Controls
             {
                 for (int i = highlightedElmIndex; i < highlightedElmIndex2; i++)
                 {
-                    ListElement elementAt = this.GetElementAt(i);
+                    ListElement elementAt = this.VisibleElements[i];
                     this.ToggleSelectElement(elementAt);
                 }
             }
@@ -956,6 +956,7 @@ namespace Proto.Core.Controls
         public virtual void ToggleSelectAll()
         {
             int count = this.selectedElements.Count;
+            this.lastSelectedElements.Clear();
             this.lastSelectedElements.AddRange(this.selectedElements);
             this.selectedElements.Clear();
             if (count != VisibleElementCount)
@@ -969,7 +970,6 @@ namespace Proto.Core.Controls
                 }
                 return;
             }
-            this.DeselectAll();
         }
 
         public virtual void InvertSelection()
@@ -1001,6 +1001,7 @@ namespace Proto.Core.Controls
         public virtual void AddRange(ElementList list)
         {
             this.elements.AddRange(list.elements);
+            this.visibleElementCount += list.VisibleElementCount;
             if (this.VisibleElementCount > 0 && this.HighlightedElmIndex == -1)
             {
                 this.HighlightedElmIndex = 0;
@@ -1021,7 +1022,10 @@ namespace Proto.Core.Controls
 
         public virtual void RemoveAllDead()
         {
-            this.elements.RemoveAll((ListElement l) => (l.Type != ListElementType.File || !File.Exists(l.Path)) && (l.Type != ListElementType.Directory || !Directory.Exists(l.Path)));
+            foreach (ListElement dead in this.elements.FindAll((ListElement l) => (l.Type != ListElementType.File || !File.Exists(l.Path)) && (l.Type != ListElementType.Directory || !Directory.Exists(l.Path))))
+            {
+                this.Remove(dead);
+            }
         }
         #region Nested type: Columns
 
