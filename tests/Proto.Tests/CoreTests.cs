@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -110,6 +112,30 @@ namespace Proto.Tests
             job.Clicked(0, 0);
             job.Clicked(0, 0);
             Assert.True(job.Aborted);
+
+            // the remaining time, kept in milliseconds, is drawn at the bar's right end: 65000 as "1 min 5 s"
+            Job timed = ProtoApp.Ui(() => new Job("Testing", "timed", "", j => { }));
+            Rectangle window = GuiManager.GetMainWindowRect();
+            Func<Action<Graphics>, byte[]> draw = paint => ProtoApp.Ui(() =>
+            {
+                using (var bmp = new Bitmap(window.Width, window.Height))
+                using (var png = new MemoryStream())
+                {
+                    using (Graphics g = Graphics.FromImage(bmp))
+                        paint(g);
+                    bmp.Save(png, ImageFormat.Png);
+                    return png.ToArray();
+                }
+            });
+            Assert.IsType<StandardLayout>(GuiManager.Layout);
+            timed.ETA = 65000;
+            byte[] drawn = draw(g => timed.Draw(g, 0));
+            timed.ETA = 0;
+            Assert.Equal(draw(g =>
+            {
+                timed.Draw(g, 0);
+                GuiManager.Layout.DrawLabel(g, "1 min 5 s", GuiManager.Theme.Fonts["thread"], GuiManager.Theme.Brushes["jobStoppedFg"], 100, window.Height - 17, TextAlign.Right);
+            }), drawn);
         }
 
         [Fact]
@@ -214,10 +240,16 @@ namespace Proto.Tests
         {
             ProtoApp.Start();
             Directory.CreateDirectory(Engine.AppDir + "Themes/Plain");
-            File.WriteAllText(Engine.AppDir + "Themes/Plain/theme.xml", Proto.Properties.Resources.DefaultZuneTheme);
+            // a font and a colour of it name ones further down the file
+            File.WriteAllText(Engine.AppDir + "Themes/Plain/theme.xml", Proto.Properties.Resources.DefaultZuneTheme
+                .Replace("<hint fontName=\"Tahoma\" size=\"9\" />", "<hint ref=\"info\" />")
+                .Replace("<selectedTabBg color=\"#000000\" />", "<selectedTabBg ref=\"tabBorder\" />"));
             // the default theme Zune is shipped with the build
             Assert.Equal("|Zune|StandardLayout", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /></settings>"));
             Assert.Equal("|Plain|StandardLayout", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /><theme name=\"Plain\" layout=\"StandardLayout\" /></settings>"));
+            Theme plain = ProtoApp.Ui(() => new Theme(Engine.AppDir + "Themes/Plain/theme.xml"));
+            Assert.Same(plain.Brushes["tabBorder"], plain.Brushes["selectedTabBg"]);
+            Assert.Same(plain.Pens["tabBorder"], plain.Pens["selectedTabBg"]);
             Assert.StartsWith("Error loading theme 'Gone'", StartProtoModuleWith("<settings><update checkAtStartup=\"False\" /><theme name=\"Gone\" layout=\"StandardLayout\" /></settings>"));
         }
 

@@ -30,6 +30,8 @@ namespace Proto.Themes
             // The two fills each cover half the height plus one row and overlap around the middle.
             g.FillRectangle(gr1, x, y, size.Width, size.Height / 2 + 1);
             g.FillRectangle(gr2, x, y + size.Height/2-1, size.Width, size.Height / 2 + 1);
+            gr1.Dispose();
+            gr2.Dispose();
 
             g.DrawLine(Pens.Gray, x, y, x, y + size.Height);
         }

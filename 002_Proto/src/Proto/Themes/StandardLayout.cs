@@ -234,7 +234,7 @@ namespace Proto.Themes
 			DrawLabel(g, job.Name, GuiManager.Theme.Fonts["thread"], fg, x + 4, y + 2);
 
 			if (job.ETA > 0) {
-				string durationStr = (new TimeSpan(job.ETA * 1000)).ToLongElapsedString();
+				string durationStr = (new TimeSpan(job.ETA * 10000)).ToLongElapsedString();
 				DrawLabel(g, durationStr, GuiManager.Theme.Fonts["thread"], fg, x + width - 4, y + 2, TextAlign.Right);
 			}
 		}

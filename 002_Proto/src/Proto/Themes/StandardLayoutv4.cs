@@ -35,6 +35,7 @@ namespace Proto.Themes
         {
             base.Unload();
             ClearBrushes();
+            originalBrush = null;
         }
 
         private void ClearBrushes()

@@ -145,6 +145,7 @@ namespace Proto.Themes
 		{
 			var good = from n in childNodes.OfType<XmlNode>()
 					   where n.NodeType != XmlNodeType.Comment
+					   orderby n.Attributes["ref"] != null // a reference after what it names, wherever that stands
 					   select n;
 			return good;
 		}
