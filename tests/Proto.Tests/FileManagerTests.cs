@@ -68,6 +68,22 @@ namespace Proto.Tests
             ProtoApp.Press("Return");
         }
 
+        /// <summary>
+        /// Answers the prompt that the key opens on the named element, chosen in the same step as
+        /// the key, while the folder watcher can't change the list.
+        /// </summary>
+        static void AnswerOn(FileView tab, string name, string key, string value)
+        {
+            var keyData = new ProtoKey(key).Key;
+            ProtoApp.Ui(() =>
+            {
+                lock (tab.elementList.SyncObject)
+                    Assert.True(tab.elementList.HighlightElementExactly(name, false) && Engine.ProcessKey(new ProtoKey(keyData)));
+            });
+            ProtoApp.Ui(() => ((Prompt)Engine.FocusedTab).Value = value);
+            ProtoApp.Press("Return");
+        }
+
         [Fact]
         public void C1_EntersAFolderGoesUpAndFilters()
         {
@@ -164,6 +180,8 @@ namespace Proto.Tests
             string dir = ProtoApp.TempDir();
             using (var bmp = new Bitmap(4, 4))
                 bmp.Save(Path.Combine(dir, "pic.png"), ImageFormat.Png);
+            File.Copy(Path.Combine(dir, "pic.png"), Path.Combine(dir, "shot.png"));
+            File.WriteAllText(Path.Combine(dir, "shot.jpg"), "kept");
             File.WriteAllText(Path.Combine(dir, "b1.txt"), "");
             File.WriteAllText(Path.Combine(dir, "b2.txt"), "");
             var tab = Open(dir);
@@ -185,6 +203,13 @@ namespace Proto.Tests
             using (var img = Image.FromFile(Path.Combine(dir, "pic.jpg")))
                 Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
             Assert.False(File.Exists(Path.Combine(dir, "pic.png")));
+
+            // converting under another name leaves a file with the old name and the new extension alone
+            AnswerOn(tab, "shot.png", "ctrl R", "view.jpg");
+            Assert.Equal("Successfully renamed and converted (png -> jpg)", Engine.Message);
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(dir, "shot.jpg")));
+            using (var img = Image.FromFile(Path.Combine(dir, "view.jpg")))
+                Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
 
             Select(tab, "b1.txt", "b2.txt");
             ProtoApp.Press("ctrl shift R");

@@ -316,8 +316,9 @@ namespace Proto.Core.Utilities
             try
             {
                 // Cuts at the last occurrence of the old extension and appends the new one: with
-                // extension png, C:\p\a.png becomes C:\p\a.jpg.
-                newPath = path.Remove(path.LastIndexOf(origExtension)) + toExtension;
+                // extension png, C:\p\a.png becomes C:\p\a.jpg (or a free name beside it, such as
+                // C:\p\a01.jpg, when a.jpg already exists).
+                newPath = Utils.GetNewFileName(path.Remove(path.LastIndexOf(origExtension)) + toExtension);
 
                 using (System.Drawing.Image i = ProtoImage.LoadFromFile(path))
                 {
