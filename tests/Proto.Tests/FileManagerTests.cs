@@ -182,6 +182,10 @@ namespace Proto.Tests
                 bmp.Save(Path.Combine(dir, "pic.png"), ImageFormat.Png);
             File.Copy(Path.Combine(dir, "pic.png"), Path.Combine(dir, "shot.png"));
             File.WriteAllText(Path.Combine(dir, "shot.jpg"), "kept");
+            File.WriteAllText(Path.Combine(dir, "Notes.txt"), "N");
+            File.WriteAllText(Path.Combine(dir, "notes.txt"), "n");
+            Directory.CreateDirectory(Path.Combine(dir, "Docs"));
+            Directory.CreateDirectory(Path.Combine(dir, "docs"));
             File.WriteAllText(Path.Combine(dir, "b1.txt"), "");
             File.WriteAllText(Path.Combine(dir, "b2.txt"), "");
             var tab = Open(dir);
@@ -210,6 +214,15 @@ namespace Proto.Tests
             Assert.Equal("kept", File.ReadAllText(Path.Combine(dir, "shot.jpg")));
             using (var img = Image.FromFile(Path.Combine(dir, "view.jpg")))
                 Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
+
+            // a case-only rename onto another file or folder of that name fails and keeps both
+            AnswerOn(tab, "Notes.txt", "ctrl R", "notes.txt");
+            Assert.Equal("Renaming failed (check if file is in use)", Engine.Message);
+            AnswerOn(tab, "Docs", "ctrl R", "docs");
+            Assert.Equal("Renaming failed (check if dir is in use)", Engine.Message);
+            Assert.Equal("N", File.ReadAllText(Path.Combine(dir, "Notes.txt")));
+            Assert.Equal("n", File.ReadAllText(Path.Combine(dir, "notes.txt")));
+            Assert.True(Directory.Exists(Path.Combine(dir, "Docs")) && Directory.Exists(Path.Combine(dir, "docs")));
 
             Select(tab, "b1.txt", "b2.txt");
             ProtoApp.Press("ctrl shift R");

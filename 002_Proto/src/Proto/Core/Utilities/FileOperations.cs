@@ -114,13 +114,17 @@ namespace Proto.Core.Utilities
                 try
                 {
                     // If either step fails, the result is false; a failure in the second step
-                    // leaves the directory under the random name.
+                    // moves the directory back to path.
                     if (tmpPath == null)
                         Directory.Move(path, newPath);
                     else
                     {
                         Directory.Move(path, tmpPath);
-                        Directory.Move(tmpPath, newPath);
+                        if (!Move(tmpPath, newPath))
+                        {
+                            Directory.Move(tmpPath, path);
+                            return false;
+                        }
                     }
 
                     return true;
@@ -165,11 +169,14 @@ namespace Proto.Core.Utilities
                     else
                     {
                         // This case-only file rename needs no conversion, because the extensions
-                        // match ignoring case.
-                        Move(path, tmpPath);
-                        Move(tmpPath, newPath);
+                        // match ignoring case. A failed second step moves the file back to path.
+                        if (!Move(path, tmpPath))
+                            return false;
+                        if (Move(tmpPath, newPath))
+                            return true;
+                        Move(tmpPath, path);
 
-                        return true;
+                        return false;
                     }
                 }
                 catch
