@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -254,6 +255,26 @@ namespace Proto.Tests
             WaitFor(() => Directory.GetFileSystemEntries(dir).Length == 0);
             Assert.Equal("bin.txt", File.ReadAllText(Path.Combine(data, "Trash", "files", "bin.txt")));
             Assert.Contains("Path=" + Path.Combine(dir, "bin.txt"), File.ReadAllText(Path.Combine(data, "Trash", "info", "bin.txt.trashinfo")));
+
+            // a file that can't be moved (its folder takes no changes: chattr as root, chmod else) is overwritten where it is
+            string held = ProtoApp.TempDir(), heldFile = Path.Combine(held, "held.txt");
+            File.WriteAllText(heldFile, "held");
+            tab = Open(held);
+            Process.Start("chattr", "+i " + held).WaitForExit();
+            Process.Start("chmod", "555 " + held).WaitForExit();
+            try
+            {
+                Select(tab, "held.txt");
+                ProtoApp.Press("alt Delete");
+                WaitFor(() => Engine.Message.Contains("skipped 1 element"));
+                Assert.NotEqual("held", File.ReadAllText(heldFile));
+                Assert.Equal(new[] { "held.txt" }, Names(tab));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + held).WaitForExit();
+                Process.Start("chmod", "755 " + held).WaitForExit();
+            }
         }
 
         [Fact]

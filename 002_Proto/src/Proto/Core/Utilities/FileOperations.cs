@@ -265,9 +265,9 @@ namespace Proto.Core.Utilities
             pPath = newPath;
 
             // For a directory this only renames it, and the overwrite below is skipped. If the
-            // move did not happen, File.Exists is false, nothing is written and pPath is still
-            // returned.
-            FileOperations.Instance.Move(path, pPath);
+            // move did not happen, the rest works on path itself and returns it.
+            if (!FileOperations.Instance.Move(path, pPath))
+                pPath = path;
 
             if (File.Exists(pPath))
             {
