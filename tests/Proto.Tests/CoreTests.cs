@@ -273,6 +273,9 @@ namespace Proto.Tests
             foreach (string name in new[] { "ctrl shift R", "Return", "OemPeriod", "alt 0", "F1", "ctrl alt Space" })
                 Assert.Equal(name, new ProtoKey(name).ToString().Trim());
             Assert.Equal(Keys.Return, new ProtoKey("Return").Key);
+            // the key as the character itself, here the space; modifiers alone
+            Assert.Equal(Keys.Space, new ProtoKey(" ").Key);
+            Assert.True(new ProtoKey("ctrl").Ctrl);
             var typed = new ProtoKey(Keys.Control | Keys.C);
             Assert.True(typed.Ctrl);
             Assert.Equal('c', typed.Character);

@@ -86,7 +86,8 @@ namespace Proto.Core.Utilities
             }
             else
             {
-                this.chr = keyToProcess[0];
+                // nothing left: the key was the space character (" ", "ctrl  "), or there is none ("ctrl")
+                this.chr = keyToProcess.Length > 0 ? keyToProcess[0] : (key.EndsWith(" ") ? ' ' : '\0');
                 this.key = GetKeyFromChar(this.chr);
             }
 
