@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -64,6 +65,22 @@ namespace Proto.Tests
         static void Answer(string key, string value)
         {
             ProtoApp.Press(key);
+            ProtoApp.Ui(() => ((Prompt)Engine.FocusedTab).Value = value);
+            ProtoApp.Press("Return");
+        }
+
+        /// <summary>
+        /// Answers the prompt that the key opens on the named element, chosen in the same step as
+        /// the key, while the folder watcher can't change the list.
+        /// </summary>
+        static void AnswerOn(FileView tab, string name, string key, string value)
+        {
+            var keyData = new ProtoKey(key).Key;
+            ProtoApp.Ui(() =>
+            {
+                lock (tab.elementList.SyncObject)
+                    Assert.True(tab.elementList.HighlightElementExactly(name, false) && Engine.ProcessKey(new ProtoKey(keyData)));
+            });
             ProtoApp.Ui(() => ((Prompt)Engine.FocusedTab).Value = value);
             ProtoApp.Press("Return");
         }
@@ -184,6 +201,12 @@ namespace Proto.Tests
             string dir = ProtoApp.TempDir();
             using (var bmp = new Bitmap(4, 4))
                 bmp.Save(Path.Combine(dir, "pic.png"), ImageFormat.Png);
+            File.Copy(Path.Combine(dir, "pic.png"), Path.Combine(dir, "shot.png"));
+            File.WriteAllText(Path.Combine(dir, "shot.jpg"), "kept");
+            File.WriteAllText(Path.Combine(dir, "Notes.txt"), "N");
+            File.WriteAllText(Path.Combine(dir, "notes.txt"), "n");
+            Directory.CreateDirectory(Path.Combine(dir, "Docs"));
+            Directory.CreateDirectory(Path.Combine(dir, "docs"));
             File.WriteAllText(Path.Combine(dir, "b1.txt"), "");
             File.WriteAllText(Path.Combine(dir, "b2.txt"), "");
             var tab = Open(dir);
@@ -205,6 +228,22 @@ namespace Proto.Tests
             using (var img = Image.FromFile(Path.Combine(dir, "pic.jpg")))
                 Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
             Assert.False(File.Exists(Path.Combine(dir, "pic.png")));
+
+            // converting under another name leaves a file with the old name and the new extension alone
+            AnswerOn(tab, "shot.png", "ctrl R", "view.jpg");
+            Assert.Equal("Successfully renamed and converted (png -> jpg)", Engine.Message);
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(dir, "shot.jpg")));
+            using (var img = Image.FromFile(Path.Combine(dir, "view.jpg")))
+                Assert.Equal(ImageFormat.Jpeg, img.RawFormat);
+
+            // a case-only rename onto another file or folder of that name fails and keeps both
+            AnswerOn(tab, "Notes.txt", "ctrl R", "notes.txt");
+            Assert.Equal("Renaming failed (check if file is in use)", Engine.Message);
+            AnswerOn(tab, "Docs", "ctrl R", "docs");
+            Assert.Equal("Renaming failed (check if dir is in use)", Engine.Message);
+            Assert.Equal("N", File.ReadAllText(Path.Combine(dir, "Notes.txt")));
+            Assert.Equal("n", File.ReadAllText(Path.Combine(dir, "notes.txt")));
+            Assert.True(Directory.Exists(Path.Combine(dir, "Docs")) && Directory.Exists(Path.Combine(dir, "docs")));
 
             Select(tab, "b1.txt", "b2.txt");
             ProtoApp.Press("ctrl shift R");
@@ -236,6 +275,26 @@ namespace Proto.Tests
             WaitFor(() => Directory.GetFileSystemEntries(dir).Length == 0);
             Assert.Equal("bin.txt", File.ReadAllText(Path.Combine(data, "Trash", "files", "bin.txt")));
             Assert.Contains("Path=" + Path.Combine(dir, "bin.txt"), File.ReadAllText(Path.Combine(data, "Trash", "info", "bin.txt.trashinfo")));
+
+            // a file that can't be moved (its folder takes no changes: chattr as root, chmod else) is overwritten where it is
+            string held = ProtoApp.TempDir(), heldFile = Path.Combine(held, "held.txt");
+            File.WriteAllText(heldFile, "held");
+            tab = Open(held);
+            Process.Start("chattr", "+i " + held).WaitForExit();
+            Process.Start("chmod", "555 " + held).WaitForExit();
+            try
+            {
+                Select(tab, "held.txt");
+                ProtoApp.Press("alt Delete");
+                WaitFor(() => Engine.Message.Contains("skipped 1 element"));
+                Assert.NotEqual("held", File.ReadAllText(heldFile));
+                Assert.Equal(new[] { "held.txt" }, Names(tab));
+            }
+            finally
+            {
+                Process.Start("chattr", "-i " + held).WaitForExit();
+                Process.Start("chmod", "755 " + held).WaitForExit();
+            }
         }
 
         [Fact]

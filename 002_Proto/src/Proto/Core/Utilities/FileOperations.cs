@@ -114,13 +114,17 @@ namespace Proto.Core.Utilities
                 try
                 {
                     // If either step fails, the result is false; a failure in the second step
-                    // leaves the directory under the random name.
+                    // moves the directory back to path.
                     if (tmpPath == null)
                         Directory.Move(path, newPath);
                     else
                     {
                         Directory.Move(path, tmpPath);
-                        Directory.Move(tmpPath, newPath);
+                        if (!Move(tmpPath, newPath))
+                        {
+                            Directory.Move(tmpPath, path);
+                            return false;
+                        }
                     }
 
                     return true;
@@ -165,11 +169,14 @@ namespace Proto.Core.Utilities
                     else
                     {
                         // This case-only file rename needs no conversion, because the extensions
-                        // match ignoring case.
-                        Move(path, tmpPath);
-                        Move(tmpPath, newPath);
+                        // match ignoring case. A failed second step moves the file back to path.
+                        if (!Move(path, tmpPath))
+                            return false;
+                        if (Move(tmpPath, newPath))
+                            return true;
+                        Move(tmpPath, path);
 
-                        return true;
+                        return false;
                     }
                 }
                 catch
@@ -258,9 +265,9 @@ namespace Proto.Core.Utilities
             pPath = newPath;
 
             // For a directory this only renames it, and the overwrite below is skipped. If the
-            // move did not happen, File.Exists is false, nothing is written and pPath is still
-            // returned.
-            FileOperations.Instance.Move(path, pPath);
+            // move did not happen, the rest works on path itself and returns it.
+            if (!FileOperations.Instance.Move(path, pPath))
+                pPath = path;
 
             if (File.Exists(pPath))
             {
@@ -316,8 +323,9 @@ namespace Proto.Core.Utilities
             try
             {
                 // Cuts at the last occurrence of the old extension and appends the new one: with
-                // extension png, C:\p\a.png becomes C:\p\a.jpg.
-                newPath = path.Remove(path.LastIndexOf(origExtension)) + toExtension;
+                // extension png, C:\p\a.png becomes C:\p\a.jpg (or a free name beside it, such as
+                // C:\p\a01.jpg, when a.jpg already exists).
+                newPath = Utils.GetNewFileName(path.Remove(path.LastIndexOf(origExtension)) + toExtension);
 
                 using (System.Drawing.Image i = ProtoImage.LoadFromFile(path))
                 {
