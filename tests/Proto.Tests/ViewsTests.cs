@@ -183,6 +183,23 @@ namespace Proto.Tests
 
             Assert.True(job.Aborted);
             Assert.True(WaitFor(() => !JobManager.Jobs.Contains(job)));
+
+            // a job waiting in the file manager's queue stops alone: the running one is not started again
+            int queue = ModuleManager.GetModule("FileManager").QueueID;
+            Job running = JobManager.StartNewJob(new Job("FileManager", "ViewsTestJobRunning", "", j =>
+            {
+                while (!j.ShouldStop)
+                    Thread.Sleep(50);
+            }), queue);
+            DateTime started = running.StartedDate;
+            Job waiting = JobManager.StartNewJob(new Job("FileManager", "ViewsTestJobWaiting", "", j => { }), queue);
+            Type("w");
+            Assert.Equal("ViewsTestJobWaiting (0%) [FileManager]", ProtoApp.Ui(() => list.HighlightedElement.Name));
+            ProtoApp.Press("Delete");
+            Assert.True(waiting.Aborted);
+            Assert.Equal(started, running.StartedDate);
+            JobManager.StopJob(running, true);
+            Assert.True(WaitFor(() => !JobManager.Jobs.Contains(running)));
             ProtoApp.Press("ctrl W");
         }
 

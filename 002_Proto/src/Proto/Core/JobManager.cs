@@ -68,9 +68,10 @@ namespace Proto.Core
         {
             lock (jobs)
             {
+                bool wasRunning = modulesQueue.Values.Any(list => list.IndexOf(job) == 0);
                 List<Job> jobQueue = RemoveJob(job);
 
-                if (jobQueue != null && jobQueue.Count > 0)
+                if (wasRunning && jobQueue != null && jobQueue.Count > 0)
                 {
                     jobQueue[0].Start();
                 }
