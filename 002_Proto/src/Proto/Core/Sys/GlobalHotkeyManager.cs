@@ -25,11 +25,11 @@ namespace Proto.Core.Sys
 
         ~GlobalHotkeyManager()
         {
-            foreach (var key in Actions.Keys)
+            foreach (var key in new List<int>(Actions.Keys))
             {
                 UnregisterHotKey(key);
 
-                Actions[key] = null;
+                Actions.Remove(key);
             }
         }
         
@@ -61,7 +61,7 @@ namespace Proto.Core.Sys
             if((key & Keys.Shift) == Keys.Shift) 
                 modifiers |= WindowsShell.MOD_SHIFT;
 
-            if ((key & Keys.LWin) == Keys.LWin)
+            if ((key & Keys.KeyCode) == Keys.LWin)
                 modifiers |= WindowsShell.MOD_WIN;
            
             // remove modifiers 
