@@ -232,6 +232,8 @@ namespace Proto.Core {
 
             foreach (String line in lines) {
                 String[] parts = line.Split(new[] { ';' });
+                if (parts.Length < 3)
+                    continue;
                 SendMessageToModule(parts[0], parts[1], parts[2]);
             }
         }
