@@ -76,8 +76,9 @@ namespace Proto.Core {
             GuiManager.RefreshMainWindow();
         }
 
-        private void notifyIcon1_MouseClick(object sender, EventArgs e) {
-            GuiManager.IsProtoVisible = true;
+        private void notifyIcon1_MouseClick(object sender, MouseEventArgs e) {
+            if (e.Button == MouseButtons.Left)
+                GuiManager.IsProtoVisible = true;
         }
 
         private void hideOnFocusLostToolStripMenuItem_Click(object sender, EventArgs e) {
