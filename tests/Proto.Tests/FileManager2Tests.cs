@@ -122,6 +122,7 @@ namespace Proto.Tests
             foreach (string name in new[] { "a1.png", "a2.png", "UP.PNG" })
                 using (var bmp = new Bitmap(4, 4))
                     bmp.Save(Path.Combine(dir, name));
+            File.WriteAllText(Path.Combine(dir, "b1.png"), "not an image");
             var tab = Open(dir);
 
             Select(tab, "note.txt");
@@ -145,6 +146,16 @@ namespace Proto.Tests
             ProtoApp.Press("Return");
             Assert.True(File.Exists(Path.Combine(dir, "b2.png")));
             Assert.StartsWith("b2.png - ", ProtoApp.Ui(() => browser.Text));
+
+            // a broken image shows its error; rotating and double-clicking do nothing, and browsing moves past it
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.F5 }));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.Left }));
+            Assert.StartsWith("b1.png - ", ProtoApp.Ui(() => browser.Text));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.R }));
+            var doubleClick = typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            ProtoApp.Ui(() => doubleClick.Invoke(browser, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) }));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.Left }));
+            Assert.StartsWith("a1.png - ", ProtoApp.Ui(() => browser.Text));
             ProtoApp.Ui(() => browser.Close());
         }
 

@@ -159,7 +159,7 @@ namespace Proto.Plugins.FileManager
             {
                 imagePreview.Zoom = 100;
             }
-            else
+            else if (imagePreview.Image != null)
             {
                 imagePreview.ZoomImageToRectangle(imagePreview.Size);
             }
@@ -374,13 +374,15 @@ namespace Proto.Plugins.FileManager
 
         private void RotateLeft()
         {
-            imagePreview.Image.RotateFlip(RotateFlipType.Rotate270FlipNone);
+            if (imagePreview.Image != null)
+                imagePreview.Image.RotateFlip(RotateFlipType.Rotate270FlipNone);
             imagePreview.Refresh();
         }
 
         private void RotateRight()
         {
-            imagePreview.Image.RotateFlip(RotateFlipType.Rotate90FlipNone);
+            if (imagePreview.Image != null)
+                imagePreview.Image.RotateFlip(RotateFlipType.Rotate90FlipNone);
             imagePreview.Refresh();
         }
 
@@ -463,6 +465,7 @@ namespace Proto.Plugins.FileManager
                 }
                 catch
                 {
+                    this.nfo = new FileInfo(path);
                     this.errorLoadingImageLabel.Visible = true;
                     this.imagePreview.Visible = false;
                     errorLoadingImageLabel.Text = "Can't load image:" + Environment.NewLine + PathOperator.GetName(path);
