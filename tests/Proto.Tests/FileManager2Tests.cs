@@ -94,6 +94,19 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl S");
             WaitFor(() => File.GetLastWriteTime(Path.Combine(dir, "f.txt")) == new DateTime(2021, 3, 3, 10, 30, 0));
 
+            // a save that fails (the file is gone) leaves the next one working, and it saves the attributes
+            string f = Path.Combine(dir, "f.txt");
+            WaitFor(() => !JobManager.Jobs.Any(j => j.Name == "Updating properties"));
+            File.Delete(f);
+            ProtoApp.Press("ctrl S");
+            WaitFor(() => !JobManager.Jobs.Any(j => j.Name == "Updating properties"));
+            File.WriteAllText(f, "f");
+            for (int i = 0; i < 4; i++)
+                ProtoApp.Press("Down");
+            ProtoApp.Press("Space");
+            ProtoApp.Press("ctrl S");
+            WaitFor(() => File.GetLastWriteTime(f) == new DateTime(2021, 3, 3, 10, 30, 0) && (File.GetAttributes(f) & FileAttributes.ReadOnly) != 0);
+
             // the look-up goes through the proxy set in Proto.xml to the stand-in web server
             string root = ProtoApp.TempDir();
             Directory.CreateDirectory(Path.Combine(root, "filext.com", "file-extension"));

@@ -348,11 +348,17 @@ namespace Proto.Plugins.FileManager
         {
             Job job = new Job(owner.Module.Name, "Updating properties", "", true, j =>
             {
-                foreach (ListElement item in elementsToModify)
+                try
                 {
-                    UpdateElementInfo(item);
+                    foreach (ListElement item in elementsToModify)
+                    {
+                        UpdateElementInfo(item);
+                    }
                 }
-                isUpdating = false;
+                finally
+                {
+                    isUpdating = false;
+                }
             });
 
             JobManager.StartNewJob(job);
@@ -377,6 +383,18 @@ namespace Proto.Plugins.FileManager
             {
                 drive.LastAccessed = DateTimeParser.Parse(dates[2], drive.LastAccessed);
             }
+            // the first six check boxes are the attributes that can be changed
+            FileAttributes[] editable = { FileAttributes.Archive, FileAttributes.Hidden, FileAttributes.ReadOnly, FileAttributes.System, FileAttributes.Temporary, FileAttributes.Compressed };
+            FileAttributes attributes = drive.Attributes;
+            for (int i = 0; i < editable.Length; i++)
+            {
+                if (attributesControls[i].State == CheckState.Checked)
+                    attributes |= editable[i];
+                else if (attributesControls[i].State == CheckState.Unchecked)
+                    attributes &= ~editable[i];
+            }
+            if (attributes != drive.Attributes)
+                File.SetAttributes(drive.Path, attributes);
         }
 
         private void GetInfoFromWWW(string extension)
