@@ -196,6 +196,19 @@ namespace Proto.Tests
             ProtoApp.Press("Return");
             ProtoApp.Press("Escape");
             Assert.True(File.Exists(Path.Combine(dir, "c1.txt")) && File.Exists(Path.Combine(dir, "c2.txt")));
+
+            // a pair typed after loading a group is the one applied; \D counts from 1
+            WaitFor(() => Names(tab).Contains("c2.txt"));
+            Select(tab, "c1.txt", "c2.txt");
+            ProtoApp.Press("ctrl shift R");
+            Answer("ctrl L", "group");
+            ProtoApp.Press("ctrl Back");
+            Type("c(\\d)");
+            ProtoApp.Press("Tab");
+            Type("n\\D");
+            ProtoApp.Press("Return");
+            ProtoApp.Press("Escape");
+            Assert.True(File.Exists(Path.Combine(dir, "n01.txt")) && File.Exists(Path.Combine(dir, "n02.txt")));
         }
 
         [Fact]

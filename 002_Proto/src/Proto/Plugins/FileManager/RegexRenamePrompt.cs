@@ -174,7 +174,7 @@ namespace Proto.Plugins.FileManager
                 newName = Path.GetFileNameWithoutExtension(newName);
             }
 
-            if (!groupLoaded)
+            if (!groupLoaded || input.Text != "{" + activeGroup.Key + "}")
             {
                 Regex r = null;
                 try
@@ -213,7 +213,7 @@ namespace Proto.Plugins.FileManager
                 if (!string.IsNullOrEmpty(match.Groups[4].Value))
                     padding = int.Parse(match.Groups[4].Value);
 
-                newName = newName.Replace(match.Value, (num + plusId).ToString(
+                newName = newName.Replace(match.Value, (num + plusId + (match.Value[1] == 'D' ? 1 : 0)).ToString(
                     "".PadLeft(padding, '0')));
             }
             // Do random 2-number processing
@@ -264,7 +264,7 @@ namespace Proto.Plugins.FileManager
         /// <summary>
         /// Numbers in the name are supposed to be incremental.
         /// </summary>
-        private Regex numberRegex = new Regex(@"\\d({(\d+)})?({(\d+)})?");
+        private Regex numberRegex = new Regex(@"\\[dD]({(\d+)})?({(\d+)})?");
         /// <summary>
         /// Does the \l \u and \c text manipulations
         /// http://stackoverflow.com/questions/2415685/changing-the-case-of-a-string-in-a-regex
