@@ -304,6 +304,11 @@ namespace Proto.Plugins.FileManager
                 {
                     year = elementDate.Year;
                 }
+                if (month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month))
+                {
+                    Engine.Message = "Invalid date: " + newDate;
+                    return;
+                }
                 elementDate = new DateTime(year, month, day, elementDate.Hour, elementDate.Minute, elementDate.Second);
             }
 
@@ -321,6 +326,11 @@ namespace Proto.Plugins.FileManager
                 else
                 {
                     seconds = elementDate.Second;
+                }
+                if (hour > 23 || minute > 59 || seconds > 59)
+                {
+                    Engine.Message = "Invalid time: " + newDate;
+                    return;
                 }
                 elementDate = new DateTime(elementDate.Year, elementDate.Month, elementDate.Day, hour, minute, seconds);
             }
@@ -394,6 +404,8 @@ namespace Proto.Plugins.FileManager
                         break;
                 }
             }
+
+            UpdateDate((DateElements)list.HighlightedElmIndex, elementDate);
         }
 
         private void UpdateDate(DateElements d, DateTime date)
