@@ -89,7 +89,7 @@ namespace Proto.Plugins.FileManager
 			var path = paths[0];
 			this.Text = Path.GetFileName(path);
 			this.nfo = new FileInfo(path);
-			FileAccess fa = (nfo.Attributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly
+			FileAccess fa = !nfo.Exists || (nfo.Attributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly
 				? FileAccess.ReadWrite : FileAccess.Read;
 			textBox1.ReadOnly = fa == FileAccess.Read;
 			if (textBox1.ReadOnly)

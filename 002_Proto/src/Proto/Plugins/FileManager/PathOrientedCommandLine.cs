@@ -63,7 +63,7 @@ namespace Proto.Plugins.FileManager
                     for (int i = 1; i < parts.Length && num > 80; i++)
                     {
                         // but only if this string has bigger size then 3 (leave ... alone)
-                        if (parts[i].Length > insideOfResult.Length)
+                        if (parts[FindLongestString(parts, filterPresent)].Length > insideOfResult.Length)
                         {
                             var index = FindLongestString(parts, filterPresent);
 
