@@ -94,6 +94,19 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl S");
             WaitFor(() => File.GetLastWriteTime(Path.Combine(dir, "f.txt")) == new DateTime(2021, 3, 3, 10, 30, 0));
 
+            // a save that fails (the file is gone) leaves the next one working, and it saves the attributes
+            string f = Path.Combine(dir, "f.txt");
+            WaitFor(() => !JobManager.Jobs.Any(j => j.Name == "Updating properties"));
+            File.Delete(f);
+            ProtoApp.Press("ctrl S");
+            WaitFor(() => !JobManager.Jobs.Any(j => j.Name == "Updating properties"));
+            File.WriteAllText(f, "f");
+            for (int i = 0; i < 4; i++)
+                ProtoApp.Press("Down");
+            ProtoApp.Press("Space");
+            ProtoApp.Press("ctrl S");
+            WaitFor(() => File.GetLastWriteTime(f) == new DateTime(2021, 3, 3, 10, 30, 0) && (File.GetAttributes(f) & FileAttributes.ReadOnly) != 0);
+
             // the look-up goes through the proxy set in Proto.xml to the stand-in web server
             string root = ProtoApp.TempDir();
             Directory.CreateDirectory(Path.Combine(root, "filext.com", "file-extension"));
@@ -122,6 +135,7 @@ namespace Proto.Tests
             foreach (string name in new[] { "a1.png", "a2.png", "UP.PNG" })
                 using (var bmp = new Bitmap(4, 4))
                     bmp.Save(Path.Combine(dir, name));
+            File.WriteAllText(Path.Combine(dir, "b1.png"), "not an image");
             var tab = Open(dir);
 
             Select(tab, "note.txt");
@@ -145,6 +159,16 @@ namespace Proto.Tests
             ProtoApp.Press("Return");
             Assert.True(File.Exists(Path.Combine(dir, "b2.png")));
             Assert.StartsWith("b2.png - ", ProtoApp.Ui(() => browser.Text));
+
+            // a broken image shows its error; rotating and double-clicking do nothing, and browsing moves past it
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.F5 }));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.Left }));
+            Assert.StartsWith("b1.png - ", ProtoApp.Ui(() => browser.Text));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.R }));
+            var doubleClick = typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            ProtoApp.Ui(() => doubleClick.Invoke(browser, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) }));
+            ProtoApp.Ui(() => key.Invoke(browser, new object[] { Keys.Left }));
+            Assert.StartsWith("a1.png - ", ProtoApp.Ui(() => browser.Text));
             ProtoApp.Ui(() => browser.Close());
         }
 
