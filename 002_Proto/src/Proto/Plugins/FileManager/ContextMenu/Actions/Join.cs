@@ -52,7 +52,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions
                     var prompted = prompt as ProvideFileNamePrompt;
                     var destPath = Path.Combine(destDir, prompted.Value);
 
-                    using (var dstStream = File.OpenWrite(destPath))
+                    using (var dstStream = File.Create(destPath))
                     {
                         // One 32 MB buffer is reused for every source file, and each chunk is
                         // written before the next read, so the bytes keep their order.
