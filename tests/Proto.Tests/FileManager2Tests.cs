@@ -174,12 +174,15 @@ namespace Proto.Tests
             string dir = ProtoApp.TempDir(), scripts = Engine.AppDir + "Scripts" + Sep + "FileManager";
             Directory.CreateDirectory(scripts);
             File.WriteAllText(Path.Combine(scripts, "count.py"), "#name: Count files\n#extensions: txt\ndef action(paths):\n    return 'counted %d' % len(paths)\n");
+            File.WriteAllText(Path.Combine(scripts, "shout.py"), "#Name: Shout\n#Extensions: txt\ndef action(paths):\n    return 'shouted'\n");
             File.WriteAllText(Path.Combine(dir, "a.txt"), "abc");
             File.WriteAllText(Path.Combine(dir, "b.txt"), "def");
             File.WriteAllText(Path.Combine(dir, "song.mp3"), "");
             var tab = Open(dir);
             Action<string> menu = action => { ProtoApp.Press("ctrl Oemcomma"); Type(action); ProtoApp.Press("Return"); };
 
+            // an older, longer file of that name is replaced, not overwritten in part
+            File.WriteAllText(Path.Combine(dir, "a_joined.txt"), "an older, longer file");
             Select(tab, "a.txt", "b.txt");
             menu("join");
             ProtoApp.Press("Return");
@@ -187,6 +190,8 @@ namespace Proto.Tests
 
             menu("count");
             WaitFor(() => Engine.Message == "counted 2");
+            menu("shout");
+            WaitFor(() => Engine.Message == "shouted");
 
             Select(tab, "a.txt");
             Clipboard = "900150983cd24fb0d6963f7d28e17f72";

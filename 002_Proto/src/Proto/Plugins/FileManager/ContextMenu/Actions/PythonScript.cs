@@ -44,7 +44,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions
             }
 
 
-            return line.Replace(paramName, "");
+            return line.Substring(paramName.Length);
         }
 
         static ScriptEngine e;
