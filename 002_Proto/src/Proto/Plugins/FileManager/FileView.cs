@@ -1525,7 +1525,7 @@ namespace Proto.Plugins.FileManager
                         {
                             string err;
                             string summary;
-                            if (DoCopying(new string[] { path }, destination, out err, out summary, job, true))
+                            if (DoCopying(new string[] { path }, destination, out err, out summary, job, true) && !job.ErrorOccured)
                             {
                                 File.Delete(path);
                                 filesMoved++;
@@ -1551,7 +1551,7 @@ namespace Proto.Plugins.FileManager
                         {
                             string err;
                             string summary;
-                            if (DoCopying(new string[] { path }, destination, out err, out summary, job, true))
+                            if (DoCopying(new string[] { path }, destination, out err, out summary, job, true) && !job.ErrorOccured)
                             {
                                 Directory.Delete(path, true);
                                 dirsMoved++;
