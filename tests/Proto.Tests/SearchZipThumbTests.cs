@@ -89,6 +89,11 @@ namespace Proto.Tests
             Focus(tab);
             Assert.Equal(new[] { "beta.log" }, Search("ctrl shift F", @"^b\w+\.log$"));
             Focus(tab);
+            Assert.Equal(new[] { "beta.log" }, Search("ctrl shift F", @"^B\w+\.LOG$"));
+            Focus(tab);
+            // Down from the regex by name goes to the regex in the files' text
+            Assert.Equal(new[] { "alpha.txt" }, Search("ctrl shift F", "nee+dle", "Down"));
+            Focus(tab);
             Assert.Equal(new[] { "alpha.txt" }, Search("alt F", "NEEDLE"));
             Focus(tab);
             // Up from the name search goes round to the music tags

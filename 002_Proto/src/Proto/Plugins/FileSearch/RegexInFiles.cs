@@ -38,7 +38,7 @@ namespace Proto.Plugins.FileSearch
 
 		private static void Evaluate (ref int files, ElementList list, Regex r, string s)
 		{
-			if (r.IsMatch (Core.Utilities.PathOperator.GetName (s).ToLower ())) {
+			if (File.Exists (s)) {
 				try {
 					string text = File.ReadAllText (s);
 					if (r.IsMatch (text)) {

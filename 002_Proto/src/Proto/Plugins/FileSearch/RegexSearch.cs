@@ -13,7 +13,7 @@ namespace Proto.Plugins.FileSearch
 
         public void Search(string[] paths, string pattern, ref int files, ref int directories, ElementList list)
         {
-            var regex = new Regex(pattern);
+            var regex = new Regex(pattern, RegexOptions.IgnoreCase);
 
             var searcher = FileSearcher.Create(); 
             foreach (string path in paths)
@@ -58,7 +58,7 @@ namespace Proto.Plugins.FileSearch
 
         public void SearchInSearch(ListElement[] items, string pattern, ref int files, ref int directories, ElementList outputList)
         {
-            var regex = new Regex(pattern);
+            var regex = new Regex(pattern, RegexOptions.IgnoreCase);
             foreach (var item in items)
             {
                 Evaluate(ref files, ref directories, outputList, regex, item.Path);
