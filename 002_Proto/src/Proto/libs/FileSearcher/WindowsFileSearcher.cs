@@ -141,7 +141,7 @@ namespace Proto.libs.FileSearcher
                   {
                     var p = dirPath + findData.cFileName;
                     yield return p;
-                    if (searchOption == SearchOption.AllDirectories)
+                    if (searchOption == SearchOption.AllDirectories && pattern == "*")
                     {
                       var f = File.GetAttributes(p);
                       if ((f & FileAttributes.ReparsePoint) == 0)
@@ -159,6 +159,16 @@ namespace Proto.libs.FileSearcher
               finally
               {
                 safeFindHandle.Dispose();
+              }
+            }
+            // a narrower pattern finds only the matching folders above, so every subfolder is searched
+            if (searchOption == SearchOption.AllDirectories && pattern != "*")
+            {
+              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              {
+                FileAttributes attr = File.GetAttributes(dir2);
+                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
+                  directories.Push(dir2);
               }
             }
           }
@@ -215,7 +225,7 @@ namespace Proto.libs.FileSearcher
                   {
                     var p = dirPath + findData.cFileName;
                     yield return p;
-                    if (searchOption == SearchOption.AllDirectories)
+                    if (searchOption == SearchOption.AllDirectories && pattern == "*")
                     {
                       var f = File.GetAttributes(p);
                       if ((f & FileAttributes.ReparsePoint) == 0)
@@ -237,6 +247,16 @@ namespace Proto.libs.FileSearcher
               finally
               {
                 safeFindHandle.Dispose();
+              }
+            }
+            // a narrower pattern finds only the matching folders above, so every subfolder is searched
+            if (searchOption == SearchOption.AllDirectories && pattern != "*")
+            {
+              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              {
+                FileAttributes attr = File.GetAttributes(dir2);
+                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
+                  directories.Push(dir2);
               }
             }
           }
