@@ -156,6 +156,9 @@ namespace Proto.Tests
             var compress = FocusedPrompt();
             ProtoApp.Press("ctrl P");
             ProtoApp.Ui(() => compress.Value = "pw1");
+            // the arrows change the format of the name only, not the password
+            ProtoApp.Press("Up");
+            Assert.Equal("pw1", compress.Value);
             ProtoApp.Press("ctrl P");
             ProtoApp.Press("Down");
             Assert.Equal("b.7z", compress.Value);

@@ -50,11 +50,11 @@ namespace Proto.Plugins.Sevenzip
 
         public override bool ProcessKey(ProtoKey key)
         {
-            if (key.Key == Keys.Up)
+            if (key.Key == Keys.Up && !enteringPassword)
             {
                 CycleThroughExtension(1);
             }
-            else if (key.Key == Keys.Down)
+            else if (key.Key == Keys.Down && !enteringPassword)
             {
                 CycleThroughExtension(-1);
             }
