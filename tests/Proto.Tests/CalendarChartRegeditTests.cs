@@ -8,6 +8,7 @@ using Proto.Core;
 using Proto.Core.Utilities;
 using Proto.Plugins.Calendar;
 using Proto.Plugins.DiskChart;
+using Proto.Plugins.FileManager;
 using Xunit;
 
 namespace Proto.Tests
@@ -73,7 +74,11 @@ namespace Proto.Tests
                 return;
             string name = "ProtoTest" + Guid.NewGuid().ToString("N");
             using (var key = Registry.CurrentUser.CreateSubKey(name + @"\Colors"))
+            {
                 key.SetValue("favourite", "red");
+                key.SetValue("shade", 5);
+                key.SetValue("tint", new byte[] { 1, 2 });
+            }
             try
             {
                 ProtoApp.Ui(() => Engine.ProcessKey(new ProtoKey(Keys.Alt | Keys.D6)));
@@ -96,6 +101,32 @@ namespace Proto.Tests
 
                 ProtoApp.Press("Back");
                 Assert.Equal(@"hkey_current_user\" + name.ToLower() + @"\", path());
+
+                // a missing key, a root named in another case, and edits that keep a value's kind
+                ProtoApp.Ui(() => Engine.OS.ClipboardSetText(@"hkcu\" + name + @"\nothing\"));
+                ProtoApp.Press("ctrl P");
+                Assert.Equal("Couldn't find key", view.Message);
+                ProtoApp.Ui(() => Engine.OS.ClipboardSetText(@"Hkey_Current_User\" + name + @"\colors\"));
+                ProtoApp.Press("ctrl P");
+                Assert.Equal(@"hkey_current_user\" + name.ToLower() + @"\colors\", path());
+                foreach (var edit in new[] { new[] { "shade", "7" }, new[] { "tint", "0A-FF" } })
+                {
+                    ProtoApp.Ui(() => ((FileView)view).elementList.HighlightElement(edit[0]));
+                    ProtoApp.Press("Return");
+                    ProtoApp.Ui(() => ((Prompt)Engine.FocusedTab).Value = edit[1]);
+                    ProtoApp.Press("Return");
+                }
+                Assert.Equal("0A-FF", view.Message);
+                using (var key = Registry.CurrentUser.OpenSubKey(name + @"\Colors"))
+                {
+                    Assert.Equal(7, key.GetValue("shade"));
+                    Assert.Equal(new byte[] { 10, 255 }, key.GetValue("tint"));
+                }
+                // a path outside the registry leaves no values of the last key to move onto
+                ProtoApp.Ui(() => Engine.OS.ClipboardSetText(@"nowhere\"));
+                ProtoApp.Press("ctrl P");
+                ProtoApp.Press("Down");
+                Assert.Equal("Couldn't find root element", view.Message);
                 ProtoApp.Ui(() => view.CloseTab());
             }
             finally

@@ -82,11 +82,18 @@ namespace Proto.Plugins.Regedit
             activeKey = root;
             if (root == null)
             {
+                elementList.Clear();
                 Message = "Couldn't find root element";
                 return;
             }
-            var subKey = path.Replace(root.Name, "").Trim(new char[] { '\\' });
-            activeKey = root.OpenSubKey(subKey, true);
+            var subKey = path.TrimStart('\\').Substring(root.Name.Length).Trim(new char[] { '\\' });
+            activeKey = root.OpenSubKey(subKey);
+            if (activeKey == null)
+            {
+                elementList.Clear();
+                Message = "Couldn't find key";
+                return;
+            }
 
             AbsolutePath = path.TrimEnd('\\') + "\\";
             Filter = "";
@@ -337,8 +344,11 @@ namespace Proto.Plugins.Regedit
                 var prompt = new Prompt(this, "Provide new value", Message, (p =>
                 {
                     var val = ((p as Prompt).Value);
-                    activeKey.SetValue(valueName, val);
-                    Message = activeKey.GetValue(valueName).ToString();
+                    var kind = activeKey.GetValueKind(valueName);
+                    // the value keeps its kind; bytes are typed as they are shown, in hex between dashes
+                    var data = kind == RegistryValueKind.Binary ? (object)Array.ConvertAll(val.Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries), b => Convert.ToByte(b, 16)) : val;
+                    Registry.SetValue(activeKey.Name, valueName, data, kind);
+                    ShowInfoAboutHighlightedElement();
                 }));
                 prompt.TextInBackground = "new value";
             }
