@@ -3,7 +3,8 @@
  * standard output. Extract and Archive each build an argument string, start the process hidden
  * with output redirected, and read that output line by line to raise Progress callbacks. They then
  * wait for exit and throw a specific exception on a nonzero exit code. On operation cancellation
- * or thread abort, CleanProc kills the child process before the exception is rethrown.
+ * or thread abort, CleanProc kills the child process before the exception is rethrown; it also
+ * kills it when a password prompt ends extraction.
  */
 using System;
 using System.Collections.Generic;
@@ -54,12 +55,15 @@ namespace SevenZipWrapper
 				{
 					CreateNoWindow = true,
 					RedirectStandardOutput = true,
+					RedirectStandardInput = true,
 					UseShellExecute = false,
 					LoadUserProfile = true,
 				};
 				proc = new Process();
 				proc.StartInfo = info;
 				proc.Start();
+				// 7z's questions (a password, overwriting a file) get end of input, not Proto's terminal
+				proc.StandardInput.Close();
 
 				string line;
 				int f = 0, i = 0;
@@ -67,7 +71,11 @@ namespace SevenZipWrapper
 				{
 					// A password prompt in the output ends extraction with
 					// PasswordNeededException.
-					if (line.ToLower().Contains("enter pass")) throw new PasswordNeededException(pathToArchive, output, pass);
+					if (line.ToLower().Contains("enter pass"))
+					{
+						CleanProc(proc);
+						throw new PasswordNeededException(pathToArchive, output, pass);
+					}
 					// The first five output lines are skipped, and so are blank lines: Debian's 7z
 					// (p7zip 16.02) has blank lines before the password prompt.
 					if (f < 5)
@@ -155,8 +163,7 @@ namespace SevenZipWrapper
 				int count = 0;
 				var itemz = new List<string>();
 
-				// Each file is quoted into the argument list and kept in itemz in order so
-				// progress can name it.
+				// Each file is quoted into the argument list, counted and kept in itemz.
 				foreach (var file in files)
 				{
 					builder.Append("\"");
@@ -191,8 +198,8 @@ namespace SevenZipWrapper
 				int f = 0, i = 0;
 				while ((line = proc.StandardOutput.ReadLine()) != null)
 				{
-					// Each "Compressing" line is taken as the next input file, so the i-th such
-					// line reports itemz[i].
+					// Each "Compressing" line names the file it compresses (a folder given as input
+					// gives a line for each file in it).
 					if (line.StartsWith("Compressing"))
 					{
 						// progress
@@ -202,7 +209,7 @@ namespace SevenZipWrapper
 									Destination = outputFile,
 									ItemCount = count,
 									ItemNumber = i,
-									ItemProcessed = itemz[i],
+									ItemProcessed = line.Substring("Compressing".Length).Trim(),
 								});
 						i++;
 					}
