@@ -245,6 +245,27 @@ namespace Proto.Tests
             ProtoApp.Press("ctrl C");
             Assert.Equal(Path.Combine(dir, "b.psd"), ProtoApp.Ui(() => Engine.OS.ClipboardGetText()));
             ProtoApp.Ui(() => view.CloseTab());
+
+            // Down past a page of thumbnails: the next page starts with the highlighted one, at the top left
+            Func<string, int> field = f => (int)typeof(ThumbnailsView).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+            string many = ProtoApp.TempDir();
+            for (int i = 0; i <= field("columns") * field("rows"); i++)
+                File.Copy(Path.Combine(dir, "a.png"), Path.Combine(many, i + ".png"));
+            ProtoApp.Ui(() => Engine.SendMessageToModule("Thumbnails", "OpenHere", many));
+            var pages = ProtoApp.Ui(() => Engine.FocusedTab) as ThumbnailsView;
+            for (int i = 0; i < field("rows"); i++)
+                ProtoApp.Press("Down");
+            Assert.Equal(((SolidBrush)GuiManager.Theme.Brushes["foreground"]).Color.ToArgb(), ProtoApp.Ui(() =>
+            {
+                using (var bmp = new Bitmap(GuiManager.MainWindow.Width, GuiManager.MainWindow.Height))
+                {
+                    using (var g = Graphics.FromImage(bmp))
+                        pages.DrawView(g);
+                    // the highlight's margin round the first thumbnail (drawn at 20, 40)
+                    return bmp.GetPixel(18, 38).ToArgb();
+                }
+            }));
+            ProtoApp.Ui(() => pages.CloseTab());
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Proto.Plugins.Thumbnails {
 
         private int offset {
             get {
-                return (highlightedIndex / Math.Max(1, columns * rows));
+                return (highlightedIndex / Math.Max(1, columns * rows)) * rows;
             }
         }
 
