@@ -3,8 +3,8 @@
  * text control for the body, and a background job that sends it over SMTP. ProcessKey gives the
  * base Tab the first chance at each key. After that, Tab, Down and Up move focus round the three
  * controls, Ctrl+Return calls Evaluate, and any other key goes to the focused control. If the job
- * fails, it sets the error flag, and DrawView then draws only an error label. Cancel kills the job
- * that Evaluate last started.
+ * fails, it sets the error flag, and DrawView then draws only an error label until the next key.
+ * Cancel kills the job that Evaluate last started.
  */
 using System;
 using Proto.Core;
@@ -109,6 +109,7 @@ namespace Proto.Plugins.AskLing
 
         public override bool ProcessKey(ProtoKey key)
         {
+            error = false;
             bool b = base.ProcessKey(key);
             if (!b)
             {
@@ -168,8 +169,13 @@ namespace Proto.Plugins.AskLing
                     error = true;
                     Engine.Message = "Failed to send mail: " + exc.Message;
                 }
+                finally
+                {
+                    sending = false;
+                }
             });
 
+            sending = true;
             JobManager.StartNewJob(j);
         }
 
