@@ -102,6 +102,32 @@ namespace Proto.Tests
         }
 
         [Fact]
+        public void WhatShortCutListsTheFunctionsWithTheTypedTextAndReturnReplaysTheChosenOne()
+        {
+            ProtoApp.Press("alt 0");
+            var log = (LogModule)Engine.FocusedTab.Module;
+            ProtoApp.Ui(() => Engine.Message = "a line for the log");
+            ProtoApp.Press("ctrl F1");
+            var form = ProtoApp.Ui(() => Application.OpenForms.OfType<WhatShortCut>().Single());
+            var box = (TextBox)typeof(WhatShortCut).GetField("textBox1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            // a key as the text box gets it from the window system
+            Action<int, Keys> send = (msg, key) => ProtoApp.Ui(() => typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(box, new object[] { System.Windows.Forms.Message.Create(box.Handle, msg, (IntPtr)key, IntPtr.Zero) }));
+            Func<string> listed = () => ProtoApp.Ui(() => string.Join(" ", ((ListBox)form.OwnedForms.OfType<DropDownForm>().Single().Controls[0]).Items.Cast<string>()));
+
+            // the log's functions RemoveEntry, CopyEntry and Clear: the list follows each character typed
+            send(0x102, (Keys)'c');
+            Assert.True(WaitFor(() => form.OwnedForms.Length == 1 && listed() == "CopyEntry Clear"));
+            send(0x102, (Keys)'l');
+            Assert.True(WaitFor(() => listed() == "Clear"));
+            send(0x100, Keys.Down);
+            Assert.Equal("Clear", ProtoApp.Ui(() => box.Text));
+            send(0x100, Keys.Return);
+            Assert.Empty(log.Messages.Items);
+            Assert.True(ProtoApp.Ui(() => form.IsDisposed));
+        }
+
+        [Fact]
         public void TestingKeysStartTheFakeJobsAndASecondClickStopsOne()
         {
             ProtoApp.Press("ctrl F7");

@@ -131,7 +131,8 @@ namespace Proto.Plugins.Help
 
     private void textBox1_KeyPress(object sender, KeyPressEventArgs e)
     {
-      ShowAutoComplete();
+      // the key's character is in the text only after this event
+      BeginInvoke(new MethodInvoker(ShowAutoComplete));
     }
 
     private void WhatShortCut_KeyDown(object sender, KeyEventArgs e)
