@@ -61,8 +61,11 @@ namespace Proto.Plugins.NetworkMastah
                 try
                 {
                     string hostName = Dns.GetHostName();
-                    this.elementList.AddElement(new Proto.Core.Controls.ListElement(string.Format("{0} -> {1}", "Hostname", hostName), "c:\\", ListElementType.Directory));
-                    this.elementList.ApplyFilter("");
+                    lock (elementList.SyncObject)
+                    {
+                        this.elementList.AddElement(new Proto.Core.Controls.ListElement(string.Format("{0} -> {1}", "Hostname", hostName), "c:\\", ListElementType.Directory));
+                        this.elementList.ApplyFilter("");
+                    }
                     foreach (IPAddress address in Dns.GetHostAddresses(hostName))
                         AddProperty("Ip " + GetAdressVersion(address), address.ToString());
 
@@ -180,7 +183,7 @@ namespace Proto.Plugins.NetworkMastah
                 // the value; a row "    MAC Address -> 00:1a:2b:3c:4d:5e" copies
                 // "00:1a:2b:3c:4d:5e". The values are joined one per line, and the selection is
                 // then cleared.
-                string value = elem.Name.Split(new string[] { " -> " }, StringSplitOptions.RemoveEmptyEntries)[1];
+                string value = elem.Name.Split(new string[] { " -> " }, StringSplitOptions.None)[1];
                 list.Add(value);
             }
 
