@@ -181,9 +181,10 @@ namespace Proto.Plugins.Links
             }
 
 			List<string> paths = new List<string>();
+			BookmarksModule m = Module as BookmarksModule;
 			foreach (ListElement l in elementList.SelectedElements)
 			{
-				paths.Add(l.Path);
+				paths.Add(m.sysDirs.ContainsKey(l.Name) ? m.sysDirs[l.Name] : l.Path);
 			}
 			ShellContextMenu.ShellContextMenu scm = new ShellContextMenu.ShellContextMenu();
 			ShellContextMenu.ShellContextMenu.ContextMenuResult result = scm.PopupMenu(paths, GuiManager.MainWindow.Handle, GuiManager.MainWindow.Location.X, GuiManager.MainWindow.Location.Y);
