@@ -447,7 +447,7 @@ namespace Proto.Plugins.Calculator
 				string[] from = elements [0].Split (new char[] {
 					' '
 				}, StringSplitOptions.RemoveEmptyEntries);
-				if (from.Length > 1) {
+				if (from.Length > 0) {
 					string unit = from [from.Length - 1];
 					string val;
 					if (from.Length == 1) {
