@@ -40,7 +40,9 @@ namespace Proto.Plugins.Help
 
 		void listbox_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			textBox.Text = listbox.SelectedItem.ToString();
+			// clearing the items in Bind takes the selection away
+			if (listbox.SelectedItem != null)
+				textBox.Text = listbox.SelectedItem.ToString();
 		}
 
 		public void MoveDown()
