@@ -62,11 +62,10 @@ namespace Proto.Plugins.FileManager
                     // work on the array while we have not shortened the text enough
                     for (int i = 1; i < parts.Length && num > 80; i++)
                     {
-                        // but only if this string has bigger size then 3 (leave ... alone)
-                        if (parts[FindLongestString(parts, filterPresent)].Length > insideOfResult.Length)
+                        // but only if the longest string has bigger size then 3 (leave ... alone)
+                        var index = FindLongestString(parts, filterPresent);
+                        if (parts[index].Length > insideOfResult.Length)
                         {
-                            var index = FindLongestString(parts, filterPresent);
-
                             num = num - parts[index].Length + insideOfResult.Length;
 
                             parts[index] = parts[index][0] + "..";
