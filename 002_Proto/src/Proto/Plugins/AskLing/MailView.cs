@@ -110,8 +110,8 @@ namespace Proto.Plugins.AskLing
         public override bool ProcessKey(ProtoKey key)
         {
             error = false;
-            bool b = base.ProcessKey(key);
-            if (!b)
+            bool handled = base.ProcessKey(key);
+            if (!handled)
             {
                 // Wraps forward: with three controls, Down at index 2 gives (2+1)%3 = 0.
                 if (key.Key == Keys.Tab || key.Key == Keys.Down)
@@ -127,9 +127,9 @@ namespace Proto.Plugins.AskLing
                 else if (key.Ctrl && key.Key == Keys.Return)
                     Evaluate();
                 else
-                    b = controls[focusedIndex].ProcessKey(key);
+                    handled = controls[focusedIndex].ProcessKey(key);
             }
-            return b;
+            return handled;
         }
 
         public void Evaluate()

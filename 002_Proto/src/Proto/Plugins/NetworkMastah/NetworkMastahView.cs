@@ -138,11 +138,11 @@ namespace Proto.Plugins.NetworkMastah
         private string GetAdressVersion(IPAddress address)
         {
             string family = address.AddressFamily.ToString();
-            string family2 = " v6";
+            string version = " v6";
             if (!family.ToLower().Contains("v6"))
-                family2 = " v4";
+                version = " v4";
 
-            return family2;
+            return version;
         }
 
         private void AddProperty(string name, string value)

@@ -195,8 +195,8 @@ namespace Proto.Plugins.Regedit
                 return ApplyFilter();
             }
 
-            var working = elementList.ProcessKey(key);
-            if (!working && !char.IsControl(key.Character))
+            var handled = elementList.ProcessKey(key);
+            if (!handled && !char.IsControl(key.Character))
             {
                 Filter += key.Character;
                 ApplyFilter();
