@@ -53,11 +53,11 @@ namespace Proto.Plugins.Sevenzip
 		public void Extract(Message m)
 		{
 			var sevenzip = Create();
-			object[] arr = (object[])m.Parameters;
-			string pathToArchive = (string)arr[0];
-			string destination = (string)arr[1];
-			string password = (string)arr[2];
-			JobDelegate finished = (JobDelegate)arr[3];
+			object[] parameters = m.Parameters;
+			string pathToArchive = (string)parameters[0];
+			string destination = (string)parameters[1];
+			string password = (string)parameters[2];
+			JobDelegate finished = (JobDelegate)parameters[3];
 
 			var extract = new Job(Name, "Preparing...", "desc", (Job job) =>
 			{
@@ -104,11 +104,11 @@ namespace Proto.Plugins.Sevenzip
 
 		public  void ExtractPrompt(Message m)
 		{
-			object[] arr = (object[])m.Parameters;
-			var destinationDir = (string)arr[0];
-			var baseName = (string)arr[1];
-			var filePaths = (string[])arr[2];
-			JobDelegate finished = (JobDelegate)arr[3];
+			object[] parameters = m.Parameters;
+			var destinationDir = (string)parameters[0];
+			var baseName = (string)parameters[1];
+			var filePaths = (string[])parameters[2];
+			JobDelegate finished = (JobDelegate)parameters[3];
 			Proto.Core.Prompts.ProvideFileNamePrompt p = null;
 			p = new Proto.Core.Prompts.ProvideFileNamePrompt(Engine.FocusedTab,
 				"Extracting - please provide directory name:", baseName, (IPrompt prompt) =>
@@ -124,13 +124,13 @@ namespace Proto.Plugins.Sevenzip
 		public void Compress(Message m)
 		{
 			var sevenzip = Create();
-			object[] arr = (object[])m.Parameters;
-			IEnumerable<string> files = (IEnumerable<string>)arr[0];
-			string outputFile = (string)arr[1];
-			string password = (string)arr[2];
-			JobDelegate finished = (JobDelegate)arr[3];
+			object[] parameters = m.Parameters;
+			IEnumerable<string> files = (IEnumerable<string>)parameters[0];
+			string outputFile = (string)parameters[1];
+			string password = (string)parameters[2];
+			JobDelegate finished = (JobDelegate)parameters[3];
 
-			var extract = new Job(Name, "Preparing...", "desc", (Job job) =>
+			var compress = new Job(Name, "Preparing...", "desc", (Job job) =>
 				{
 					try
 					{
@@ -155,16 +155,16 @@ namespace Proto.Plugins.Sevenzip
 					}
 				});
 
-			JobManager.StartNewJob(extract);
+			JobManager.StartNewJob(compress);
 		}
 
 		public void CompressPrompt(Message m)
 		{
-			object[] arr = (object[])m.Parameters;
-			var baseDir = (string)arr[0];
-			var baseName = (string)arr[1];
-			var filePaths = (string[])arr[2];
-			JobDelegate finished = (JobDelegate)arr[3];
+			object[] parameters = m.Parameters;
+			var baseDir = (string)parameters[0];
+			var baseName = (string)parameters[1];
+			var filePaths = (string[])parameters[2];
+			JobDelegate finished = (JobDelegate)parameters[3];
 			CompressPrompt p = null;
 			p = new CompressPrompt(Engine.FocusedTab, "Compressing - enter file name (press up/down to change format): ", baseName, (IPrompt prompt) =>
 			{
