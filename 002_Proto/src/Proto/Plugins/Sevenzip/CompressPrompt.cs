@@ -25,8 +25,7 @@ namespace Proto.Plugins.Sevenzip
         public CompressPrompt(Tab t, String message, String defValue, Action<IPrompt> onOk, String[] paths, String destPath)
             : base(t, message, defValue, onOk, destPath, null)
         {
-            String list = ".7z/.zip/.gzip/.bzip2/.tar";
-            this.formats = list.Split('/');
+            this.formats = ".7z/.zip/.gzip/.bzip2/.tar".Split('/');
             this.Paths = paths;
             this.DestinationDir = destPath;
             t.Message = "ctrl+p to set password";
@@ -81,11 +80,11 @@ namespace Proto.Plugins.Sevenzip
             return base.ProcessKey(key);
         }
 
-        private void CycleThroughExtension(int i)
+        private void CycleThroughExtension(int step)
         {
             String val = Value.ToLower();
             int index = formats.ToList().FindIndex(ext => val.EndsWith(ext));
-            int newIndex = index + i;
+            int newIndex = index + step;
             if (newIndex >= formats.Length)
             {
                 newIndex = 0;
