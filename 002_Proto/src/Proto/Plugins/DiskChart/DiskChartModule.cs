@@ -58,8 +58,7 @@ namespace Proto.Plugins.DiskChart
     public void CalculateChart(Proto.Core.Message m)
     {
       string dir = (string)m.Parameters[0];
-      var tb = CreateNewTab(m);
-      (tb as DiskChartView).CreateChart(dir);
+      (CreateNewTab(m) as DiskChartView).CreateChart(dir);
     }
 
     public override void RegisterPluginExtensions()
