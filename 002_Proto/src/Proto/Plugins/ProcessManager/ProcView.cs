@@ -136,7 +136,7 @@ namespace Proto.Plugins.ProcessManager
 					LogItem pi = new LogItem();
 					pi.Values.Add(p.Id.ToString());
 					pi.Values.Add(p.ProcessName);
-					pi.Values.Add((0).ToString() + "%");
+					pi.Values.Add("0%");
 					pi.Values.Add(p.Threads.Count.ToString());
 					pi.Values.Add(Utils.SizeToString(p.PrivateMemorySize64));
 					pi.Values.Add(Utils.SizeToString(p.VirtualMemorySize64));
