@@ -18,7 +18,7 @@ namespace Proto.Plugins.FileManager
     /// </summary>
     class RegexRenamePrompt : Prompt
     {
-        private ProtoInputControl regex;
+        private ProtoInputControl replacementInput;
         private ListElement[] elements;
 
         private string[] newNames;
@@ -74,10 +74,10 @@ namespace Proto.Plugins.FileManager
                 this.elements[n++] = new ListElement(le.Name, le.Path, le.Type);
             }
 
-            regex = new ProtoInputControl(new Point(450, 60), "monospaced", "highlighted");
+            replacementInput = new ProtoInputControl(new Point(450, 60), "monospaced", "highlighted");
             input = new ProtoInputControl(new Point(30, 60), "monospaced", "highlighted");
             indent = 0;
-            en.Add(regex);
+            en.Add(replacementInput);
             en.Add(input);
             FocusControl(input);
             groupLoaded = false;
@@ -109,8 +109,8 @@ namespace Proto.Plugins.FileManager
                 GuiManager.Theme.Brushes["background"],
                 444,
                 35);
-            if (regex.Focused)
-                DrawBorder(g, regex);
+            if (replacementInput.Focused)
+                DrawBorder(g, replacementInput);
             else if (input.Focused)
                 DrawBorder(g, input);
             
@@ -118,7 +118,7 @@ namespace Proto.Plugins.FileManager
             var lineCount = 7;
             int indented = -indent - 1;
             int curId = 0;
-            int lc = 0;
+            int drawn = 0;
             foreach (var element in elements)
             {
                 indented++;
@@ -146,8 +146,8 @@ namespace Proto.Plugins.FileManager
                     450,
                     90 + indented * (GuiManager.Theme.Fonts["file"].Height + 5));
                 curId++;
-                lc++;
-                if (lc == lineCount)
+                drawn++;
+                if (drawn == lineCount)
                     break;
             }
 
@@ -165,7 +165,7 @@ namespace Proto.Plugins.FileManager
         /// </summary>
         /// <param name="newName">original name</param>
         /// <returns>new name, after regex transformation</returns>
-        private string ApplyModificators(int num, string newName, string path)
+        private string ApplyModificators(int index, string newName, string path)
         {
             var extension = "";
             if (!changeFileExt && File.Exists(path))
@@ -180,7 +180,7 @@ namespace Proto.Plugins.FileManager
                 try
                 {
                     r = new Regex(input.Text);
-                    newName = r.Replace(newName, regex.Text);
+                    newName = r.Replace(newName, replacementInput.Text);
                 }
                 catch
                 {
@@ -213,7 +213,7 @@ namespace Proto.Plugins.FileManager
                 if (!string.IsNullOrEmpty(match.Groups[4].Value))
                     padding = int.Parse(match.Groups[4].Value);
 
-                newName = newName.Replace(match.Value, (num + plusId + (match.Value[1] == 'D' ? 1 : 0)).ToString(
+                newName = newName.Replace(match.Value, (index + plusId + (match.Value[1] == 'D' ? 1 : 0)).ToString(
                     "".PadLeft(padding, '0')));
             }
             // Do random 2-number processing
@@ -317,7 +317,7 @@ namespace Proto.Plugins.FileManager
             if (reg.Length == 2)
             {
                 input.Text = reg[0];
-                regex.Text = reg[1];
+                replacementInput.Text = reg[1];
                 Engine.Message = string.Format("Regex '{0} -> {1}' loaded", reg[0], reg[1]);
             }
             RebuildNames();
@@ -337,7 +337,7 @@ namespace Proto.Plugins.FileManager
             {
                 new RegexRenameGroupsPrompt(this, "", "",
                     LoadGroup, false,
-                    input.Text, regex.Text);
+                    input.Text, replacementInput.Text);
                 return true;
             }
             else if (key.ToString() == "ctrl L")
@@ -430,14 +430,14 @@ namespace Proto.Plugins.FileManager
                                 path += Path.DirectorySeparatorChar;
                             if (el.Path != path)
                             {
-                                var op = el.Path;
+                                var oldPath = el.Path;
                                 bool moveAll;
                                 string message;
-                                Proto.Core.Utilities.FileOperations.Instance.Rename(op, path, true, out moveAll, out message);
+                                Proto.Core.Utilities.FileOperations.Instance.Rename(oldPath, path, true, out moveAll, out message);
 
                                 if (el.Type == ListElementType.Directory)
                                     foreach (var tmpEl in elements)
-                                        tmpEl.Path = tmpEl.Path.Replace(op, path);
+                                        tmpEl.Path = tmpEl.Path.Replace(oldPath, path);
 
                                 el.Name = newName;
                                 el.Path = path;
