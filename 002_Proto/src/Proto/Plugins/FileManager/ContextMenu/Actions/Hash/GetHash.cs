@@ -24,30 +24,30 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions.Hash
             string name = "Calculating " + hasher.HashName;
             Job j = new Job("FileManager", name, "", job =>
             {
-                List<string> list = new List<string>();
-                List<DriveElement> removableDrives = new List<DriveElement>(elements);
+                List<string> hashes = new List<string>();
+                List<DriveElement> pending = new List<DriveElement>(elements);
 
                 job.Progress = 0;
 
                 long numFiles = 0;
 
-                while (removableDrives.Count > 0)
+                while (pending.Count > 0)
                 {
-                    DriveElement de = removableDrives[0];
-                    removableDrives.RemoveAt(0);
+                    DriveElement de = pending[0];
+                    pending.RemoveAt(0);
 
                     if (de.Type == ElementType.File)
                     {
                         using (FileStream stream = File.OpenRead(de.Path))
                         {
                             string hash = hasher.CalculateHash(stream);
-                            if (numFiles == 0 && removableDrives.Count == 0)
+                            if (numFiles == 0 && pending.Count == 0)
                             {
-                                list.Add(hash);
+                                hashes.Add(hash);
                             }
                             else
                             {
-                                list.Add(string.Format("{0}: {1}", de.Name, hash));
+                                hashes.Add(string.Format("{0}: {1}", de.Name, hash));
                             }
                         }
                         numFiles++;
@@ -55,7 +55,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions.Hash
                     else
                     {
                         IEnumerable<DriveElement> foundOnes = de.GetAll();
-                        removableDrives.AddRange(foundOnes);
+                        pending.AddRange(foundOnes);
                     }
                 }
 
@@ -63,25 +63,25 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions.Hash
                 {
                     string clipboard = Engine.OS.ClipboardGetText().Trim();
 
-                    if (clipboard == list[0])
+                    if (clipboard == hashes[0])
                     {
                         Engine.Message = string.Format("Calculated hash and the one in clipboard are the same");
                         return;
                     }
                     else
                     {
-                        string stuff = string.Format("clipboard: {0}{1}hash:{2}", clipboard, System.Environment.NewLine, list[0]);
+                        string comparison = string.Format("clipboard: {0}{1}hash:{2}", clipboard, System.Environment.NewLine, hashes[0]);
 
-                        Engine.OS.ClipboardSetText(stuff);
+                        Engine.OS.ClipboardSetText(comparison);
 
                         Engine.Message = string.Format("Calculated hash and the one in clipboard are NOT the same (check clipboard)");
                         return;
                     }
                 }
 
-                string allStuff = string.Join(System.Environment.NewLine, list.ToArray());
+                string allHashes = string.Join(System.Environment.NewLine, hashes.ToArray());
 
-                Engine.OS.ClipboardSetText(allStuff);
+                Engine.OS.ClipboardSetText(allHashes);
 
                 Engine.Message = string.Format("Calculated {1} for {0} files (result in clipboard)", numFiles, hasher.HashName);
             });
