@@ -13,13 +13,13 @@ namespace Proto.Plugins.FileManager
     class PathOrientedCommandLine : CommandLine
     {
         private string shortenedString;
-        private SolidBrush b;
+        private SolidBrush shadedBrush;
 
         ~PathOrientedCommandLine()
         {
-            if (b != null)
+            if (shadedBrush != null)
             {
-                b.Dispose();
+                shadedBrush.Dispose();
             }
         }
 
@@ -57,16 +57,16 @@ namespace Proto.Plugins.FileManager
 
                     string insideOfResult = "...";
                     var filterPresent = !value.EndsWith(@"\");
-                    var num = shortenedString.Length;
+                    var shortenedLength = shortenedString.Length;
 
                     // work on the array while we have not shortened the text enough
-                    for (int i = 1; i < parts.Length && num > 80; i++)
+                    for (int i = 1; i < parts.Length && shortenedLength > 80; i++)
                     {
                         // but only if the longest string has bigger size then 3 (leave ... alone)
                         var index = FindLongestString(parts, filterPresent);
                         if (parts[index].Length > insideOfResult.Length)
                         {
-                            num = num - parts[index].Length + insideOfResult.Length;
+                            shortenedLength = shortenedLength - parts[index].Length + insideOfResult.Length;
 
                             parts[index] = parts[index][0] + "..";
                         }
@@ -127,23 +127,23 @@ namespace Proto.Plugins.FileManager
             int correctBlinkerPos = correctCursorPos;
 
 
-            if (oldColor != GuiManager.Theme.Pens["commandLineFg"].Color || b == null)
+            if (oldColor != GuiManager.Theme.Pens["commandLineFg"].Color || shadedBrush == null)
             {
                 // do graphics hack, so that we have slightly shadowed foreground, to indicate that user is looking, 
                 // not altering
-                if (b != null)
+                if (shadedBrush != null)
                 {
-                    b.Dispose();
+                    shadedBrush.Dispose();
                 }
                 oldColor = GuiManager.Theme.Pens["commandLineFg"].Color;
-                b = new SolidBrush(Color.FromArgb(180, GuiManager.Theme.Pens["commandLineFg"].Color));
+                shadedBrush = new SolidBrush(Color.FromArgb(180, GuiManager.Theme.Pens["commandLineFg"].Color));
             }
 
             if (visibleText.EndsWith(@"\"))
             {
                 // don't account for prepended >, because we aren't altering the path we're currently at
                 // also note that we're using brush now instead of pen
-                GuiManager.Layout.DrawLabel(g, visibleText, GuiManager.Theme.Fonts["monospaced"], b, GuiManager.Theme.Brushes["commandLineBg"], 23, 210);
+                GuiManager.Layout.DrawLabel(g, visibleText, GuiManager.Theme.Fonts["monospaced"], shadedBrush, GuiManager.Theme.Brushes["commandLineBg"], 23, 210);
             }
             else
             {
@@ -155,7 +155,7 @@ namespace Proto.Plugins.FileManager
                 notShaded = visibleText.Substring(splitPoint + 1); // take from slash and one character forward
                 shaded = visibleText.Remove(splitPoint + 1); // take one forward past slash and remove whole rest
 
-                GuiManager.Layout.DrawLabel(g, shaded, GuiManager.Theme.Fonts["monospaced"], b, GuiManager.Theme.Brushes["commandLineBg"], 23, 210);
+                GuiManager.Layout.DrawLabel(g, shaded, GuiManager.Theme.Fonts["monospaced"], shadedBrush, GuiManager.Theme.Brushes["commandLineBg"], 23, 210);
                 GuiManager.Layout.DrawLabel(g, notShaded.PadLeft(shaded.Length + notShaded.Length), GuiManager.Theme.Fonts["monospaced"], GuiManager.Theme.Brushes["commandLineFg"], GuiManager.Theme.Brushes["commandLineBg"], 23, 210);
 
             }
