@@ -244,14 +244,14 @@ namespace Proto.Plugins.FileManager
             }
             else if (key.ToString() == "B")
             {
-                Color[] array = new Color[]
+                Color[] backColors = new Color[]
                 {
                     Color.DarkGray,
                     Color.Black,
                     Color.Gray,
                     Color.DarkGreen,
                 };
-                this.BackColor = array[(Array.IndexOf(array, this.BackColor) + 1) % array.Length];
+                this.BackColor = backColors[(Array.IndexOf(backColors, this.BackColor) + 1) % backColors.Length];
             }
             else if (key.ToString() == "F5")
             {
@@ -351,7 +351,7 @@ namespace Proto.Plugins.FileManager
                         FileOperations.Instance.Convert(ref path, "bmp");
                     }
 
-                    SettingWallpaper.Wallpaper.Style style = Wallpaper.Style.Tiled; ;
+                    SettingWallpaper.Wallpaper.Style style = Wallpaper.Style.Tiled;
 
                     if (wps.SelectedOption == 0)
                     {
@@ -490,10 +490,10 @@ namespace Proto.Plugins.FileManager
             Action action = new Action(
             delegate
             {
-                string util = "[{0}/{1}]{2}zoom: {3}%   |   {4}x{5}px";
+                string format = "[{0}/{1}]{2}zoom: {3}%   |   {4}x{5}px";
                 if ((this.nfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                 {
-                    util += " (readonly)";
+                    format += " (readonly)";
                 }
 
                 Image image = imagePreview.Image;
@@ -502,15 +502,15 @@ namespace Proto.Plugins.FileManager
                 if (image != null)
                 {
 
-                    info = String.Format(util, index + 1, imageFiles.Count,
+                    info = String.Format(format, index + 1, imageFiles.Count,
                                                                            Environment.NewLine,
                                                                            imagePreview.Zoom,
                                                                            image.Width, image.Height);
                 }
                 else
                 {
-                    util = "[{0}/{1}]";
-                    info = String.Format(util, index + 1, imageFiles.Count);
+                    format = "[{0}/{1}]";
+                    info = String.Format(format, index + 1, imageFiles.Count);
                 }
                 imagePreview.AdditionalInfo = info;
             });
