@@ -26,7 +26,7 @@ namespace Proto.Plugins.FileManager
 		FileInfo nfo;
 		List<string> files;
 		Color selectionColor;
-		Timer t;
+		Timer flashTimer;
 
 		public FileTextEditor()
 		{
@@ -44,33 +44,33 @@ namespace Proto.Plugins.FileManager
 		private void FlashMessage()
 		{
 			// Stops any earlier flash so that only one timer animates the label.
-			if (this.t != null)
+			if (this.flashTimer != null)
 			{
-				this.t.Stop();
-				this.t.Dispose();
-				this.t = null;
+				this.flashTimer.Stop();
+				this.flashTimer.Dispose();
+				this.flashTimer = null;
 			}
-			int x = 1, colorFactor = 0;
-			this.t = new Timer();
-			this.t.Interval = 17;
-			this.t.Tick += (sender, e) =>
+			int direction = 1, colorFactor = 0;
+			this.flashTimer = new Timer();
+			this.flashTimer.Interval = 17;
+			this.flashTimer.Tick += (sender, e) =>
 				{
-					// colorFactor climbs by 10 on each 17 ms tick up to 50, where x flips to -1,
+					// colorFactor climbs by 10 on each 17 ms tick up to 50, where direction flips to -1,
 					// and then falls by 10 back to 0. At 0 the timer stops, but that last tick
 					// still applies factor 0, which restores the base colour.
 					if (colorFactor >= 0)
-						colorFactor += 10 * x;
+						colorFactor += 10 * direction;
 					else
-						colorFactor -= 5 * x;
+						colorFactor -= 5 * direction;
 
 					if (colorFactor >= 50)
-						x *= -1;
+						direction *= -1;
 					else if (colorFactor <= 0)
 					{
-						x = 1;
+						direction = 1;
 						colorFactor = 0;
-						this.t.Stop();
-						this.t.Dispose();
+						this.flashTimer.Stop();
+						this.flashTimer.Dispose();
 					}
 
 					var hsl = new Proto.Core.Drawing.HSLColor(((SolidBrush)GuiManager.Theme.Brushes["infoMessageFg"]).Color);
@@ -79,7 +79,7 @@ namespace Proto.Plugins.FileManager
 					statusLabel.ForeColor = hsl;
 					this.Invalidate();
 				};
-			t.Start();
+			flashTimer.Start();
 		}
 
 		public FileTextEditor(string[] paths)
@@ -89,15 +89,15 @@ namespace Proto.Plugins.FileManager
 			var path = paths[0];
 			this.Text = Path.GetFileName(path);
 			this.nfo = new FileInfo(path);
-			FileAccess fa = !nfo.Exists || (nfo.Attributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly
+			FileAccess access = !nfo.Exists || (nfo.Attributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly
 				? FileAccess.ReadWrite : FileAccess.Read;
-			textBox1.ReadOnly = fa == FileAccess.Read;
+			textBox1.ReadOnly = access == FileAccess.Read;
 			if (textBox1.ReadOnly)
 				statusLabel.Text = "Opened, file readonly";
 			else
 				statusLabel.Text = "Opened, file writeable";
 			// OpenOrCreate creates an empty file if the path does not exist.
-			using (var s = File.Open(path, FileMode.OpenOrCreate, fa))
+			using (var s = File.Open(path, FileMode.OpenOrCreate, access))
 			{
 				LoadStream(s);
 			}
@@ -200,19 +200,19 @@ namespace Proto.Plugins.FileManager
 
 			if (startPos < textBox1.Text.Length)
 			{
-				int ind;
+				int matchIndex;
 				if (forward)
-					ind = textBox1.Text.ToLower().IndexOf(this.searchTextBox.Text.ToLower(), startPos);
+					matchIndex = textBox1.Text.ToLower().IndexOf(this.searchTextBox.Text.ToLower(), startPos);
 				else
-					ind = textBox1.Text.Remove(startPos, textBox1.Text.Length- startPos).ToLower().LastIndexOf(this.searchTextBox.Text.ToLower());
-				if (ind != -1)
+					matchIndex = textBox1.Text.Remove(startPos, textBox1.Text.Length- startPos).ToLower().LastIndexOf(this.searchTextBox.Text.ToLower());
+				if (matchIndex != -1)
 				{
-					textBox1.Select(ind, this.searchTextBox.Text.Length);
+					textBox1.Select(matchIndex, this.searchTextBox.Text.Length);
 					textBox1.SelectionBackColor = this.selectionColor;
 					textBox1.DeselectAll();
 					// The caret is left at the match start, which SearchNext and SearchPrev use as
 					// their anchor.
-					textBox1.SelectionStart = ind;
+					textBox1.SelectionStart = matchIndex;
 					textBox1.ScrollToCaret();
 				}
 			}
