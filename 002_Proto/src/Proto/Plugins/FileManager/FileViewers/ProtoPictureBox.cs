@@ -86,14 +86,14 @@ namespace Proto.Plugins.FileManager.FileViewers
             transparentBg = new Bitmap(20, 20);
             using (var g = Graphics.FromImage(transparentBg))
             {
-                var b = 10;
+                var cellSize = 10;
                 Brush brush = Brushes.WhiteSmoke;
                 g.Clear(Color.LightGray);
-                for (int y = 0; y < transparentBg.Height / b; y++)
+                for (int y = 0; y < transparentBg.Height / cellSize; y++)
                 {
-                    for (int x = 0; x < transparentBg.Width / b; x += 2)
+                    for (int x = 0; x < transparentBg.Width / cellSize; x += 2)
                     {
-                        g.FillRectangle(brush, (x + (y % 2)) * b, y * b, b, b);
+                        g.FillRectangle(brush, (x + (y % 2)) * cellSize, y * cellSize, cellSize, cellSize);
                     }
                 }
             }
@@ -181,19 +181,19 @@ namespace Proto.Plugins.FileManager.FileViewers
             var font = GuiManager.Theme.Fonts[GuiManager.Theme.FontNames.hint];
             var additionalInfoSize = GuiManager.Layout.MeasureText(AdditionalInfo, font);
             // Padding in pixels around the info text.
-            var width = 5;
+            var padding = 5;
             using (var imageNfoBr = new SolidBrush(Color.FromArgb(153, Color.Black)))
             {
                 e.Graphics.FillRectangle(imageNfoBr,
-                 Width - additionalInfoSize.Width - width * 2, Height - additionalInfoSize.Height - width * 2,
-                 additionalInfoSize.Width + (2 * width), additionalInfoSize.Height + (2 * width));
+                 Width - additionalInfoSize.Width - padding * 2, Height - additionalInfoSize.Height - padding * 2,
+                 additionalInfoSize.Width + (2 * padding), additionalInfoSize.Height + (2 * padding));
 
                 var drawImageNfoFormat = new StringFormat();
                 drawImageNfoFormat.Alignment = StringAlignment.Far;
                 // With Far alignment the x coordinate is the text's right edge, so the text ends 5
                 // px inside the control's right side.
                 e.Graphics.DrawString(AdditionalInfo, font, Brushes.White,
-                Width - width, Height - additionalInfoSize.Height - width, drawImageNfoFormat);
+                Width - padding, Height - additionalInfoSize.Height - padding, drawImageNfoFormat);
             }
         }
 
