@@ -39,12 +39,12 @@ namespace ProtoCore.Core.Utilities
                 destination.SetLength(source.Length);
 
                 // misc and data variables
-                const int bc = 1024 * 256; // copy buffor length; hardware performance can suffer when we copy single bytes
+                const int bufferLength = 1024 * 256; // copy buffor length; hardware performance can suffer when we copy single bytes
                 int size = 0;
-                byte[] buffer = new byte[bc];
+                byte[] buffer = new byte[bufferLength];
 
                 // copy
-                while (!j.ShouldStop && !cancel && ((size = source.Read(buffer, 0, bc)) != 0))
+                while (!j.ShouldStop && !cancel && ((size = source.Read(buffer, 0, bufferLength)) != 0))
                 {
                     destination.Write(buffer, 0, size);
                     copiedSize += size;
