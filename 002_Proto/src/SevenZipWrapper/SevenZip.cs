@@ -41,15 +41,13 @@ namespace SevenZipWrapper
 
 			try
 			{
-				var input = pathToArchive;
-				var output = dest;
 				// When dest is exactly "*", the archive's name without extension is appended after
 				// it in the -o switch; otherwise dest is used alone.
-				var path = dest == "*" ? Path.GetFileNameWithoutExtension(input) : "";
+				var path = dest == "*" ? Path.GetFileNameWithoutExtension(pathToArchive) : "";
 
 				var parameters = string.IsNullOrWhiteSpace(pass)
-					? String.Format(@"x ""{0}"" ""-o{1}{2}""", input, output, path)
-					: String.Format(@"x ""{0}"" ""-o{1}{2}"" ""-p{3}""", input, output, path, pass.Replace("\"", "\\\""));
+					? String.Format(@"x ""{0}"" ""-o{1}{2}""", pathToArchive, dest, path)
+					: String.Format(@"x ""{0}"" ""-o{1}{2}"" ""-p{3}""", pathToArchive, dest, path, pass.Replace("\"", "\\\""));
 
 				ProcessStartInfo info = new ProcessStartInfo(pathTo7z, parameters)
 				{
@@ -66,7 +64,7 @@ namespace SevenZipWrapper
 				proc.StandardInput.Close();
 
 				string line;
-				int f = 0, i = 0;
+				int skippedLines = 0, i = 0;
 				while ((line = proc.StandardOutput.ReadLine()) != null)
 				{
 					// A password prompt in the output ends extraction with
@@ -74,13 +72,13 @@ namespace SevenZipWrapper
 					if (line.ToLower().Contains("enter pass"))
 					{
 						CleanProc(proc);
-						throw new PasswordNeededException(pathToArchive, output, pass);
+						throw new PasswordNeededException(pathToArchive, dest, pass);
 					}
 					// The first five output lines are skipped, and so are blank lines: Debian's 7z
 					// (p7zip 16.02) has blank lines before the password prompt.
-					if (f < 5)
+					if (skippedLines < 5)
 					{
-						f++;
+						skippedLines++;
 						continue;
 					}
 					if (line == "")
@@ -90,7 +88,7 @@ namespace SevenZipWrapper
 					if (progressFeedback != null)
 						progressFeedback(new Progress()
 						{
-							Destination = output,
+							Destination = dest,
 							ItemCount = 1,
 							ItemNumber = i,
 							ItemProcessed = line.Trim(),
@@ -143,8 +141,7 @@ namespace SevenZipWrapper
 
 			try
 			{
-				var output = outputFile;
-				var type = Path.GetExtension(output);
+				var type = Path.GetExtension(outputFile);
 
 				// Example: "out.7z" gives ".7z" and then "7z". A one-letter extension such as ".z"
 				// stays ".z", and it is rejected below, as is a missing extension.
@@ -195,7 +192,7 @@ namespace SevenZipWrapper
 				proc.Start();
 
 				string line;
-				int f = 0, i = 0;
+				int lineCount = 0, i = 0;
 				while ((line = proc.StandardOutput.ReadLine()) != null)
 				{
 					// Each "Compressing" line names the file it compresses (a folder given as input
@@ -213,7 +210,7 @@ namespace SevenZipWrapper
 								});
 						i++;
 					}
-					f++;
+					lineCount++;
 				}
 				proc.WaitForExit();
 				int exitCode = proc.ExitCode;
