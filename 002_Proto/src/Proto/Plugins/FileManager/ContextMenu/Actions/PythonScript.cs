@@ -47,7 +47,7 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions
             return line.Substring(paramName.Length);
         }
 
-        static ScriptEngine e;
+        static ScriptEngine pythonEngine;
 
         /// <summary>
         /// Called when user requests to execute a verb of an action.
@@ -64,13 +64,13 @@ namespace Proto.Plugins.FileManager.ContextMenu.Actions
                 {
                     try
                     {
-                        if (e == null) // create py runtime instance only once
+                        if (pythonEngine == null) // create py runtime instance only once
                         {
-                            e = IronPython.Hosting.Python.CreateEngine();
+                            pythonEngine = IronPython.Hosting.Python.CreateEngine();
                         }
 
-                    var scope = e.CreateScope();
-                        e.Execute(source, scope);
+                    var scope = pythonEngine.CreateScope();
+                        pythonEngine.Execute(source, scope);
 
                         method = scope.GetVariable("action");
                         x.Name = "Executing";
