@@ -34,7 +34,7 @@ namespace PhotoshopFile
 		{
 			m_writer = writer;
 			m_lengthPosition = m_writer.BaseStream.Position;
-			m_writer.Write((uint)0xFEEDFEED);
+			m_writer.Write(0xFEEDFEED);
 			m_startPosition = m_writer.BaseStream.Position;
 		}
 
