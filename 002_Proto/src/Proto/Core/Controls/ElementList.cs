@@ -136,19 +136,19 @@ namespace Proto.Core.Controls
         {
             get
             {
-                int num = -1;
+                int index = -1;
                 foreach (ListElement current in this.elements)
                 {
-                    if (current.Visible && ++num == this.HighlightedElmIndex)
+                    if (current.Visible && ++index == this.HighlightedElmIndex)
                     {
                         return current;
                     }
                 }
-                if (num == -1)
+                if (index == -1)
                 {
                     return null;
                 }
-                return this.VisibleElements[num];
+                return this.VisibleElements[index];
             }
         }
 
@@ -208,17 +208,17 @@ namespace Proto.Core.Controls
 
         public virtual void AddElementSorted(ListElement l)
         {
-            int num = ~this.elements.BinarySearch(l, new ElementListComparator(this));
-            if (num < 0)
+            int index = ~this.elements.BinarySearch(l, new ElementListComparator(this));
+            if (index < 0)
             {
-                num = ~num;
-                if (this.elements.Count > num)
+                index = ~index;
+                if (this.elements.Count > index)
                 {
-                    this.elements.RemoveAt(num);
+                    this.elements.RemoveAt(index);
                 }
             }
-            this.elements.Insert(num, l);
-            if (this.HighlightedElmIndex >= num && this.HighlightedElmIndex < this.VisibleElementCount)
+            this.elements.Insert(index, l);
+            if (this.HighlightedElmIndex >= index && this.HighlightedElmIndex < this.VisibleElementCount)
             {
                 this.HighlightedElmIndex++;
             }
@@ -246,8 +246,7 @@ namespace Proto.Core.Controls
 
         public virtual bool ProcessKey(ProtoKey key)
         {
-            Keys key2 = key.Key;
-            switch (key2)
+            switch (key.Key)
             {
                 case Keys.Left:
                     {
@@ -332,7 +331,7 @@ namespace Proto.Core.Controls
                     this.ToggleSelectCurrentElement();
                     return true;
                 default:
-                    if (key2 == Keys.A)
+                    if (key.Key == Keys.A)
                     {
                         if (key.Ctrl)
                         {
@@ -419,12 +418,12 @@ namespace Proto.Core.Controls
 
         public virtual void MoveLeftAndSelect()
         {
-            int highlightedElmIndex = this.HighlightedElmIndex;
+            int oldIndex = this.HighlightedElmIndex;
             this.MoveToPrevColumn();
-            int highlightedElmIndex2 = this.HighlightedElmIndex;
-            if (highlightedElmIndex > highlightedElmIndex2)
+            int newIndex = this.HighlightedElmIndex;
+            if (oldIndex > newIndex)
             {
-                for (int i = highlightedElmIndex; i > highlightedElmIndex2; i--)
+                for (int i = oldIndex; i > newIndex; i--)
                 {
                     ListElement elementAt = this.VisibleElements[i];
                     this.ToggleSelectElement(elementAt);
@@ -434,12 +433,12 @@ namespace Proto.Core.Controls
 
         public virtual void MoveRightAndSelect()
         {
-            int highlightedElmIndex = this.HighlightedElmIndex;
+            int oldIndex = this.HighlightedElmIndex;
             this.MoveToNextColumn();
-            int highlightedElmIndex2 = this.HighlightedElmIndex;
-            if (highlightedElmIndex < highlightedElmIndex2)
+            int newIndex = this.HighlightedElmIndex;
+            if (oldIndex < newIndex)
             {
-                for (int i = highlightedElmIndex; i < highlightedElmIndex2; i++)
+                for (int i = oldIndex; i < newIndex; i++)
                 {
                     ListElement elementAt = this.VisibleElements[i];
                     this.ToggleSelectElement(elementAt);
@@ -486,34 +485,34 @@ namespace Proto.Core.Controls
 
         public virtual bool HighlightElement(string name)
         {
-            bool flag = this.HighlightElementExactly(name, true);
-            if (!flag && name.Length > 0)
+            bool found = this.HighlightElementExactly(name, true);
+            if (!found && name.Length > 0)
             {
                 name = name.ToLower();
-                int num = 0;
-                int num2 = -1;
+                int index = 0;
+                int firstContaining = -1;
                 foreach (ListElement current in VisibleElements)
                 {
                     if (Diacritics.RemoveDiacritics(current.Name.ToLower()).StartsWith(name))
                     {
-                        this.HighlightedElmIndex = num;
+                        this.HighlightedElmIndex = index;
                         this.ShiftColumnsToFocusedIndex();
                         return true;
                     }
-                    if (num2 == -1 && current.Name.ToLower().Contains(name))
+                    if (firstContaining == -1 && current.Name.ToLower().Contains(name))
                     {
-                        num2 = num;
+                        firstContaining = index;
                     }
-                    num++;
+                    index++;
                 }
-                if (num2 != -1)
+                if (firstContaining != -1)
                 {
-                    this.HighlightedElmIndex = num2;
+                    this.HighlightedElmIndex = firstContaining;
                     this.ShiftColumnsToFocusedIndex();
                     return true;
                 }
             }
-            return flag;
+            return found;
         }
 
         public virtual bool HighlightElementExactly(string name, bool ignoreCase)
@@ -522,13 +521,13 @@ namespace Proto.Core.Controls
             {
                 name = name.ToLower();
             }
-            int num = this.VisibleElements.FindIndex((ListElement e) => (ignoreCase ? e.Name.ToLower() : e.Name) == name);
-            if (num != -1)
+            int index = this.VisibleElements.FindIndex((ListElement e) => (ignoreCase ? e.Name.ToLower() : e.Name) == name);
+            if (index != -1)
             {
-                this.HighlightedElmIndex = num;
+                this.HighlightedElmIndex = index;
                 this.ShiftColumnsToFocusedIndex();
             }
-            return num != -1;
+            return index != -1;
         }
 
         public virtual bool HighlightElement(int index)
@@ -625,27 +624,27 @@ namespace Proto.Core.Controls
         protected virtual void CalculateColumnsWidth()
         {
             this.columns.maxWidths.Clear();
-            int num = 0;
-            int num2 = 0;
+            int column = 0;
+            int row = 0;
             foreach (ListElement current in this.elements)
             {
                 if (current.Visible)
                 {
-                    if (num2 == Columns.MaxElements)
+                    if (row == Columns.MaxElements)
                     {
-                        num++;
-                        num2 = 0;
+                        column++;
+                        row = 0;
                     }
-                    if (this.columns.maxWidths.Count <= num)
+                    if (this.columns.maxWidths.Count <= column)
                     {
                         this.columns.maxWidths.Add(0);
                     }
                     int width = current.Width;
-                    if (width > this.columns.maxWidths[num])
+                    if (width > this.columns.maxWidths[column])
                     {
-                        this.columns.maxWidths[num] = width;
+                        this.columns.maxWidths[column] = width;
                     }
-                    num2++;
+                    row++;
                 }
             }
         }
@@ -700,8 +699,7 @@ namespace Proto.Core.Controls
                 }
                 else
                 {
-                    string str2 = Diacritics.RemoveDiacritics(current.Name);
-                    current.Visible = this.HasLetters(str2, str);
+                    current.Visible = this.HasLetters(Diacritics.RemoveDiacritics(current.Name), str);
                 }
                 if (current.Visible)
                 {
@@ -724,16 +722,16 @@ namespace Proto.Core.Controls
 
         protected virtual void CalculateMaxVisibleColumns()
         {
-            int num = 0;
+            int width = 0;
             this.columns.visibleColumns = 0;
             for (int i = this.columns.columnOffset; i < this.columns.Count; i++)
             {
-                if (num + this.columns.maxWidths[i] >= ElementList.MaxWidth)
+                if (width + this.columns.maxWidths[i] >= ElementList.MaxWidth)
                 {
                     break;
                 }
                 this.columns.visibleColumns++;
-                num += this.columns.maxWidths[i] + 10;
+                width += this.columns.maxWidths[i] + Columns.ColumnSpacing;
             }
         }
 
@@ -789,18 +787,18 @@ namespace Proto.Core.Controls
 
         public virtual void ShiftColumnsToFocusedIndex()
         {
-            int num = this.HighlightedElmIndex / ElementList.Columns.MaxElements;
-            if (this.columns.columnOffset + this.columns.visibleColumns <= num && this.columns.visibleColumns != 0)
+            int column = this.HighlightedElmIndex / ElementList.Columns.MaxElements;
+            if (this.columns.columnOffset + this.columns.visibleColumns <= column && this.columns.visibleColumns != 0)
             {
-                while (this.columns.columnOffset + this.columns.visibleColumns <= num)
+                while (this.columns.columnOffset + this.columns.visibleColumns <= column)
                 {
                     this.columns.columnOffset++;
                     this.CalculateMaxVisibleColumns();
                 }
             }
-            else if (this.columns.columnOffset > num)
+            else if (this.columns.columnOffset > column)
             {
-                while (this.columns.columnOffset > num)
+                while (this.columns.columnOffset > column)
                 {
                     this.columns.columnOffset--;
                     this.CalculateMaxVisibleColumns();
@@ -811,7 +809,7 @@ namespace Proto.Core.Controls
         private bool HasLetters(string s, string filter)
         {
             s = s.ToLower();
-            int num;
+            int index;
             switch (ElementList.FilterType)
             {
                 case ProtoFilterType.MatchFirst:
@@ -819,14 +817,14 @@ namespace Proto.Core.Controls
                 case ProtoFilterType.MatchAny:
                     return s.Contains(filter.ToLower());
                 case ProtoFilterType.MatchAll:
-                    num = 0;
+                    index = 0;
                     foreach (char c in filter.ToLower())
                     {
-                        if ((num = s.IndexOf(c, num)) == -1)
+                        if ((index = s.IndexOf(c, index)) == -1)
                         {
                             return false;
                         }
-                        num++;
+                        index++;
                     }
                     return true;
             }
@@ -840,45 +838,45 @@ namespace Proto.Core.Controls
                 GuiManager.Layout.DrawLabel(g, "refreshing", GuiManager.Theme.FontNames.file, GuiManager.Theme.ColorNames.selected, GuiManager.MainWindow.Width / 2, GuiManager.MainWindow.Height / 2, TextAlign.Center);
                 return;
             }
-            int num = 20;
-            int num2 = 39;
-            int num3 = num2;
-            int num4 = this.columns.columnOffset;
+            int x = 20;
+            int top = 39;
+            int y = top;
+            int column = this.columns.columnOffset;
             foreach (List<ListElement> current in this.GetColumns())
             {
-                int num5 = 0;
+                int row = 0;
                 foreach (ListElement current2 in current)
                 {
-                    GuiManager.Layout.DrawProtoListElement(g, this, current2, this.selectedElements.Contains(current2), num4 * ElementList.Columns.MaxElements + num5 == this.HighlightedElmIndex, num, num3, this.truncateNames);
-                    num3 += rowSpacing + current2.Height;
-                    num5++;
+                    GuiManager.Layout.DrawProtoListElement(g, this, current2, this.selectedElements.Contains(current2), column * ElementList.Columns.MaxElements + row == this.HighlightedElmIndex, x, y, this.truncateNames);
+                    y += rowSpacing + current2.Height;
+                    row++;
                 }
-                num3 = num2;
-                if (num5 == ElementList.Columns.MaxElements && this.columns.Count > num4)
+                y = top;
+                if (row == ElementList.Columns.MaxElements && this.columns.Count > column)
                 {
-                    num += 10 + this.columns.maxWidths[num4];
+                    x += Columns.ColumnSpacing + this.columns.maxWidths[column];
                 }
-                num4++;
+                column++;
             }
 
 
             Bitmap upArrow = Resources.newArrow;
-            bool flag = Math.Ceiling((double)this.VisibleElementCount / (double)ElementList.Columns.MaxElements) > (double)num4;
-            bool flag2 = this.columns.columnOffset > 0;
+            bool moreAfter = Math.Ceiling((double)this.VisibleElementCount / ElementList.Columns.MaxElements) > column;
+            bool moreBefore = this.columns.columnOffset > 0;
             int dist = 14;
-            double num6 = (double)upArrow.Width * 0.83;
-            if (flag)
+            double arrowOffset = upArrow.Width * 0.83;
+            if (moreAfter)
             {
-                g.DrawImageUnscaled(upArrow, (int)((double)GuiManager.MainWindow.Width - num6), dist);
+                g.DrawImageUnscaled(upArrow, (int)(GuiManager.MainWindow.Width - arrowOffset), dist);
             }
-            if (flag2)
+            if (moreBefore)
             {
                 Matrix transform = new Matrix();
-                transform.Translate((float)(GuiManager.MainWindow.Width / 2), (float)(GuiManager.MainWindow.Height / 2));
+                transform.Translate(GuiManager.MainWindow.Width / 2, GuiManager.MainWindow.Height / 2);
                 transform.Rotate(180f);
-                transform.Translate((float)(-GuiManager.MainWindow.Width / 2), (float)(-GuiManager.MainWindow.Height / 2));
+                transform.Translate(-GuiManager.MainWindow.Width / 2, -GuiManager.MainWindow.Height / 2);
                 g.Transform = transform;
-                g.DrawImageUnscaled(upArrow, (int)((double)GuiManager.MainWindow.Width - num6), GuiManager.MainWindow.Height - dist - upArrow.Height);
+                g.DrawImageUnscaled(upArrow, (int)(GuiManager.MainWindow.Width - arrowOffset), GuiManager.MainWindow.Height - dist - upArrow.Height);
                 g.Transform = new Matrix();
             }
         }
@@ -1061,7 +1059,7 @@ namespace Proto.Core.Controls
             {
                 get
                 {
-                    return this.maxWidths.Count >= 2 && this.visibleColumns < 2;
+                    return this.maxWidths.Count >= MinVisibleColumns && this.visibleColumns < MinVisibleColumns;
                 }
             }
 
