@@ -55,9 +55,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -65,7 +65,7 @@ namespace Proto.libs.FileSearcher
               {
                 do
                 {
-                  if ((findData.dwFileAttributes & FileAttributes.Directory) == (FileAttributes)0)
+                  if ((findData.dwFileAttributes & FileAttributes.Directory) == 0)
                     yield return dirPath + findData.cFileName;
                 }
                 while (WindowsFileSearcher.FindNextFile(safeFindHandle, findData));
@@ -83,7 +83,7 @@ namespace Proto.libs.FileSearcher
               foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
                 FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
+                if ((attr & FileAttributes.ReparsePoint) == 0)
                   directories.Push(dir2);
               }
             }
@@ -126,9 +126,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -167,7 +167,7 @@ namespace Proto.libs.FileSearcher
               foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
                 FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
+                if ((attr & FileAttributes.ReparsePoint) == 0)
                   directories.Push(dir2);
               }
             }
@@ -210,9 +210,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -255,7 +255,7 @@ namespace Proto.libs.FileSearcher
               foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
                 FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
+                if ((attr & FileAttributes.ReparsePoint) == 0)
                   directories.Push(dir2);
               }
             }
