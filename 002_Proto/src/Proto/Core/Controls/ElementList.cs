@@ -250,8 +250,7 @@ namespace Proto.Core.Controls
             {
                 case Keys.Left:
                     {
-                        bool shift = key.Shift;
-                        if (shift)
+                        if (key.Shift)
                         {
                             this.MoveLeftAndSelect();
                         }
@@ -263,8 +262,7 @@ namespace Proto.Core.Controls
                     }
                 case Keys.Up:
                     {
-                        bool shift = key.Shift;
-                        if (shift)
+                        if (key.Shift)
                         {
                             this.MoveUpAndSelect();
                         }
@@ -276,8 +274,7 @@ namespace Proto.Core.Controls
                     }
                 case Keys.Right:
                     {
-                        bool shift = key.Shift;
-                        if (shift)
+                        if (key.Shift)
                         {
                             this.MoveRightAndSelect();
                         }
@@ -289,8 +286,7 @@ namespace Proto.Core.Controls
                     }
                 case Keys.Down:
                     {
-                        bool shift = key.Shift;
-                        if (shift)
+                        if (key.Shift)
                         {
                             this.MoveDownAndSelect();
                         }
@@ -361,7 +357,6 @@ namespace Proto.Core.Controls
 
         public virtual bool MouseWheelMove(int delta)
         {
-            bool result;
             if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)
             {
                 if (delta < 0)
@@ -372,7 +367,7 @@ namespace Proto.Core.Controls
                 {
                     this.MoveUpAndSelect();
                 }
-                result = true;
+                return true;
             }
             else
             {
@@ -384,9 +379,8 @@ namespace Proto.Core.Controls
                 {
                     this.MoveToPrevElm();
                 }
-                result = true;
+                return true;
             }
-            return result;
         }
 
         public virtual bool MouseDown(MouseButtons mouseButtons, int x, int y, int clicks)
@@ -425,8 +419,7 @@ namespace Proto.Core.Controls
             {
                 for (int i = oldIndex; i > newIndex; i--)
                 {
-                    ListElement elementAt = this.VisibleElements[i];
-                    this.ToggleSelectElement(elementAt);
+                    this.ToggleSelectElement(this.VisibleElements[i]);
                 }
             }
         }
@@ -440,8 +433,7 @@ namespace Proto.Core.Controls
             {
                 for (int i = oldIndex; i < newIndex; i++)
                 {
-                    ListElement elementAt = this.VisibleElements[i];
-                    this.ToggleSelectElement(elementAt);
+                    this.ToggleSelectElement(this.VisibleElements[i]);
                 }
             }
         }
@@ -1043,7 +1035,7 @@ namespace Proto.Core.Controls
             {
                 get
                 {
-                    return 165 / (TextRenderer.MeasureText("M", GuiManager.Theme.Fonts["dir"]).Height + 5);
+                    return 165 / (TextRenderer.MeasureText("M", GuiManager.Theme.Fonts["dir"]).Height + rowSpacing);
                 }
             }
 
