@@ -124,12 +124,12 @@ namespace Proto.Core.Utilities
 
             this.key = key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift;
 
-            String temp = KeyboardHelper.CodeToString((Int32)key);
+            String typed = KeyboardHelper.CodeToString((Int32)key);
 
             // Set character from Keycode class
-            if (temp.Length > 0)
+            if (typed.Length > 0)
             {
-                this.chr = temp[0];
+                this.chr = typed[0];
             }
             else
             {
@@ -382,9 +382,9 @@ namespace Proto.Core.Utilities
                 str += "shift ";
 
             // Append the key from the key member, in case it is a number
-            if (((int)(key & Keys.KeyCode) >= (int)Keys.D0) && ((int)(key & Keys.KeyCode) <= (int)Keys.D9))
+            if (((key & Keys.KeyCode) >= Keys.D0) && ((key & Keys.KeyCode) <= Keys.D9))
             {
-                str += ((Keys)(key & Keys.KeyCode)).ToString()[1];
+                str += (key & Keys.KeyCode).ToString()[1];
                 return str;
             }
 
@@ -393,7 +393,7 @@ namespace Proto.Core.Utilities
                 return str + "Return";
 
             // Otherwise just cast it to a string and append it
-            str += ((Keys)(key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift)).ToString();
+            str += (key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift).ToString();
 
             // Return the string
             return str;
