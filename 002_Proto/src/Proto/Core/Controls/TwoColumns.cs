@@ -10,19 +10,19 @@ namespace Proto.Core.Controls
 {
     public class TwoColumns : ProtoControl
     {
-        private ProtoControl _item1;
+        private ProtoControl column1;
 
         public ProtoControl Column1
         {
             get
             {
-                return _item1;
+                return column1;
             }
             // Copying the first column's Tag onto the row lets a caller that holds only the row,
             // such as a list's selected item, read that tag.
             set
             {
-                _item1 = value;
+                column1 = value;
 
                 if (value != null)
                 {
