@@ -80,11 +80,11 @@ namespace Proto.libs.FileSearcher
             }
             if (searchOption == SearchOption.AllDirectories)
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
                 if ((attr & FileAttributes.ReparsePoint) == 0)
-                  directories.Push(dir2);
+                  directories.Push(subDir);
               }
             }
           }
@@ -164,11 +164,11 @@ namespace Proto.libs.FileSearcher
             // a narrower pattern finds only the matching folders above, so every subfolder is searched
             if (searchOption == SearchOption.AllDirectories && pattern != "*")
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
                 if ((attr & FileAttributes.ReparsePoint) == 0)
-                  directories.Push(dir2);
+                  directories.Push(subDir);
               }
             }
           }
@@ -252,11 +252,11 @@ namespace Proto.libs.FileSearcher
             // a narrower pattern finds only the matching folders above, so every subfolder is searched
             if (searchOption == SearchOption.AllDirectories && pattern != "*")
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
                 if ((attr & FileAttributes.ReparsePoint) == 0)
-                  directories.Push(dir2);
+                  directories.Push(subDir);
               }
             }
           }
