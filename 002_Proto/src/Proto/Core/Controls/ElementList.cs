@@ -837,10 +837,10 @@ namespace Proto.Core.Controls
             foreach (List<ListElement> current in this.GetColumns())
             {
                 int row = 0;
-                foreach (ListElement current2 in current)
+                foreach (ListElement element in current)
                 {
-                    GuiManager.Layout.DrawProtoListElement(g, this, current2, this.selectedElements.Contains(current2), column * ElementList.Columns.MaxElements + row == this.HighlightedElmIndex, x, y, this.truncateNames);
-                    y += rowSpacing + current2.Height;
+                    GuiManager.Layout.DrawProtoListElement(g, this, element, this.selectedElements.Contains(element), column * ElementList.Columns.MaxElements + row == this.HighlightedElmIndex, x, y, this.truncateNames);
+                    y += rowSpacing + element.Height;
                     row++;
                 }
                 y = top;
