@@ -55,9 +55,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -65,7 +65,7 @@ namespace Proto.libs.FileSearcher
               {
                 do
                 {
-                  if ((findData.dwFileAttributes & FileAttributes.Directory) == (FileAttributes)0)
+                  if ((findData.dwFileAttributes & FileAttributes.Directory) == 0)
                     yield return dirPath + findData.cFileName;
                 }
                 while (WindowsFileSearcher.FindNextFile(safeFindHandle, findData));
@@ -80,11 +80,11 @@ namespace Proto.libs.FileSearcher
             }
             if (searchOption == SearchOption.AllDirectories)
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
-                  directories.Push(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
+                if ((attr & FileAttributes.ReparsePoint) == 0)
+                  directories.Push(subDir);
               }
             }
           }
@@ -126,9 +126,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -164,11 +164,11 @@ namespace Proto.libs.FileSearcher
             // a narrower pattern finds only the matching folders above, so every subfolder is searched
             if (searchOption == SearchOption.AllDirectories && pattern != "*")
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
-                  directories.Push(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
+                if ((attr & FileAttributes.ReparsePoint) == 0)
+                  directories.Push(subDir);
               }
             }
           }
@@ -210,9 +210,9 @@ namespace Proto.libs.FileSearcher
             WindowsFileSearcher.SafeFindHandle safeFindHandle = WindowsFileSearcher.FindFirstFile(dirPath + pattern, findData);
             if (safeFindHandle.IsInvalid)
             {
-              int num = Marshal.GetLastWin32Error();
-              if (num != 5 && num != 2)
-                throw new Win32Exception(num);
+              int error = Marshal.GetLastWin32Error();
+              if (error != ERROR_ACCESS_DENIED && error != ERROR_FILE_NOT_FOUND)
+                throw new Win32Exception(error);
             }
             else
             {
@@ -252,11 +252,11 @@ namespace Proto.libs.FileSearcher
             // a narrower pattern finds only the matching folders above, so every subfolder is searched
             if (searchOption == SearchOption.AllDirectories && pattern != "*")
             {
-              foreach (string dir2 in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
+              foreach (string subDir in GetDirectories(dirPath, "*", SearchOption.TopDirectoryOnly))
               {
-                FileAttributes attr = File.GetAttributes(dir2);
-                if ((attr & FileAttributes.ReparsePoint) == (FileAttributes)0)
-                  directories.Push(dir2);
+                FileAttributes attr = File.GetAttributes(subDir);
+                if ((attr & FileAttributes.ReparsePoint) == 0)
+                  directories.Push(subDir);
               }
             }
           }
