@@ -174,7 +174,7 @@ namespace Proto.Plugins.FileManager
                     bool check = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
                     int c = 0;
                     if (check)
-                        lock (drives = drives)
+                        lock (drives)
                             c = drives.Count;
                     if (check && GuiManager.IsProtoVisible)
                     {
