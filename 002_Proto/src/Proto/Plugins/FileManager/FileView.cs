@@ -208,9 +208,8 @@ namespace Proto.Plugins.FileManager
 
         private static bool GetDrives(bool getDetailedDriveInfo)
         {
-            List<ListElement> currentDrives;
             DriveInfo[] allDrives = DriveInfo.GetDrives();
-            List<ListElement> tmpList = new List<ListElement>();
+            List<ListElement> foundDrives = new List<ListElement>();
             foreach (DriveInfo d in allDrives)
             {
                 try
@@ -234,21 +233,21 @@ namespace Proto.Plugins.FileManager
                     if (label.Length > 0) label = String.Format(" '{0}' ", label);
                     string freeSizeString = Utils.SizeToString((decimal)freeSize);
                     string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, Utils.SizeToString((decimal)size), type);
-                    tmpList.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
+                    foundDrives.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
                 }
                 catch { continue; }
             }
 
             bool change;
-            lock (currentDrives = drives)
+            lock (drives)
             {
-                if (tmpList.TrueForAll(l => currentDrives.Any(d => d.Name == l.Name)) &&
-                    currentDrives.TrueForAll(l => tmpList.Any(d => d.Name == l.Name)))
+                if (foundDrives.TrueForAll(l => drives.Any(d => d.Name == l.Name)) &&
+                    drives.TrueForAll(l => foundDrives.Any(d => d.Name == l.Name)))
                     change = false;
                 else
                 {
                     drives.Clear();
-                    drives.AddRange(tmpList);
+                    drives.AddRange(foundDrives);
                     drives.Sort();
                     change = true;
                 }
