@@ -171,17 +171,17 @@ namespace Proto.Plugins.FileManager
                 {
                     Module module = ModuleManager.GetModule("FileManager");
                     List<Tab> list = module == null ? new List<Tab>() : module.OpenedTabs;
-                    bool check = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
-                    int c = 0;
-                    if (check)
+                    bool drivesShown = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
+                    int driveCount = 0;
+                    if (drivesShown)
                         lock (drives)
-                            c = drives.Count;
-                    if (check && GuiManager.IsProtoVisible)
+                            driveCount = drives.Count;
+                    if (drivesShown && GuiManager.IsProtoVisible)
                     {
-                        GetDrives(c != 0);
+                        GetDrives(driveCount != 0);
                         foreach (FileView view in list.OfType<FileView>().Where(f => f.AbsolutePath == ""))
                             view.AddDrives();
-                        if (c == 0)
+                        if (driveCount == 0)
                             GetDrives(true);
                         Thread.Sleep(RefreshDrivesInterval);
                     }
@@ -552,11 +552,11 @@ namespace Proto.Plugins.FileManager
                 {
                     foreach (ListElement elm in drives)
                     {
-                        ListElement tmp = items.Find(em => em.Path == elm.Path);
-                        if (tmp != null)
+                        ListElement existing = items.Find(em => em.Path == elm.Path);
+                        if (existing != null)
                         {
                             //update names
-                            tmp.Name = elm.Name;
+                            existing.Name = elm.Name;
                             continue;
                         }
                         items.Add(elm);
