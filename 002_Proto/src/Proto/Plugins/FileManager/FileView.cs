@@ -95,7 +95,7 @@ namespace Proto.Plugins.FileManager
         protected string absolutePath;
 
 
-        protected ICopy c;
+        protected ICopy copier;
         internal static Semaphore drivesSemaphore = new Semaphore(0, int.MaxValue);
         internal static Job drivesRefreshJob;
         protected static List<ListElement> drives = new List<ListElement>();
@@ -139,7 +139,7 @@ namespace Proto.Plugins.FileManager
         public FileView()
         {
             this.readingDir = false;
-            this.c = new ProtoCopy();
+            this.copier = new ProtoCopy();
 
             this.filter = "";
             this.absolutePath = "";
@@ -1752,14 +1752,14 @@ namespace Proto.Plugins.FileManager
             }
             catch (OperationCanceledException operationCancelEx)
             {
-                c.Cancel();
+                copier.Cancel();
                 summary = "";
                 error = operationCancelEx.Message;
                 return false;
             }
             catch (ThreadAbortException threadEx)
             {
-                c.Cancel();
+                copier.Cancel();
                 summary = "";
                 error = threadEx.Message;
                 return false;
@@ -1834,7 +1834,7 @@ namespace Proto.Plugins.FileManager
         /// </summary>
         private bool ProtoFileCopy(string from, string to, ref long copiedSize, long totalSize, long fileNum, long fileCount, Job job)
         {
-            return c.Copy(@from, to, ref copiedSize, totalSize, fileNum, fileCount, FeedBack, job);
+            return copier.Copy(@from, to, ref copiedSize, totalSize, fileNum, fileCount, FeedBack, job);
         }
         
         private CopyProgressResult FeedBack(long copiedSize, long totalSize, long fileNum, long fileCount, Job job)
