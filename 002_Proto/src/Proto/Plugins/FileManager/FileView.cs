@@ -1587,7 +1587,6 @@ namespace Proto.Plugins.FileManager
             string path;
             try
             {
-                string[] paths = filePaths;
                 long totalSize = 0;
                 long totalCount = 0;
                 char destDrive = destination[0];
@@ -1596,7 +1595,7 @@ namespace Proto.Plugins.FileManager
                 {//check for the free space
                     job.Name = "Checking available space";
 
-                    foreach (string file in paths)
+                    foreach (string file in filePaths)
                     {
                         DriveElement elm = new DriveElement(file);
                         totalSize += elm.Size;
@@ -1620,7 +1619,7 @@ namespace Proto.Plugins.FileManager
                 long copiedSize = 0;
                 long fileCounter = 0, dirCounter = 0, copiedDirs = 0, copiedFiles = 0;
                 List<string> tempSelection = new List<string>();
-                foreach (string file in paths)
+                foreach (string file in filePaths)
                 {
                     if (job.ShouldStop)
                         throw new Exception();
@@ -1743,8 +1742,7 @@ namespace Proto.Plugins.FileManager
                 if (dirCounter > 0) summary += String.Format("{0}/{1} dirs ", copiedDirs, dirCounter);
                 job.ErrorOccured = (fileCounter != copiedFiles || dirCounter != copiedDirs || (totalSize > 0 && copiedSize != totalSize));
 
-                long tmpCopiedSize = copiedSize;
-                long sizePerSecond = tmpCopiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
+                long sizePerSecond = copiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
                 string averageSpeedStr = Utils.SizeToString(sizePerSecond) + "/sec";
                 error = "";
                 summary += String.Format("{0} free on {1}: {2} {3}", Utils.SizeToString(new DriveInfo(destination[0].ToString()).AvailableFreeSpace), 
@@ -1817,11 +1815,11 @@ namespace Proto.Plugins.FileManager
 
             Job job = new Job(this.Module.Name, "Copying...", "desc", j =>
             {
-                string errorOccured = "";
+                string error = "";
                 string summary = "";
-                if (!DoCopying(files, destination, out errorOccured, out summary, j, checkSize))
+                if (!DoCopying(files, destination, out error, out summary, j, checkSize))
                 {
-                    Engine.Message = "Error while copying: " + errorOccured;
+                    Engine.Message = "Error while copying: " + error;
                     return;
                 }
                 Engine.Message = summary;
@@ -1852,7 +1850,7 @@ namespace Proto.Plugins.FileManager
                 job.Name = String.Format("Copying {0}/{1}", fileNum, fileCount);
                 (job.Tag as Stopwatch).Reset();
                 (job.Tag as Stopwatch).Start();
-                double perMilisec = (double)(DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
+                double perMilisec = (DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
                 job.ETA = (int)(perMilisec * Math.Max(totalSize - copiedSize, 0));
             }
             return CopyProgressResult.ProgressContinue;
