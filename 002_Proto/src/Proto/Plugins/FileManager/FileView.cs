@@ -341,8 +341,8 @@ namespace Proto.Plugins.FileManager
                     lock (elementList.SyncObject)
                     {
                         elementList.Clear();
-                        KeyValuePair<ListElement, List<ListElement>> mydict = networkDrives[PathOperator.GetName(dir.ToUpper())];
-                        foreach (ListElement e in mydict.Value)
+                        KeyValuePair<ListElement, List<ListElement>> networkDrive = networkDrives[PathOperator.GetName(dir.ToUpper())];
+                        foreach (ListElement e in networkDrive.Value)
                             elementList.AddElement(e);
                     }
                     return;
@@ -616,7 +616,6 @@ namespace Proto.Plugins.FileManager
                     {
                         if (AbsolutePath != "")
                         {
-                            string dirName = PathOperator.GetName(AbsolutePath);
                             GoToDir(PathOperator.GetParentDirPath(AbsolutePath));
                         }
                         return true;
@@ -2068,8 +2067,8 @@ namespace Proto.Plugins.FileManager
 
         public override void LoadSession(XmlNode node)
         {
-            bool f = false;
-            FileView.UseColoring = Utils.SetFromAttribute<bool>(node, "coloring", false, ref f);
+            bool modified = false;
+            FileView.UseColoring = Utils.SetFromAttribute<bool>(node, "coloring", false, ref modified);
             string filter = node.Attributes["filter"].Value;
             string focus = node.Attributes["focus"].Value;
             this.GoToDir(node.Attributes["dir"].Value, () =>
