@@ -75,7 +75,7 @@ namespace Proto.Plugins.FileManager
         {
             // only the file manager's own settings: the modules built on it keep theirs apart
             if (HasSettings && !File.Exists(SettingsFile))
-                LoadSettings((XmlNode)null);
+                LoadSettings(null);
         }
 
         protected override void LoadSettings(XmlNode node)
@@ -542,7 +542,7 @@ namespace Proto.Plugins.FileManager
                 string description = forever ? "deleted" : "deleted to bin";
                 description = scramble ? String.Format("securley deleted x{0}", FileView.SecureDeleteIterations) : description;
                 sw.Stop();
-                Engine.Message = String.Format(filesString + dirsString + description + skippedString + "" + freeString + " " + sw.ToLongElapsedString(), deletedFiles, deletedDirs, skipped);
+                Engine.Message = String.Format(filesString + dirsString + description + skippedString + freeString + " " + sw.ToLongElapsedString(), deletedFiles, deletedDirs, skipped);
                 var msg = new Message(m.Name, deleted.ToArray(), m.OnFinishedCallback);
                 if (m.OnFinishedCallback != null)
                     m.OnFinishedCallback(msg);
