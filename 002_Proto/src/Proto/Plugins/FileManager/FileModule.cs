@@ -568,21 +568,21 @@ namespace Proto.Plugins.FileManager
             string[] paths = m.Parameters as string[];
             foreach (var path in paths)
             {
-                var temp = new DriveElement(path);
-                if (temp.Type != ElementType.Drive)
+                var element = new DriveElement(path);
+                if (element.Type != ElementType.Drive)
                 {
                     string elementtypestring = "file";
-                    if (temp.Type == ElementType.Directory)
+                    if (element.Type == ElementType.Directory)
                         elementtypestring = "dir";
 
                     var prompt = new FileRenamePrompt(Engine.FocusedTab, String.Format("Please provide new {0} name: ", elementtypestring),
-                        PathOperator.GetName(temp.Path), RenameElement, temp.Path, m);
+                        PathOperator.GetName(element.Path), RenameElement, element.Path, m);
                     prompt.TextInBackground = "rename";
                 }
                 else
                 {
-                    DriveInfo drive = new DriveInfo(temp.Path);
-                    var prompt = new FileRenamePrompt(Engine.FocusedTab, "Please provide new drive label: ", drive.VolumeLabel, RenameElement, temp.Path, m);
+                    DriveInfo drive = new DriveInfo(element.Path);
+                    var prompt = new FileRenamePrompt(Engine.FocusedTab, "Please provide new drive label: ", drive.VolumeLabel, RenameElement, element.Path, m);
                     prompt.TextInBackground = "rename";
                 }
             }
