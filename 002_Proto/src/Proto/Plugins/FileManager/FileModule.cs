@@ -701,13 +701,11 @@ namespace Proto.Plugins.FileManager
                        try
                        {
                            GuiManager.IsProtoVisible = false;
-                           Process proc = new Process();
                            ProcessStartInfo procInfo = new ProcessStartInfo(path);
                            procInfo.WorkingDirectory = PathOperator.GetParentDirPath(path);
                            procInfo.UseShellExecute = true;
                            procInfo.LoadUserProfile = true;
-                           proc.StartInfo = procInfo;
-                           Shell32.ShellExecute.Start(proc.StartInfo);
+                           Shell32.ShellExecute.Start(procInfo);
                        }
                        catch (Win32Exception)
                        {
