@@ -92,10 +92,10 @@ namespace Proto.Plugins.FileManager
             }
             else
             {
-                decimal tmp = Decimal.Parse(totalSizeElm.Path);
-                tmp += l.Size;
-                totalSizeElm.Name = name + Utils.SizeToString(tmp);
-                totalSizeElm.Path = tmp.ToString();
+                decimal totalSize = Decimal.Parse(totalSizeElm.Path);
+                totalSize += l.Size;
+                totalSizeElm.Name = name + Utils.SizeToString(totalSize);
+                totalSizeElm.Path = totalSize.ToString();
             }
         }
 
