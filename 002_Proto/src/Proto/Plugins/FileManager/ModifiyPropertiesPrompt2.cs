@@ -282,10 +282,10 @@ namespace Proto.Plugins.FileManager
                 elementDate = DateTime.ParseExact(list.HighlightedElement.Path, dateFormat, null);
             }
 
-            Regex re = new Regex("(\\d{1,2})[/\\-\\.](\\d{1,2})(:?[/\\-\\.](\\d{2,4}))?");
-            Regex ret = new Regex("(\\d{1,2})[:](\\d{1,2})(:?[:](\\d{1,2}))?");
+            Regex dateRegex = new Regex("(\\d{1,2})[/\\-\\.](\\d{1,2})(:?[/\\-\\.](\\d{2,4}))?");
+            Regex timeRegex = new Regex("(\\d{1,2})[:](\\d{1,2})(:?[:](\\d{1,2}))?");
 
-            Match m = re.Match(newDate);
+            Match m = dateRegex.Match(newDate);
             if (m.Success == true)
             {
                 int day = Int32.Parse(m.Groups[1].Value);
@@ -312,7 +312,7 @@ namespace Proto.Plugins.FileManager
                 elementDate = new DateTime(year, month, day, elementDate.Hour, elementDate.Minute, elementDate.Second);
             }
 
-            m = ret.Match(newDate);
+            m = timeRegex.Match(newDate);
             if (m.Success == true)
             {
                 int hour = Int32.Parse(m.Groups[1].Value);
@@ -335,8 +335,8 @@ namespace Proto.Plugins.FileManager
                 elementDate = new DateTime(elementDate.Year, elementDate.Month, elementDate.Day, hour, minute, seconds);
             }
 
-            Regex rel = new Regex("([-+]?\\d+\\s+)?(\\w+)");
-            m = rel.Match(newDate);
+            Regex relativeRegex = new Regex("([-+]?\\d+\\s+)?(\\w+)");
+            m = relativeRegex.Match(newDate);
 
             if (m.Success == true)
             {
