@@ -116,10 +116,10 @@ namespace Proto.Plugins.FileManager
         void CalculateSize()
         {
             sizeNfo = "calculating...";
-            calculateSize = new Job(owner.Module.Name, "Calculating directory size", "desc", false, fb);
+            calculateSize = new Job(owner.Module.Name, "Calculating directory size", "desc", false, SumSizes);
             JobManager.StartNewJob(calculateSize);
         }
-        void fb(Job job)
+        void SumSizes(Job job)
         {
             decimal size = 0;
             foreach (ListElement item in elementsToModify)
@@ -407,13 +407,13 @@ namespace Proto.Plugins.FileManager
             {
                 string url = String.Concat(@"http://filext.com/file-extension/", Uri.EscapeUriString(extension));
                 string reportInfo = ProtoWebRequest.Get(url);
-                Regex regex1 = new Regex(GetDataRegex, RegexOptions.Singleline);
-                string data = regex1.Match(reportInfo).Value;
-                Regex regex2 = new Regex(TrimDataRegex, RegexOptions.Singleline);
+                Regex dataRegex = new Regex(GetDataRegex, RegexOptions.Singleline);
+                string data = dataRegex.Match(reportInfo).Value;
+                Regex trimRegex = new Regex(TrimDataRegex, RegexOptions.Singleline);
                 string trimpattern = "Related/Company";
                 string[] skipInfo = trimpattern.Split('/');
                 List<KeyValuePair<string, string>> newInfo = new List<KeyValuePair<string, string>>();
-                foreach (Match m in regex2.Matches(data))
+                foreach (Match m in trimRegex.Matches(data))
                 {
                     List<string> ignoreInfo = skipInfo.ToList();
                     if (ignoreInfo.TrueForAll(st => !m.Value.ToLower().Contains(st.ToLower())))
