@@ -75,7 +75,7 @@ namespace Proto.Plugins.FileManager
         {
             // only the file manager's own settings: the modules built on it keep theirs apart
             if (HasSettings && !File.Exists(SettingsFile))
-                LoadSettings((XmlNode)null);
+                LoadSettings(null);
         }
 
         protected override void LoadSettings(XmlNode node)
@@ -542,7 +542,7 @@ namespace Proto.Plugins.FileManager
                 string description = forever ? "deleted" : "deleted to bin";
                 description = scramble ? String.Format("securley deleted x{0}", FileView.SecureDeleteIterations) : description;
                 sw.Stop();
-                Engine.Message = String.Format(filesString + dirsString + description + skippedString + "" + freeString + " " + sw.ToLongElapsedString(), deletedFiles, deletedDirs, skipped);
+                Engine.Message = String.Format(filesString + dirsString + description + skippedString + freeString + " " + sw.ToLongElapsedString(), deletedFiles, deletedDirs, skipped);
                 var msg = new Message(m.Name, deleted.ToArray(), m.OnFinishedCallback);
                 if (m.OnFinishedCallback != null)
                     m.OnFinishedCallback(msg);
@@ -568,21 +568,21 @@ namespace Proto.Plugins.FileManager
             string[] paths = m.Parameters as string[];
             foreach (var path in paths)
             {
-                var temp = new DriveElement(path);
-                if (temp.Type != ElementType.Drive)
+                var element = new DriveElement(path);
+                if (element.Type != ElementType.Drive)
                 {
                     string elementtypestring = "file";
-                    if (temp.Type == ElementType.Directory)
+                    if (element.Type == ElementType.Directory)
                         elementtypestring = "dir";
 
                     var prompt = new FileRenamePrompt(Engine.FocusedTab, String.Format("Please provide new {0} name: ", elementtypestring),
-                        PathOperator.GetName(temp.Path), RenameElement, temp.Path, m);
+                        PathOperator.GetName(element.Path), RenameElement, element.Path, m);
                     prompt.TextInBackground = "rename";
                 }
                 else
                 {
-                    DriveInfo drive = new DriveInfo(temp.Path);
-                    var prompt = new FileRenamePrompt(Engine.FocusedTab, "Please provide new drive label: ", drive.VolumeLabel, RenameElement, temp.Path, m);
+                    DriveInfo drive = new DriveInfo(element.Path);
+                    var prompt = new FileRenamePrompt(Engine.FocusedTab, "Please provide new drive label: ", drive.VolumeLabel, RenameElement, element.Path, m);
                     prompt.TextInBackground = "rename";
                 }
             }
@@ -701,13 +701,11 @@ namespace Proto.Plugins.FileManager
                        try
                        {
                            GuiManager.IsProtoVisible = false;
-                           Process proc = new Process();
                            ProcessStartInfo procInfo = new ProcessStartInfo(path);
                            procInfo.WorkingDirectory = PathOperator.GetParentDirPath(path);
                            procInfo.UseShellExecute = true;
                            procInfo.LoadUserProfile = true;
-                           proc.StartInfo = procInfo;
-                           Shell32.ShellExecute.Start(proc.StartInfo);
+                           Shell32.ShellExecute.Start(procInfo);
                        }
                        catch (Win32Exception)
                        {

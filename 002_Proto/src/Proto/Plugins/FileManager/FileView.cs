@@ -95,7 +95,7 @@ namespace Proto.Plugins.FileManager
         protected string absolutePath;
 
 
-        protected ICopy c;
+        protected ICopy copier;
         internal static Semaphore drivesSemaphore = new Semaphore(0, int.MaxValue);
         internal static Job drivesRefreshJob;
         protected static List<ListElement> drives = new List<ListElement>();
@@ -139,7 +139,7 @@ namespace Proto.Plugins.FileManager
         public FileView()
         {
             this.readingDir = false;
-            this.c = new ProtoCopy();
+            this.copier = new ProtoCopy();
 
             this.filter = "";
             this.absolutePath = "";
@@ -171,17 +171,17 @@ namespace Proto.Plugins.FileManager
                 {
                     Module module = ModuleManager.GetModule("FileManager");
                     List<Tab> list = module == null ? new List<Tab>() : module.OpenedTabs;
-                    bool check = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
-                    int c = 0;
-                    if (check)
-                        lock (drives = drives)
-                            c = drives.Count;
-                    if (check && GuiManager.IsProtoVisible)
+                    bool drivesShown = list.OfType<FileView>().Any(v => v.AbsolutePath == "");
+                    int driveCount = 0;
+                    if (drivesShown)
+                        lock (drives)
+                            driveCount = drives.Count;
+                    if (drivesShown && GuiManager.IsProtoVisible)
                     {
-                        GetDrives(c != 0);
+                        GetDrives(driveCount != 0);
                         foreach (FileView view in list.OfType<FileView>().Where(f => f.AbsolutePath == ""))
                             view.AddDrives();
-                        if (c == 0)
+                        if (driveCount == 0)
                             GetDrives(true);
                         Thread.Sleep(RefreshDrivesInterval);
                     }
@@ -208,9 +208,8 @@ namespace Proto.Plugins.FileManager
 
         private static bool GetDrives(bool getDetailedDriveInfo)
         {
-            List<ListElement> currentDrives;
             DriveInfo[] allDrives = DriveInfo.GetDrives();
-            List<ListElement> tmpList = new List<ListElement>();
+            List<ListElement> foundDrives = new List<ListElement>();
             foreach (DriveInfo d in allDrives)
             {
                 try
@@ -234,21 +233,21 @@ namespace Proto.Plugins.FileManager
                     if (label.Length > 0) label = String.Format(" '{0}' ", label);
                     string freeSizeString = Utils.SizeToString((decimal)freeSize);
                     string newDriveName = String.Format("\t{0} / {1} {2}", freeSizeString, Utils.SizeToString((decimal)size), type);
-                    tmpList.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
+                    foundDrives.Add(new ListElement(name + newDriveName + label, ListElementType.Drive));
                 }
                 catch { continue; }
             }
 
             bool change;
-            lock (currentDrives = drives)
+            lock (drives)
             {
-                if (tmpList.TrueForAll(l => currentDrives.Any(d => d.Name == l.Name)) &&
-                    currentDrives.TrueForAll(l => tmpList.Any(d => d.Name == l.Name)))
+                if (foundDrives.TrueForAll(l => drives.Any(d => d.Name == l.Name)) &&
+                    drives.TrueForAll(l => foundDrives.Any(d => d.Name == l.Name)))
                     change = false;
                 else
                 {
                     drives.Clear();
-                    drives.AddRange(tmpList);
+                    drives.AddRange(foundDrives);
                     drives.Sort();
                     change = true;
                 }
@@ -342,8 +341,8 @@ namespace Proto.Plugins.FileManager
                     lock (elementList.SyncObject)
                     {
                         elementList.Clear();
-                        KeyValuePair<ListElement, List<ListElement>> mydict = networkDrives[PathOperator.GetName(dir.ToUpper())];
-                        foreach (ListElement e in mydict.Value)
+                        KeyValuePair<ListElement, List<ListElement>> networkDrive = networkDrives[PathOperator.GetName(dir.ToUpper())];
+                        foreach (ListElement e in networkDrive.Value)
                             elementList.AddElement(e);
                     }
                     return;
@@ -553,11 +552,11 @@ namespace Proto.Plugins.FileManager
                 {
                     foreach (ListElement elm in drives)
                     {
-                        ListElement tmp = items.Find(em => em.Path == elm.Path);
-                        if (tmp != null)
+                        ListElement existing = items.Find(em => em.Path == elm.Path);
+                        if (existing != null)
                         {
                             //update names
-                            tmp.Name = elm.Name;
+                            existing.Name = elm.Name;
                             continue;
                         }
                         items.Add(elm);
@@ -617,7 +616,6 @@ namespace Proto.Plugins.FileManager
                     {
                         if (AbsolutePath != "")
                         {
-                            string dirName = PathOperator.GetName(AbsolutePath);
                             GoToDir(PathOperator.GetParentDirPath(AbsolutePath));
                         }
                         return true;
@@ -1588,7 +1586,6 @@ namespace Proto.Plugins.FileManager
             string path;
             try
             {
-                string[] paths = filePaths;
                 long totalSize = 0;
                 long totalCount = 0;
                 char destDrive = destination[0];
@@ -1597,7 +1594,7 @@ namespace Proto.Plugins.FileManager
                 {//check for the free space
                     job.Name = "Checking available space";
 
-                    foreach (string file in paths)
+                    foreach (string file in filePaths)
                     {
                         DriveElement elm = new DriveElement(file);
                         totalSize += elm.Size;
@@ -1621,7 +1618,7 @@ namespace Proto.Plugins.FileManager
                 long copiedSize = 0;
                 long fileCounter = 0, dirCounter = 0, copiedDirs = 0, copiedFiles = 0;
                 List<string> tempSelection = new List<string>();
-                foreach (string file in paths)
+                foreach (string file in filePaths)
                 {
                     if (job.ShouldStop)
                         throw new Exception();
@@ -1744,8 +1741,7 @@ namespace Proto.Plugins.FileManager
                 if (dirCounter > 0) summary += String.Format("{0}/{1} dirs ", copiedDirs, dirCounter);
                 job.ErrorOccured = (fileCounter != copiedFiles || dirCounter != copiedDirs || (totalSize > 0 && copiedSize != totalSize));
 
-                long tmpCopiedSize = copiedSize;
-                long sizePerSecond = tmpCopiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
+                long sizePerSecond = copiedSize / sw.Elapsed.Ticks * TimeSpan.FromSeconds(1).Ticks;
                 string averageSpeedStr = Utils.SizeToString(sizePerSecond) + "/sec";
                 error = "";
                 summary += String.Format("{0} free on {1}: {2} {3}", Utils.SizeToString(new DriveInfo(destination[0].ToString()).AvailableFreeSpace), 
@@ -1753,14 +1749,14 @@ namespace Proto.Plugins.FileManager
             }
             catch (OperationCanceledException operationCancelEx)
             {
-                c.Cancel();
+                copier.Cancel();
                 summary = "";
                 error = operationCancelEx.Message;
                 return false;
             }
             catch (ThreadAbortException threadEx)
             {
-                c.Cancel();
+                copier.Cancel();
                 summary = "";
                 error = threadEx.Message;
                 return false;
@@ -1818,11 +1814,11 @@ namespace Proto.Plugins.FileManager
 
             Job job = new Job(this.Module.Name, "Copying...", "desc", j =>
             {
-                string errorOccured = "";
+                string error = "";
                 string summary = "";
-                if (!DoCopying(files, destination, out errorOccured, out summary, j, checkSize))
+                if (!DoCopying(files, destination, out error, out summary, j, checkSize))
                 {
-                    Engine.Message = "Error while copying: " + errorOccured;
+                    Engine.Message = "Error while copying: " + error;
                     return;
                 }
                 Engine.Message = summary;
@@ -1835,7 +1831,7 @@ namespace Proto.Plugins.FileManager
         /// </summary>
         private bool ProtoFileCopy(string from, string to, ref long copiedSize, long totalSize, long fileNum, long fileCount, Job job)
         {
-            return c.Copy(@from, to, ref copiedSize, totalSize, fileNum, fileCount, FeedBack, job);
+            return copier.Copy(@from, to, ref copiedSize, totalSize, fileNum, fileCount, FeedBack, job);
         }
         
         private CopyProgressResult FeedBack(long copiedSize, long totalSize, long fileNum, long fileCount, Job job)
@@ -1853,7 +1849,7 @@ namespace Proto.Plugins.FileManager
                 job.Name = String.Format("Copying {0}/{1}", fileNum, fileCount);
                 (job.Tag as Stopwatch).Reset();
                 (job.Tag as Stopwatch).Start();
-                double perMilisec = (double)(DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
+                double perMilisec = (DateTime.Now - job.StartedDate).TotalMilliseconds / copiedSize;
                 job.ETA = (int)(perMilisec * Math.Max(totalSize - copiedSize, 0));
             }
             return CopyProgressResult.ProgressContinue;
@@ -2071,8 +2067,8 @@ namespace Proto.Plugins.FileManager
 
         public override void LoadSession(XmlNode node)
         {
-            bool f = false;
-            FileView.UseColoring = Utils.SetFromAttribute<bool>(node, "coloring", false, ref f);
+            bool modified = false;
+            FileView.UseColoring = Utils.SetFromAttribute<bool>(node, "coloring", false, ref modified);
             string filter = node.Attributes["filter"].Value;
             string focus = node.Attributes["focus"].Value;
             this.GoToDir(node.Attributes["dir"].Value, () =>
