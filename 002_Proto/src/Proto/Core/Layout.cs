@@ -15,7 +15,7 @@ namespace Proto.Core
 
 		public abstract void DrawBackground(Graphics g);
 		public abstract void DrawTabs(Graphics g, string[] names, int selectedTab);
-		public abstract void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double blah);
+		public abstract void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double innerIndent);
 		public abstract void DrawProtoListElement(Graphics g, ElementList list, ListElement element, bool selected, bool highlighted, int x, int y, bool truncated);
 		public abstract void DrawInfoMessages(Graphics g, string message1, string message2);
 		public abstract void DrawThreadIcon(Graphics g, int threadNum, Job job);

@@ -41,7 +41,7 @@ namespace Proto.Themes
 			}
 		}
 
-		public override void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double blah)
+		public override void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double innerIndent)
 		{
 			int angle = 360 / numberOfPoints;
 			int currentAngle = 0;
@@ -57,8 +57,8 @@ namespace Proto.Themes
 
 				currentAngle += (angle / 2);
 				rad = (currentAngle * Math.PI) / 180.0;
-				oX = startX + ((radius / 2) - blah) * Math.Cos(rad);
-				oY = startY + ((radius / 2) - blah) * Math.Sin(rad);
+				oX = startX + ((radius / 2) - innerIndent) * Math.Cos(rad);
+				oY = startY + ((radius / 2) - innerIndent) * Math.Sin(rad);
 				points.Add(new PointF((float)oX, (float)oY));
 
 				currentAngle += (angle / 2);
