@@ -110,7 +110,7 @@ namespace Proto.Core
 				t = null;
 			}
 
-			int x = 1;
+			int direction = 1;
 			colorFactor = 0;
 
 			t = new System.Timers.Timer();
@@ -118,17 +118,17 @@ namespace Proto.Core
 			t.Elapsed += (object sender, ElapsedEventArgs e) =>
 			{
 				if (colorFactor >= 0) {
-					colorFactor += (10 * x);
+					colorFactor += (10 * direction);
 				}
 				else {
-					colorFactor -= (5 * x);
+					colorFactor -= (5 * direction);
 				}
 
 				if (colorFactor >= 50) {
-					x *= -1;
+					direction *= -1;
 				}
 				else if (colorFactor <= 0) {
-					x = 1;
+					direction = 1;
 					colorFactor = 0;
 					t.Stop();
 					t.Dispose();
