@@ -42,12 +42,11 @@ namespace Proto.Themes
 
             var height = 14;
 
-            // Despite its name, x is the vertical position: 14 pixels plus a 5-pixel margin above
-            // the bottom of the main window.
-            var x = mainRect.Height - height - 5;
+            // 14 pixels plus a 5-pixel margin above the bottom of the main window.
+            var top = mainRect.Height - height - 5;
             // Each job slot is 105 pixels wide, a 100-pixel bar plus a 5-pixel gap, so job 2
             // starts at x=214.
-            var xx = 4 + threadNum * 105;
+            var left = 4 + threadNum * 105;
             var c = job.Finished
                 ? GuiManager.Theme.Brushes["highlighted"]
                 : GuiManager.Theme.Brushes["foreground"];
@@ -55,9 +54,9 @@ namespace Proto.Themes
 
             // The filled width is job.Progress in pixels, which fits the 100-pixel outline when
             // Progress is a percentage.
-            g.FillRectangle(GuiManager.Theme.Brushes["selected"], xx, x, job.Progress, height);
-            g.DrawRectangle(new Pen(GuiManager.Theme.Brushes["highlighted"]), xx, x, 100, height);
-            g.DrawString(job.Name, GuiManager.Theme.Fonts["thread"], c, xx + 4, x+2);
+            g.FillRectangle(GuiManager.Theme.Brushes["selected"], left, top, job.Progress, height);
+            g.DrawRectangle(new Pen(GuiManager.Theme.Brushes["highlighted"]), left, top, 100, height);
+            g.DrawString(job.Name, GuiManager.Theme.Fonts["thread"], c, left + 4, top+2);
         }
     }
 }
