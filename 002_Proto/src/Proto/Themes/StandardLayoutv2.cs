@@ -11,8 +11,8 @@ namespace Proto.Themes
 		public override void DrawThreadIcon(Graphics g, int threadNum, Job job)
 		{
 			Rectangle rect = GuiManager.GetMainWindowRect();
-			int width = 120, margin = 3;
-			int y = rect.Height - GuiManager.Theme.Fonts["thread"].Height - margin - 8;
+			int width = 120, barHeight = 3;
+			int y = rect.Height - GuiManager.Theme.Fonts["thread"].Height - barHeight - 8;
 			int x = 10 + (threadNum * (width + 5));
 			int artifYDelta = GuiManager.Theme.Fonts["thread"].Height + 2;
 			Brush fg = job.Finished ? GuiManager.Theme.Brushes["jobRunningFg"] : GuiManager.Theme.Brushes["jobStoppedFg"];
@@ -30,8 +30,8 @@ namespace Proto.Themes
 				int rectX = x + (int)(((double)currentCycleMs / (double)cycleMs) * width);
 
 				int rectWidth = width - (rectX - x);
-				int p = 10;
-				int actualP = rectWidth < p ? rectWidth : p;
+				int blockWidth = 10;
+				int actualBlockWidth = rectWidth < blockWidth ? rectWidth : blockWidth;
 
 				/*
 				 * How this algoritham works.
@@ -39,13 +39,13 @@ namespace Proto.Themes
 				 * Delta between start of background rect and empty space is: Delta = w - (RectX - x)
 				 */
 
-				g.FillRectangle(bg, rectX, y + artifYDelta, actualP, margin);
-				g.DrawRectangle(border, x, y + artifYDelta, width, margin);
+				g.FillRectangle(bg, rectX, y + artifYDelta, actualBlockWidth, barHeight);
+				g.DrawRectangle(border, x, y + artifYDelta, width, barHeight);
 			}
 			else {
 				double progress = (job.Progress / 100.0);
-				g.FillRectangle(bg, x, y + artifYDelta, (int)(progress * width), margin);
-				g.DrawRectangle(border, x, y + artifYDelta, width, margin);
+				g.FillRectangle(bg, x, y + artifYDelta, (int)(progress * width), barHeight);
+				g.DrawRectangle(border, x, y + artifYDelta, width, barHeight);
 			}
 
 			DrawLabel(g, job.Name, GuiManager.Theme.Fonts["thread"], fg, GuiManager.Theme.Brushes["background"],

@@ -40,9 +40,9 @@ namespace Proto.Themes
                 // starts h/2 below top, and in the last 10 pixels it shrinks to stay inside the
                 // outline.
                 var animationProgress = top + ((double)time / animationTime * h);
-                var height2 = h - ((int)animationProgress - top);
+                var remainingHeight = h - ((int)animationProgress - top);
                 const int minimumHeight = 10;
-                var size = height2 < minimumHeight ? height2 : minimumHeight;
+                var size = remainingHeight < minimumHeight ? remainingHeight : minimumHeight;
 
                 g.FillRectangle(b, left, (int)animationProgress, w, size);
                 g.DrawRectangle(pen, left, top, w, h);
@@ -50,8 +50,8 @@ namespace Proto.Themes
             else
             {
                 // With h=30, progress 40 fills the lowest 12 pixels.
-                var nh = job.Progress / 100d * h;
-                g.FillRectangle(b, left, (top + h) - (int)nh, w, (int)nh);
+                var filledHeight = job.Progress / 100d * h;
+                g.FillRectangle(b, left, (top + h) - (int)filledHeight, w, (int)filledHeight);
                 g.DrawRectangle(pen, left, top, w, h);
             }
 

@@ -56,9 +56,9 @@ namespace Proto.Themes
         {
             var mainRect = GuiManager.GetMainWindowRect();
             var progressWidth = 120;
-            var width = 5;
+            var barHeight = 5;
             // Labels are drawn at top, and the bar at top + offset, one text line lower.
-            var top = mainRect.Height - GuiManager.Theme.Fonts["thread"].Height - width - 8;
+            var top = mainRect.Height - GuiManager.Theme.Fonts["thread"].Height - barHeight - 8;
             // Slots are 125 pixels apart, so job 1 starts at x=135.
             var left = 10 + threadNum*(progressWidth + 5);
             var offset = GuiManager.Theme.Fonts["thread"].Height + 2;
@@ -94,16 +94,16 @@ namespace Proto.Themes
                 // position: at 1500 ms it sits at left + 60.
                 var time = (int)((DateTime.Now - job.StartedDate).TotalMilliseconds % animationTime);
                 var animationProgress = left + ((double)time / animationTime * progressWidth);
-                var width2 = progressWidth - ((int)animationProgress - left);
+                var remainingWidth = progressWidth - ((int)animationProgress - left);
                 const int minimumWidth = 10;
                 // Near the right end the block shrinks so it stays inside the bar: at 2900 ms it
                 // sits at left + 116 and is 4 pixels wide.
-                var size = width2 < minimumWidth ? width2 : minimumWidth;
+                var size = remainingWidth < minimumWidth ? remainingWidth : minimumWidth;
 
-                g.FillRectangle(b, (int)animationProgress, top + offset, size, width);
-                g.FillRectangle(lighter, (int)animationProgress, top + offset + width -2, size, 1);
-                g.FillRectangle(darker, (int)animationProgress, top + offset + width -1, size, 1);
-                g.DrawRectangle(pen, left, top + offset, progressWidth, width);
+                g.FillRectangle(b, (int)animationProgress, top + offset, size, barHeight);
+                g.FillRectangle(lighter, (int)animationProgress, top + offset + barHeight -2, size, 1);
+                g.FillRectangle(darker, (int)animationProgress, top + offset + barHeight -1, size, 1);
+                g.DrawRectangle(pen, left, top + offset, progressWidth, barHeight);
 
 
             }
@@ -112,10 +112,10 @@ namespace Proto.Themes
             {
                 // Progress is read as a percentage, so 50 fills 60 of the 120 pixels.
                 var percent = job.Progress / 100d;
-                g.FillRectangle(b, left, top + offset, (int)(percent*progressWidth), width);
-                g.FillRectangle(lighter, left, top + offset + width -2, (int)(percent*progressWidth), 1);
-                g.FillRectangle(darker, left, top + offset + width -1, (int)(percent*progressWidth), 1);
-                g.DrawRectangle(pen, left, top + offset, progressWidth, width);
+                g.FillRectangle(b, left, top + offset, (int)(percent*progressWidth), barHeight);
+                g.FillRectangle(lighter, left, top + offset + barHeight -2, (int)(percent*progressWidth), 1);
+                g.FillRectangle(darker, left, top + offset + barHeight -1, (int)(percent*progressWidth), 1);
+                g.DrawRectangle(pen, left, top + offset, progressWidth, barHeight);
             }
 
             DrawLabel(g, job.Name, GuiManager.Theme.Fonts["thread"], c, GuiManager.Theme.Brushes["background"], left, top);
