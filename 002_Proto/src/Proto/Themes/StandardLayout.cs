@@ -36,7 +36,7 @@ namespace Proto.Themes
 					text = text.Replace(' ', 'x');
 				}
 
-				SizeF size = (SizeF)g.MeasureString(text, font);
+				SizeF size = g.MeasureString(text, font);
 				return new Size((int)size.Width, (int)size.Height);
 			}
 		}
