@@ -48,12 +48,12 @@ namespace Proto.Core {
 
         private void Form1_MouseMove(object sender, MouseEventArgs e) {
             if (e.Button == MouseButtons.Left) {
-                Point dragStatus = MousePosition;
-                dragStatus.Offset(ptOffset.X, ptOffset.Y);
-                Location = dragStatus;
+                Point newLocation = MousePosition;
+                newLocation.Offset(ptOffset.X, ptOffset.Y);
+                Location = newLocation;
             } else if (e.Button == MouseButtons.Right) {
-                object d = Engine.FocusedTab.GetDataForDragAndDrop();
-                if (d != null) DoDragDrop(d, DragDropEffects.Copy | DragDropEffects.Move);
+                object data = Engine.FocusedTab.GetDataForDragAndDrop();
+                if (data != null) DoDragDrop(data, DragDropEffects.Copy | DragDropEffects.Move);
             }
         }
         protected override void OnActivated(EventArgs e) {
@@ -109,10 +109,10 @@ namespace Proto.Core {
             int width = 100, height = 14;
             int top = mainWindowRect.Height - height - 10;
             
-            int num = (x - 4) / (width + 5);
+            int jobIndex = (x - 4) / (width + 5);
             Job[] jobs = JobManager.Jobs;
-            if (jobs.Length > num && y > top) {
-                return jobs[num];
+            if (jobs.Length > jobIndex && y > top) {
+                return jobs[jobIndex];
             }
             return null;
         }

@@ -18,9 +18,9 @@ namespace Proto.Core {
         }
 
         protected override void SetVisibleCore(bool value) {
-            bool ss = canChangeVisibility? value : false;
-            GuiManager._isProtoVisible = ss;
-            base.SetVisibleCore(ss);
+            bool visible = canChangeVisibility? value : false;
+            GuiManager._isProtoVisible = visible;
+            base.SetVisibleCore(visible);
         }
     }
 }
