@@ -189,42 +189,42 @@ namespace Proto.Core {
         }
 
         private static Dictionary<string, string> ParseParameters(String[] parameters) {
-            Dictionary<string, string> _ret = new Dictionary<string, string>();
-            Stack<string> par0 = new Stack<string>(parameters.Reverse<string>());
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            Stack<string> pending = new Stack<string>(parameters.Reverse<string>());
 
-            while (par0.Count > 0) {
-                string now = par0.Pop().ToLower();
+            while (pending.Count > 0) {
+                string now = pending.Pop().ToLower();
 
                 if (now == "-session") {
-                    if (par0.Count == 0)
+                    if (pending.Count == 0)
                         MessageBox.Show("has to have the second param");
                     else {
-                        string file = par0.Pop();
+                        string file = pending.Pop();
 
                         if (!File.Exists(file))
                             MessageBox.Show("-session / can't find file: " + file);
                         else
-                            _ret["session"] = file;
+                            result["session"] = file;
                     }
                 } else if (now == "-notray") {
-                    _ret["notray"] = "true";
+                    result["notray"] = "true";
                 } else if (now == "-startdir") {
-                    if (par0.Count == 0)
+                    if (pending.Count == 0)
                         MessageBox.Show("has to have the second param");
                     else {
-                        string dir = par0.Pop();
+                        string dir = pending.Pop();
 
                         if (!Directory.Exists(dir))
                             MessageBox.Show("-startDir / can't find directory: " + dir);
                         else
-                            _ret["startDir"] = dir;
+                            result["startDir"] = dir;
                     }
                 } else if (now == "-hidden") {
-                    _ret["hidden"] = "true";
+                    result["hidden"] = "true";
                 }
             }
 
-            return _ret;
+            return result;
         }
 
         public static void ProcessScript(String pathToScriptFile) {
@@ -239,8 +239,8 @@ namespace Proto.Core {
         }
 
         public static void CheckForNewerVersion() {
-            Job job1 = new Job("Proto", "Checking for update...", "", (j) => CheckForNewerVersion(j));
-            JobManager.StartNewJob(job1);
+            Job job = new Job("Proto", "Checking for update...", "", (j) => CheckForNewerVersion(j));
+            JobManager.StartNewJob(job);
         }
 
         private static void timer_Elapsed(object sender, ElapsedEventArgs e) {
@@ -405,8 +405,7 @@ namespace Proto.Core {
         }
 
         public static int RegisterSystemKey(Keys key, Action onKeyPressed) {
-            int keyID = GlobalHotkeyManager.AddHotkey(GuiManager.MainWindow, key, onKeyPressed);
-            return keyID;
+            return GlobalHotkeyManager.AddHotkey(GuiManager.MainWindow, key, onKeyPressed);
         }
 
         public static void UnRegisterSystemKey(int keyID) {
@@ -450,9 +449,9 @@ namespace Proto.Core {
             bool IsHandled = false;
 
             if (globalKeyMapping.ContainsKey(k)) {
-                Object[] action = (Object[])globalKeyMapping[k];
-                String moduleName = (String)action[0];
-                String actionName = (String)action[1];
+                String[] action = globalKeyMapping[k];
+                String moduleName = action[0];
+                String actionName = action[1];
                 Object[] parameter = null;
 
                 try {
@@ -536,19 +535,19 @@ namespace Proto.Core {
             }
 
             try {
-                string _session;
+                string sessionFile;
 
                 if (programParameters.ContainsKey("session"))
-                    _session = programParameters["session"];
+                    sessionFile = programParameters["session"];
                 else
-                    _session = AppDir + @"session.xml";
+                    sessionFile = AppDir + @"session.xml";
 
-                if (!File.Exists(_session))
+                if (!File.Exists(sessionFile))
                     throw new Exception("Session file does not exist");
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(_session);
+                doc.Load(sessionFile);
 
                 foreach (XmlNode node in doc.DocumentElement.ChildNodes) {
                     try {
@@ -582,23 +581,20 @@ namespace Proto.Core {
             }
         }
 
-        public static Tab CreateNewTab(String parameter) {
-            string module = parameter;
-            Module mod = ModuleManager.GetModule(module);
+        public static Tab CreateNewTab(String moduleName) {
+            Module mod = ModuleManager.GetModule(moduleName);
 
-            bool IsSingleInstance = mod.AllowOnlyOneInstance;
-
-            if (IsSingleInstance) {
-                int t = 0;
+            if (mod.AllowOnlyOneInstance) {
+                int index = 0;
 
                 lock (tabList)
                     foreach (Tab tab in tabList) {
                         if (tab.GetType() == mod.TabType) {
-                            FocusedTabIndex = t;
+                            FocusedTabIndex = index;
                             return tab;
                         }
 
-                        t++;
+                        index++;
                     }
             }
 
@@ -694,7 +690,7 @@ namespace Proto.Core {
         }
 
         public static void CloseTab(Tab tab) {
-            Tab tTab;
+            Tab previousTab;
 
             lock (tabList) {
                 if (tabList.Count > 1 && tab != null) {
@@ -705,8 +701,8 @@ namespace Proto.Core {
                     tabList.Remove(tab);
 
                     if (history.Count > 0 && tab.GoBackToPrevTab && tabIndex == focusedTabIndex) {
-                        tTab = history[history.Count - 1];
-                        FocusedTabIndex = tabList.IndexOf(tTab);
+                        previousTab = history[history.Count - 1];
+                        FocusedTabIndex = tabList.IndexOf(previousTab);
                     } else if (FocusedTabIndex >= tabList.Count)
                         FocusedTabIndex = tabList.Count - 1;
                     else if (FocusedTabIndex > tabIndex)
