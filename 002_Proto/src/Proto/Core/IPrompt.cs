@@ -73,7 +73,7 @@ namespace Proto.Core
             // detach tab, attach dialog
             Engine.Tabs[Engine.Tabs.IndexOf(t)] = this;
             
-            en = new List<ProtoControl>();
+            tabControls = new List<ProtoControl>();
             keyMappings = new Dictionary<string, string>();
             keyMappings["Enter"] = "Accept";
             keyMappings["Esc"] = "Cancel";
@@ -111,10 +111,10 @@ namespace Proto.Core
         /// <returns>new control in focus</returns>
         protected virtual ProtoControl FocusNextControl()
         {
-            if (en.Count == 0)
+            if (tabControls.Count == 0)
                 return null;
-            focusedControlIndex = (focusedControlIndex + 1) % en.Count;
-            return FocusControl(en[focusedControlIndex]);
+            focusedControlIndex = (focusedControlIndex + 1) % tabControls.Count;
+            return FocusControl(tabControls[focusedControlIndex]);
         }
 
         /// <summary>
@@ -123,12 +123,12 @@ namespace Proto.Core
         /// <returns>new control in focus</returns>
         protected virtual ProtoControl FocusPrevControl()
         {
-            if (en.Count == 0)
+            if (tabControls.Count == 0)
                 return null;
             focusedControlIndex--;
             if (focusedControlIndex < 0)
-                focusedControlIndex = en.Count - 1;
-            return FocusControl(en[focusedControlIndex]);
+                focusedControlIndex = tabControls.Count - 1;
+            return FocusControl(tabControls[focusedControlIndex]);
         }
 
         /// <summary>
@@ -139,10 +139,10 @@ namespace Proto.Core
         /// <returns>control that got focus</returns>
         protected virtual ProtoControl FocusControl(ProtoControl control)
         {
-            foreach (ProtoControl c in en)
+            foreach (ProtoControl c in tabControls)
                 c.Focused = false;
             control.Focused = true;
-            focusedControlIndex = en.IndexOf(control);
+            focusedControlIndex = tabControls.IndexOf(control);
             return control;
         }
 
@@ -175,8 +175,8 @@ namespace Proto.Core
                     return true;
             }
             var processed = false;
-            if (en.Count > 0)
-                processed = en[focusedControlIndex].ProcessKey(key);
+            if (tabControls.Count > 0)
+                processed = tabControls[focusedControlIndex].ProcessKey(key);
             GuiManager.RefreshMainWindow();
             return processed;
         }

@@ -117,9 +117,9 @@ namespace Proto.Core
             }
 
             var processed = false;
-            if(en.Count > 0)
+            if(tabControls.Count > 0)
             {
-                var ctrl = en[focusedControlIndex];
+                var ctrl = tabControls[focusedControlIndex];
                 if(ctrl.Visible)
                     processed = ctrl.ProcessKey(key);
             }

@@ -20,7 +20,7 @@ namespace Proto.Core
         /// </summary>
         public Module Module;
         private volatile string message;
-        protected List<ProtoControl> en;
+        protected List<ProtoControl> tabControls;
         protected int focusedControlIndex;
 
         public abstract string Name { get; }
@@ -35,7 +35,7 @@ namespace Proto.Core
 
         public Tab()
         {
-            en = new List<ProtoControl>();
+            tabControls = new List<ProtoControl>();
             this.Module = ModuleManager.GetLoadedModuleByView(GetType());
         }
 
@@ -77,7 +77,7 @@ namespace Proto.Core
 
         public virtual void DrawView(Graphics g)
         {
-            foreach (ProtoControl control in en)
+            foreach (ProtoControl control in tabControls)
                 control.Draw(g);
         }
 

@@ -39,7 +39,7 @@ namespace Proto.Plugins.FileManager
             set
             {
                 infoVisible = value;
-                foreach (ProtoControl control in en)
+                foreach (ProtoControl control in tabControls)
                 {
                     control.Visible = !value;
                 }
@@ -59,8 +59,8 @@ namespace Proto.Plugins.FileManager
             elementsToModify = elements;
             GetAttributesInfo(elements);
             GetDatesInfo(elements);
-            en.AddRange(datesControls);
-            en.AddRange(attributesControls);
+            tabControls.AddRange(datesControls);
+            tabControls.AddRange(attributesControls);
             FocusControl(datesControls[0]);
             CalculateSize();
         }

@@ -440,7 +440,7 @@ namespace Proto.Plugins.FileManager
 
         private void FocusControl(ProtoInputControl control)
         {
-            foreach (ProtoInputControl c in en)
+            foreach (ProtoInputControl c in tabControls)
             {
                 c.Focused = false;
             }

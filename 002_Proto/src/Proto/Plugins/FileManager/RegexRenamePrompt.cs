@@ -77,8 +77,8 @@ namespace Proto.Plugins.FileManager
             regex = new ProtoInputControl(new Point(450, 60), "monospaced", "highlighted");
             input = new ProtoInputControl(new Point(30, 60), "monospaced", "highlighted");
             indent = 0;
-            en.Add(regex);
-            en.Add(input);
+            tabControls.Add(regex);
+            tabControls.Add(input);
             FocusControl(input);
             groupLoaded = false;
             SetHint();

@@ -31,7 +31,7 @@ namespace Proto.Plugins.Ftp
             list = new VerticalList<ProtoControl>(new Rectangle(30, 35, 600, 165), true, false);
             foreach (FtpSetting setting in ((FtpModule)ModuleManager.GetModule("Ftp")).Connections)
                 list.Add(new ProtoControl { Text = setting.ToString(), Tag = setting });
-            en.Add(list);
+            tabControls.Add(list);
             FocusControl(list);
             Message = list.Items.Count == 0 ? "No saved connections: add them to Settings/Ftp.xml" : "Choose a saved connection";
         }

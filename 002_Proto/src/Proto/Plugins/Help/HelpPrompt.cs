@@ -60,7 +60,7 @@ namespace Proto.Plugins.Help
 
             list = new VerticalList<ProtoControl>(new Rectangle(30, 55,300,145), true, false);
 
-            en.Add(list);
+            tabControls.Add(list);
 
             keyMappingsToDisplay = keyMappings;
 
