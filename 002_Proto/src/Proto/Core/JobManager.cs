@@ -83,12 +83,12 @@ namespace Proto.Core
             lock (jobs)
             {
                 jobs.Remove(job);
-                var x = modulesQueue.Values.ToList().Find(list => list.Contains(job));
-                if (x != null)
+                var queue = modulesQueue.Values.ToList().Find(list => list.Contains(job));
+                if (queue != null)
                 {
-                    x.Remove(job);
+                    queue.Remove(job);
                 }
-                return x;
+                return queue;
             }
         }
 
