@@ -116,7 +116,7 @@ namespace Proto.Core
             this.moreInfoButton.TabIndex = 5;
             this.moreInfoButton.Text = "more info";
             this.moreInfoButton.UseVisualStyleBackColor = true;
-            this.moreInfoButton.Click += new System.EventHandler(this.button1_Click);
+            this.moreInfoButton.Click += new System.EventHandler(this.moreInfoButton_Click);
             // 
             // stackTraceTextBox
             // 
@@ -292,9 +292,7 @@ namespace Proto.Core
                     System.Uri.EscapeDataString(authorTextBox.Text),
                     System.Environment.OSVersion.ToString());
 
-                string result = ProtoWebRequest.Post(url + "?" + data); 
-
-                var id = result;
+                string id = ProtoWebRequest.Post(url + "?" + data); 
 
                 return string.Format("http://fendenor.pl/proto/viewbug.aspx?id={0}", id);
         }
@@ -302,7 +300,7 @@ namespace Proto.Core
         /// <summary>
         /// Shows more info
         /// </summary>
-        private void button1_Click(object sender, System.EventArgs e)
+        private void moreInfoButton_Click(object sender, System.EventArgs e)
         {
             this.Size = new System.Drawing.Size(this.Size.Width, 508);
             this.stackTraceTextBox.Text = exception;
