@@ -85,8 +85,8 @@ namespace Proto.Core
         /// </summary>
         /// <param name="t">A tab to attach prompt to</param>
         /// <param name="onOk">Code to be run when done</param>
-        public IPrompt(Tab v, Action<IPrompt> onOk)
-            : this(v)
+        public IPrompt(Tab t, Action<IPrompt> onOk)
+            : this(t)
         {
             if (onOk != null) 
                 this.onOk = onOk;
@@ -99,8 +99,8 @@ namespace Proto.Core
         /// <param name="t">A tab to attach prompt to</param>
         /// <param name="onOk">Code to be run when done</param>
         /// <param name="onCancel">Code to be run when canceled</param>
-        public IPrompt(Tab v, Action<IPrompt> onOk, Action<IPrompt> onCancel)
-            : this(v, onOk)
+        public IPrompt(Tab t, Action<IPrompt> onOk, Action<IPrompt> onCancel)
+            : this(t, onOk)
         {
             this.onCancel = onCancel;
         }
@@ -158,7 +158,7 @@ namespace Proto.Core
             {
                 if (this is HelpPrompt) 
                     return true;
-                var help = new HelpPrompt(this, keyMappings, Description);
+                new HelpPrompt(this, keyMappings, Description);
                 return true;
             }
             switch (key.Key)

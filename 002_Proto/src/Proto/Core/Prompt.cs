@@ -152,7 +152,6 @@ namespace Proto.Core
         public override void DrawView(Graphics g)
         {
             base.DrawView(g);
-            var screenRect = GuiManager.GetMainWindowRect();
             GuiManager.Layout.DrawLabel(g, PromptMessage, "promptMessage", "foreground", centerOfWindow.X, centerOfWindow.Y, TextAlign.Center);
 
             if (input != null)
