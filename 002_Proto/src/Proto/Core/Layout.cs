@@ -15,7 +15,7 @@ namespace Proto.Core
 
 		public abstract void DrawBackground(Graphics g);
 		public abstract void DrawTabs(Graphics g, string[] names, int selectedTab);
-		public abstract void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double blah);
+		public abstract void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double innerIndent);
 		public abstract void DrawProtoListElement(Graphics g, ElementList list, ListElement element, bool selected, bool highlighted, int x, int y, bool truncated);
 		public abstract void DrawInfoMessages(Graphics g, string message1, string message2);
 		public abstract void DrawThreadIcon(Graphics g, int threadNum, Job job);
@@ -110,7 +110,7 @@ namespace Proto.Core
 				t = null;
 			}
 
-			int x = 1;
+			int direction = 1;
 			colorFactor = 0;
 
 			t = new System.Timers.Timer();
@@ -118,17 +118,17 @@ namespace Proto.Core
 			t.Elapsed += (object sender, ElapsedEventArgs e) =>
 			{
 				if (colorFactor >= 0) {
-					colorFactor += (10 * x);
+					colorFactor += (10 * direction);
 				}
 				else {
-					colorFactor -= (5 * x);
+					colorFactor -= (5 * direction);
 				}
 
 				if (colorFactor >= 50) {
-					x *= -1;
+					direction *= -1;
 				}
 				else if (colorFactor <= 0) {
-					x = 1;
+					direction = 1;
 					colorFactor = 0;
 					t.Stop();
 					t.Dispose();

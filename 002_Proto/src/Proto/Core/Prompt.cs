@@ -117,9 +117,9 @@ namespace Proto.Core
             }
 
             var processed = false;
-            if(en.Count > 0)
+            if(tabControls.Count > 0)
             {
-                var ctrl = en[focusedControlIndex];
+                var ctrl = tabControls[focusedControlIndex];
                 if(ctrl.Visible)
                     processed = ctrl.ProcessKey(key);
             }
@@ -152,7 +152,6 @@ namespace Proto.Core
         public override void DrawView(Graphics g)
         {
             base.DrawView(g);
-            var screenRect = GuiManager.GetMainWindowRect();
             GuiManager.Layout.DrawLabel(g, PromptMessage, "promptMessage", "foreground", centerOfWindow.X, centerOfWindow.Y, TextAlign.Center);
 
             if (input != null)

@@ -36,12 +36,12 @@ namespace Proto.Themes
 					text = text.Replace(' ', 'x');
 				}
 
-				SizeF size = (SizeF)g.MeasureString(text, font);
+				SizeF size = g.MeasureString(text, font);
 				return new Size((int)size.Width, (int)size.Height);
 			}
 		}
 
-		public override void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double blah)
+		public override void DrawStar(Graphics g, Brush brush, int startX, int startY, int radius, int numberOfPoints, double innerIndent)
 		{
 			int angle = 360 / numberOfPoints;
 			int currentAngle = 0;
@@ -57,8 +57,8 @@ namespace Proto.Themes
 
 				currentAngle += (angle / 2);
 				rad = (currentAngle * Math.PI) / 180.0;
-				oX = startX + ((radius / 2) - blah) * Math.Cos(rad);
-				oY = startY + ((radius / 2) - blah) * Math.Sin(rad);
+				oX = startX + ((radius / 2) - innerIndent) * Math.Cos(rad);
+				oY = startY + ((radius / 2) - innerIndent) * Math.Sin(rad);
 				points.Add(new PointF((float)oX, (float)oY));
 
 				currentAngle += (angle / 2);
