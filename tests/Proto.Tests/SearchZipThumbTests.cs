@@ -14,7 +14,7 @@ using Proto.Core.Utilities;
 using Proto.Plugins.FileManager;
 using Proto.Plugins.FileSearch;
 using Xunit;
-using ThumbnailsView = Proto.Plugins.Thumbnails.TestingView;
+using Proto.Plugins.Thumbnails;
 
 namespace Proto.Tests
 {

@@ -11,7 +11,7 @@ namespace Proto.Plugins.Thumbnails {
     using Proto.Core.Utilities;
     using Proto.libs.FileSearcher;
 
-    class TestingView : Tab {
+    class ThumbnailsView : Tab {
         private readonly List<Thumbnail> images = new List<Thumbnail>();
         private string path;
         private int thumbnailSize = 40;
@@ -31,7 +31,7 @@ namespace Proto.Plugins.Thumbnails {
             }
         }
 
-        public TestingView() {
+        public ThumbnailsView() {
             loadingImage = CreateLoadingImage();
             errorImage = CreateErrorImage();
             star = CreateStarImage();

@@ -4,7 +4,7 @@ using Proto.Core.Utilities;
 
 namespace Proto.Plugins.Thumbnails
 {
-    class TestingModule : Module
+    class ThumbnailsModule : Module
     {
         public override string Name
         {
@@ -34,7 +34,7 @@ namespace Proto.Plugins.Thumbnails
 
         public override Type TabType
         {
-            get { return typeof(TestingView); }
+            get { return typeof(ThumbnailsView); }
         }
 
         protected override void RegisterDefaultKeysMapping()
@@ -81,7 +81,7 @@ namespace Proto.Plugins.Thumbnails
         public void OpenHere(Message m)
         {
             String path = m.Parameters[0] as String;
-            (Engine.CreateNewTab(this.Name) as TestingView).Path = path;
+            (Engine.CreateNewTab(this.Name) as ThumbnailsView).Path = path;
         }
 
         public override bool ProcessMessage(Message m)
