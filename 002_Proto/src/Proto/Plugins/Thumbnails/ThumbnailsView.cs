@@ -70,9 +70,9 @@ namespace Proto.Plugins.Thumbnails {
         }
 
         private void GetThumbnails(string path) {
-            var x = FileSearcher.Create();
+            var searcher = FileSearcher.Create();
             var formats = ProtoImage.ImageFormats;
-            var imagesToLoad = x.GetFiles(path, "*.*", SearchOption.TopDirectoryOnly).Where(
+            var imagesToLoad = searcher.GetFiles(path, "*.*", SearchOption.TopDirectoryOnly).Where(
                 file => formats.Contains(PathOperator.GetExtension(file).ToLower())).ToArray();
             highlightedIndex = (imagesToLoad.Length > 0 ? 0 : -1);
             for (int i = 0; i < imagesToLoad.Length; i++) {
@@ -158,9 +158,9 @@ namespace Proto.Plugins.Thumbnails {
 
         public override void DrawView(System.Drawing.Graphics g) {
             int posX = startX, posY = startY;
-            int i2 = (offset * columns);
+            int index = (offset * columns);
             foreach (var item in images.Skip(offset * columns)) {
-                if (highlightedIndex == i2) {
+                if (highlightedIndex == index) {
                     int margin = 3;
                     g.FillRectangle(GuiManager.Theme.Brushes["foreground"], new Rectangle(
                         posX - margin, posY - margin, thumbnailSize + margin * 2, thumbnailSize + margin * 2));
@@ -184,7 +184,7 @@ namespace Proto.Plugins.Thumbnails {
                 }
 
                 if (posY + thumbnailSize * 2 + space * 2 > GuiManager.MainWindow.Height) break;
-                i2++;
+                index++;
             }
             cmdLine.DrawCommandLine(g);
         }
