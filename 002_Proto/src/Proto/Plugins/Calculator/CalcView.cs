@@ -227,23 +227,23 @@ namespace Proto.Plugins.Calculator
 					stack.Push (stack.Pop () + stack.Pop ());
 					break;
 				case "-":
-					double re = stack.Pop ();
-					stack.Push (stack.Pop () - re);
+					double subtrahend = stack.Pop ();
+					stack.Push (stack.Pop () - subtrahend);
 					break;
 				case "*":
 					stack.Push (stack.Pop () * stack.Pop ());
 					break;
 				case "/":
-					double dm = stack.Pop ();
-					stack.Push (stack.Pop () / dm);
+					double divisor = stack.Pop ();
+					stack.Push (stack.Pop () / divisor);
 					break;
 				case "^":
-					double dg = stack.Pop ();
-					stack.Push (Math.Pow (stack.Pop (), dg));
+					double exponent = stack.Pop ();
+					stack.Push (Math.Pow (stack.Pop (), exponent));
 					break;
 				case "%":
-					double c = stack.Pop ();
-					stack.Push (stack.Pop () % c);
+					double modulus = stack.Pop ();
+					stack.Push (stack.Pop () % modulus);
 					break;
 				case "ln":
 					stack.Push (Math.Log (stack.Pop ()));
@@ -640,9 +640,9 @@ namespace Proto.Plugins.Calculator
 						string res = Core.Utilities.ProtoWebRequest.Get (url);
 						res = res.Trim (new char[] { '\n', '\r' });
 
-						double amountCurr = ParseToDouble (res);
-						double toAdd = ParseToDouble (amount);
-						result = string.Format ("{0} {1} = {3} {2}", toAdd, fromCurr, toCurr, amountCurr * toAdd);
+						double rate = ParseToDouble (res);
+						double parsedAmount = ParseToDouble (amount);
+						result = string.Format ("{0} {1} = {3} {2}", parsedAmount, fromCurr, toCurr, rate * parsedAmount);
 						History.Insert (0, result);
 						Module.SettingsNeedSaving = true;
 						cmdLine.Text = "";
@@ -663,8 +663,7 @@ namespace Proto.Plugins.Calculator
 		{
 			amount = amount.Replace (".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 			amount = amount.Replace (",", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-			double res = double.Parse (amount);
-			return res;
+			return double.Parse (amount);
 		}
 
 		
