@@ -55,12 +55,12 @@ namespace Proto.Plugins.Calculator
         {
             if (Conversions.Keys.Contains(from))
             {
-                var array = Conversions[from];
-                if (!array.Contains(to))
+                var targets = Conversions[from];
+                if (!targets.Contains(to))
                 {
-                    Array.Resize(ref array, array.Length + 1);
-                    array[array.Length - 1] = to;
-                    Conversions[from] = array;
+                    Array.Resize(ref targets, targets.Length + 1);
+                    targets[targets.Length - 1] = to;
+                    Conversions[from] = targets;
                 }
             }
             else
@@ -159,8 +159,8 @@ namespace Proto.Plugins.Calculator
             {
                 var split = subKey.Split(new string[] { Splitter }, StringSplitOptions.RemoveEmptyEntries);
                 String mid = split[1];
-                var val = ConvertFromTo(mid, to, valuesToMultiplyBy, valuesToDivideBy, visited);
-                if (val)
+                var found = ConvertFromTo(mid, to, valuesToMultiplyBy, valuesToDivideBy, visited);
+                if (found)
                 {
                     valuesToMultiplyBy.Add(unitConversions[subKey]);
                     return true;
@@ -170,8 +170,8 @@ namespace Proto.Plugins.Calculator
             {
                 var split = subKey.Split(new string[] { Splitter }, StringSplitOptions.RemoveEmptyEntries);
                 String mid = split[0];
-                var val = ConvertFromTo(mid, to, valuesToMultiplyBy, valuesToDivideBy, visited);
-                if (val)
+                var found = ConvertFromTo(mid, to, valuesToMultiplyBy, valuesToDivideBy, visited);
+                if (found)
                 {
                     valuesToDivideBy.Add(unitConversions[subKey]);
                     return true;
