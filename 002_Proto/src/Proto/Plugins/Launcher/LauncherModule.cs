@@ -569,26 +569,26 @@ namespace Proto.Plugins.Launcher
         private List<ListElement> FindDuplicates(List<ListElement> list, Job job, string jobName)
         {
             var shell = new IWshRuntimeLibrary.WshShell();
-            var d = new List<ListElement>();
+            var duplicates = new List<ListElement>();
 
             //Shortcut duplicates:
             for (int i = 0; i < list.Count; i++)
             {
 				var shortcutReference = shell.CreateShortcut(list[i].Path) as IWshRuntimeLibrary.IWshShortcut;
                 if (!System.IO.File.Exists(shortcutReference.TargetPath)) //link to nowhere
-                    d.Add(list[i]);
+                    duplicates.Add(list[i]);
                 //shortcuts pointing to the same files
                 for (int j = i + 1; j < list.Count; j++)
                 {
                     var current = shell.CreateShortcut(list[j].Path) as IWshRuntimeLibrary.IWshShortcut;
                     if (current.TargetPath == shortcutReference.TargetPath) //duplicate
-                        d.Add(list[j]);
+                        duplicates.Add(list[j]);
                 }
 
                 job.Name = String.Format(jobName, i, list.Count);
             }
 
-            return d;
+            return duplicates;
         }
 
         private ListElement FindByPath(List<ListElement> elements, string path)
