@@ -11,7 +11,7 @@ namespace Proto.Plugins.Help
   public class WhatShortCut : Form
   {
     private IEnumerable<ShortItem> activeList;
-    private DropDownForm f;
+    private DropDownForm dropDown;
     private IEnumerable<ShortItem> list;
     private System.Windows.Forms.Label shortCutLabel;
     private System.Windows.Forms.TextBox textBox1;
@@ -36,17 +36,17 @@ namespace Proto.Plugins.Help
 
       var m = new Core.Message("GetAvailableShortcuts");
       Proto.Core.Engine.SendMessageToModule("Help", m);
-      var sh = m.Parameters[0] as Dictionary<string, string>;
-      list = sh.Select(k => new ShortItem() { Function = k.Value, Shortcut = k.Key });
+      var shortcuts = m.Parameters[0] as Dictionary<string, string>;
+      list = shortcuts.Select(k => new ShortItem() { Function = k.Value, Shortcut = k.Key });
     }
 
-    private void comboBox1_TextChanged(object sender, EventArgs e)
+    private void textBox1_TextChanged(object sender, EventArgs e)
     {
       string txt = textBox1.Text.ToLower();
-      IEnumerable<ShortItem> td = list.Where(l => l.Function.ToLower().Contains(txt));
-      if (td.Any())
+      IEnumerable<ShortItem> matches = list.Where(l => l.Function.ToLower().Contains(txt));
+      if (matches.Any())
       {
-        ShortItem f = td.First();
+        ShortItem f = matches.First();
         shortCutLabel.Text = f.Shortcut;
       }
       else
@@ -86,7 +86,7 @@ namespace Proto.Plugins.Help
       this.textBox1.Name = "textBox1";
       this.textBox1.Size = new System.Drawing.Size(357, 27);
       this.textBox1.TabIndex = 2;
-      this.textBox1.TextChanged += new System.EventHandler(this.comboBox1_TextChanged);
+      this.textBox1.TextChanged += new System.EventHandler(this.textBox1_TextChanged);
       this.textBox1.KeyDown += new KeyEventHandler(WhatShortCut_KeyDown);
       this.textBox1.Leave += new EventHandler(WhatShortCut_Leave);
       this.textBox1.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.textBox1_KeyPress);
@@ -116,14 +116,14 @@ namespace Proto.Plugins.Help
       {
         string txt = textBox1.Text.ToLower();
         activeList = list.Where(f => f.Function.ToLower().Contains(txt));
-        if (f == null)
+        if (dropDown == null)
         {
-          f = new DropDownForm(activeList, textBox1, this.Location);
-          f.Show(this);
+          dropDown = new DropDownForm(activeList, textBox1, this.Location);
+          dropDown.Show(this);
         }
         else
         {
-          f.Bind(activeList);
+          dropDown.Bind(activeList);
         }
         textBox1.Focus();
       }
@@ -144,22 +144,22 @@ namespace Proto.Plugins.Help
       }
       else if (e.KeyData == System.Windows.Forms.Keys.Down)
       {
-        if (f != null) f.MoveDown();
+        if (dropDown != null) dropDown.MoveDown();
         e.Handled = true;
         return;
       }
       else if (e.KeyData == System.Windows.Forms.Keys.Up)
       {
-        if (f != null) f.MoveUp();
+        if (dropDown != null) dropDown.MoveUp();
         e.Handled = true;
         return;
       }
       else if (e.KeyData == System.Windows.Forms.Keys.Return)
       {
-        var td = list.Where(f => f.Function.ToLower() == textBox1.Text.ToLower());
-        if (td.Any())
+        var matches = list.Where(f => f.Function.ToLower() == textBox1.Text.ToLower());
+        if (matches.Any())
         {
-          ShortItem f = td.First();
+          ShortItem f = matches.First();
           Engine.ProcessKey(new ProtoKey(f.Shortcut));
           this.Close();
         }
