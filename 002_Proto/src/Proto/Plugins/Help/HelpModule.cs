@@ -53,7 +53,7 @@ namespace Proto.Plugins.Help
 		internal Dictionary<string, string> messages = new Dictionary<string, string>();
 		internal Dictionary<string, int> notifications = new Dictionary<string, int>();
 
-		Random r = new Random((int)DateTime.Now.Ticks);
+		Random random = new Random((int)DateTime.Now.Ticks);
 
 		private XmlNode loadedSettings;
 
@@ -135,9 +135,9 @@ namespace Proto.Plugins.Help
 
 		public void ShowHint(Message m)
 		{
-			string[] arr = m.Parameters as string[];
-			string status = arr[0];
-			string mode = arr[1];
+			string[] parameters = m.Parameters as string[];
+			string status = parameters[0];
+			string mode = parameters[1];
 
 			try
 			{
@@ -147,13 +147,13 @@ namespace Proto.Plugins.Help
 				if (helpTexts.ContainsKey(key))
 				{
 
-					int idx = r.Next(0, helpTexts[key].Length);
+					int idx = random.Next(0, helpTexts[key].Length);
 					string notificationLabel = key + idx;
 
 					if (!notifications.ContainsKey(notificationLabel))
 						notifications[notificationLabel] = 0;
 
-					if (notifications[notificationLabel] < 2 && r.Next(0, 2) == 0)
+					if (notifications[notificationLabel] < 2 && random.Next(0, 2) == 0)
 					{
 						ShowNotification(helpTexts[key][idx]);
 
@@ -181,7 +181,7 @@ namespace Proto.Plugins.Help
 				"What about this one?/Tip of the day/Tip of the week/Tip of the year/" +
 				"Tip of the spear/Tip of the century/Check this out!/You can always...";
 			string[] titles = possibleTitles.Split('/');
-			int idx = r.Next(0, titles.Length);
+			int idx = random.Next(0, titles.Length);
 
 			GuiManager.MainWindow.tooltip.ToolTipTitle = titles[idx];
 			GuiManager.MainWindow.tooltip.UseAnimation = true;
@@ -206,8 +206,7 @@ namespace Proto.Plugins.Help
 				GuiManager.MainWindow.Focus();
 				ProtoModule.HideOnLostFocus = oldValue;
 			};
-			int y;
-			y = GuiManager.MainWindow.Location.Y + GuiManager.MainWindow.Height;
+			int y = GuiManager.MainWindow.Location.Y + GuiManager.MainWindow.Height;
 			int x = GuiManager.MainWindow.Location.X + GuiManager.MainWindow.Width / 2 - whatShortCut.Width / 2;
 			whatShortCut.Location = new Point(x, y);
 
