@@ -20,7 +20,7 @@ namespace Proto.Plugins.FileSearch
       private volatile int _dirCount;
       private ListElement[] _itemsToQuery;
       private string[] _searchPaths;
-      private Job _j;
+      private Job _job;
       internal static List<ISearchForFile> Plugins;
       private string tabName;
       private string _whatToFind;
@@ -101,18 +101,18 @@ namespace Proto.Plugins.FileSearch
          var currentPrompt = prompt as SearchPrompt;
          _whatToFind = currentPrompt.Value;
          ISearchForFile search = currentPrompt.SearchEngine;
-         _j = new Job(Module.Name, $"Search: {_whatToFind}", search.Name,
+         _job = new Job(Module.Name, $"Search: {_whatToFind}", search.Name,
                       (job) => {
                          try
                          {
                             lock(elementList.SyncObject)
                             {
-                               var sr = elementList as SearchElementList;
-                               sr.FirstElementAdded = () => {
+                               var searchList = elementList as SearchElementList;
+                               searchList.FirstElementAdded = () => {
                                   lock(elementList.SyncObject)
                                   {
                                      Message = elementList.GetElementAt(0).Path;
-                                     sr.FirstElementAdded = null;
+                                     searchList.FirstElementAdded = null;
                                   }
                                };
                             }
@@ -146,7 +146,7 @@ namespace Proto.Plugins.FileSearch
                             Engine.Message = $"Error while searching: {e.Message}";
                          }
                       });
-         JobManager.StartNewJob(_j);
+         JobManager.StartNewJob(_job);
       }
 
       private void SetTabName(string whatToFind)
@@ -156,10 +156,10 @@ namespace Proto.Plugins.FileSearch
 
       public void Stop()
       {
-         if(_j != null)
+         if(_job != null)
          {
-            _j.Kill(true);
-            _j = null;
+            _job.Kill(true);
+            _job = null;
          }
       }
 
@@ -200,7 +200,7 @@ namespace Proto.Plugins.FileSearch
 
       public override void DrawView(Graphics g)
       {
-         if(_j != null && _j.Finished && elementList.Count == 0)
+         if(_job != null && _job.Finished && elementList.Count == 0)
          {
             int x = GuiManager.MainWindow.Width  / 2;
             int y = GuiManager.MainWindow.Height / 2;
