@@ -41,9 +41,9 @@ namespace Proto.Plugins.FileSearch
                     // Any path that is not an existing file is treated as a directory and searched
                     // recursively with a match-all pattern.
                     var filesInDir = fileSearcher.GetFiles(item, "*", SearchOption.AllDirectories);
-                    foreach (var fileInfo in filesInDir)
+                    foreach (var file in filesInDir)
                     {
-                        Evaluate(pattern, ref files, list, fileInfo);
+                        Evaluate(pattern, ref files, list, file);
                     }
                 }
             }
@@ -51,22 +51,16 @@ namespace Proto.Plugins.FileSearch
 
         private void Evaluate(string pattern, ref int files, ElementList list, string s)
         {
-            bool _lockTaken = false;
-            object _syncObject = null;
             try
             {
                 if (CheckIfItFits(s, pattern))
                 {
-                    try
+                    // Locking on the list's SyncObject lets several searches add to the same
+                    // ElementList.
+                    lock (list.SyncObject)
                     {
-                        // Locking on the list's SyncObject lets several searches add to the same
-                        // ElementList, and the finally block releases the lock even if AddElement
-                        // throws.
-                        System.Threading.Monitor.Enter(_syncObject = list.SyncObject, ref _lockTaken);
-
                         list.AddElement(new ListElement(s, ListElementType.File));
                     }
-                    finally { if (_lockTaken) System.Threading.Monitor.Exit(_syncObject); }
 
                     files++;
                 }
