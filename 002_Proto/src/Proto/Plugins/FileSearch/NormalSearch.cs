@@ -43,9 +43,9 @@ namespace Proto.Plugins.FileSearch
                 }
                 else
                 {
-                    var dirs = searcher.GetAll(path, "*", SearchOption.AllDirectories);
+                    var entries = searcher.GetAll(path, "*", SearchOption.AllDirectories);
 
-                    foreach (string p in dirs)
+                    foreach (string p in entries)
                     {
 
                         Evaluate(ref files, ref directories, list, r, p);
