@@ -138,7 +138,7 @@ namespace Proto.Plugins.FileManager
                 {
                     try
                     {
-                        ProtoCore.Plugins.FileManager.ProtoContextMenu.dict[x.Attributes["key"].Value] = x.Attributes["val"].Value;
+                        ProtoCore.Plugins.FileManager.ProtoContextMenu.shortcuts[x.Attributes["key"].Value] = x.Attributes["val"].Value;
                     }
                     catch { }
                 }
@@ -221,11 +221,11 @@ namespace Proto.Plugins.FileManager
 
             writer.WriteComment(" shortcuts in proto context menu (ctrl+,) ");
             writer.WriteStartElement("contextMenuShortcuts");
-            foreach (var key in ProtoCore.Plugins.FileManager.ProtoContextMenu.dict.Keys)
+            foreach (var key in ProtoCore.Plugins.FileManager.ProtoContextMenu.shortcuts.Keys)
             {
                 writer.WriteStartElement("def");
                 writer.WriteAttributeString("key", key);
-                writer.WriteAttributeString("val", ProtoCore.Plugins.FileManager.ProtoContextMenu.dict[key]);
+                writer.WriteAttributeString("val", ProtoCore.Plugins.FileManager.ProtoContextMenu.shortcuts[key]);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();

@@ -20,7 +20,7 @@ namespace ProtoCore.Plugins.FileManager
         static List<IFileAction> plugins;
         List<IFileAction> pluginsForFiles;
 
-        internal static Dictionary<string, string> dict = new Dictionary<string, string>();
+        internal static Dictionary<string, string> shortcuts = new Dictionary<string, string>();
 
         public ProtoContextMenu(Tab t, List<ListElement> elements)
             : base(t)
@@ -118,9 +118,9 @@ namespace ProtoCore.Plugins.FileManager
             if (cmd.ProcessKey(key))
             {
                 list.ApplyFilter(cmd.Text);
-                if (dict.ContainsKey(cmd.Text))
+                if (shortcuts.ContainsKey(cmd.Text))
                 {
-                    list.HighlightElement(dict[cmd.Text]);
+                    list.HighlightElement(shortcuts[cmd.Text]);
                 }
                 return true;
             }
@@ -129,7 +129,7 @@ namespace ProtoCore.Plugins.FileManager
 
             if (key.ToString() == "Return" && list.HighlightedElement != null)
             {
-                dict[cmd.Text] = list.HighlightedElement.Name;
+                shortcuts[cmd.Text] = list.HighlightedElement.Name;
                 ModuleManager.GetModule("FileManager").SettingsNeedSaving = true;
                 IFileAction plug = list.HighlightedElement.Tag as IFileAction;
 
