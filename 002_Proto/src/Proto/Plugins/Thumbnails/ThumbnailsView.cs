@@ -146,11 +146,11 @@ namespace Proto.Plugins.Thumbnails {
                 int sizeIncrease = 1;
                 int startX = (size - sizeIncrease) / 2;
                 int startY = (size - sizeIncrease) / 2;
-                int thickness = 5;
-                double rotation = 3.6;
+                int numberOfPoints = 5;
+                double innerIndent = 3.6;
                 using (var b = new LinearGradientBrush(new Rectangle(startX - size / 2, startY - size / 2, size, size), Color.Yellow, Color.Red, 90, false)) {
-                    GuiManager.Layout.DrawStar(g, Brushes.Black, startX + 1, startY + 1, size, thickness, rotation);
-                    GuiManager.Layout.DrawStar(g, b, startX, startY, size, thickness, rotation);
+                    GuiManager.Layout.DrawStar(g, Brushes.Black, startX + 1, startY + 1, size, numberOfPoints, innerIndent);
+                    GuiManager.Layout.DrawStar(g, b, startX, startY, size, numberOfPoints, innerIndent);
                 }
             }
             return result;
