@@ -43,7 +43,7 @@ namespace Proto.Core.Prompts
             }
             textBox.ProcessKey(key);
 
-            return key.Key == Keys.Return || key.Key == Keys.Return || base.ProcessKey(key);
+            return key.Key == Keys.Return || base.ProcessKey(key);
         }
 
         private bool SaveContentToClipboard()
