@@ -112,6 +112,11 @@ namespace Proto.Tests
             ProtoApp.Press("Back");
             Assert.Equal(new[] { "b12.txt", "beta.txt" }, Names(tab));
             ProtoApp.Press("ctrl Back");
+            // the cleared "?" filter ends regex mode: Back goes up a folder, and a typed name and / enter it again
+            ProtoApp.Press("Back");
+            WaitFor(() => tab.AbsolutePath == Path.GetDirectoryName(dir) + Sep && !tab.readingDir);
+            Type(Path.GetFileName(dir) + Sep);
+            WaitFor(() => tab.AbsolutePath == dir + Sep && !tab.readingDir);
 
             File.WriteAllText(Path.Combine(dir, "new.txt"), "");
             WaitFor(() => Names(tab).Contains("new.txt"));

@@ -80,6 +80,7 @@ namespace Proto.Plugins.FileManager
             set
             {
                 filter = value;
+                if (filter == "") isRegex = false;
                 cmdLine.Text = absolutePath + filter;
             }
         }
