@@ -155,24 +155,27 @@ namespace Proto.Plugins.Launcher
             IndexDesktop = Proto.Core.Utilities.Utils.SetFromAttribute<bool>(file, "links", "indexDesktop", true,
                                                                              ref shouldSaveSettings);
 
-            Elements.Clear();
+            lock (synchObject)
+            {
+                Elements.Clear();
 
-            otherLinks.Clear();
-            foreach (XmlNode node in file.SelectNodes("links")) {
-                var machineAttribute = node.Attributes["machineName"];
-                if (machineAttribute != null && machineAttribute.Value == Engine.OS.GetComputerName())
-                {                    
-                    foreach (XmlNode elementNode in node.ChildNodes)
-                    {
-                        var path = elementNode.Attributes["path"].Value;
-                        var le = new ListElement(Path.GetFileNameWithoutExtension(path), path, ListElementType.File);
+                otherLinks.Clear();
+                foreach (XmlNode node in file.SelectNodes("links")) {
+                    var machineAttribute = node.Attributes["machineName"];
+                    if (machineAttribute != null && machineAttribute.Value == Engine.OS.GetComputerName())
+                    {                    
+                        foreach (XmlNode elementNode in node.ChildNodes)
+                        {
+                            var path = elementNode.Attributes["path"].Value;
+                            var le = new ListElement(Path.GetFileNameWithoutExtension(path), path, ListElementType.File);
             
-                        Elements.Add(le);
+                            Elements.Add(le);
+                        }
                     }
-                }
-                else
-                {
-                    otherLinks.Add(node);
+                    else
+                    {
+                        otherLinks.Add(node);
+                    }
                 }
             }
 			
