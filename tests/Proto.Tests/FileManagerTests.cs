@@ -261,8 +261,9 @@ namespace Proto.Tests
             ProtoApp.Press("Escape");
             Assert.True(File.Exists(Path.Combine(dir, "c1.txt")) && File.Exists(Path.Combine(dir, "c2.txt")));
 
-            // a pair typed after loading a group is the one applied; \D counts from 1
-            WaitFor(() => Names(tab).Contains("c2.txt"));
+            // a pair typed after loading a group is the one applied; \D counts from 1. Each rename's job
+            // lists its file anew under the list's lock, which takes it out of the selection
+            WaitFor(() => ProtoApp.Ui(() => { lock (tab.elementList.SyncObject) return tab.elementList.FindByName("c1.txt") != null && tab.elementList.FindByName("c2.txt") != null; }));
             Select(tab, "c1.txt", "c2.txt");
             ProtoApp.Press("ctrl shift R");
             Answer("ctrl L", "group");
