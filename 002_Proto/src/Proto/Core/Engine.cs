@@ -130,7 +130,7 @@ namespace Proto.Core {
         #endregion
 
         private static object settingsLock = new object();
-        private static volatile bool savingSession = false;
+        private static readonly object sessionLock = new object();
 
         static Engine() {
             message = "";
@@ -294,7 +294,7 @@ namespace Proto.Core {
 
                 Module module = ModuleManager.GetModule(name);
 
-                if (module != null && module.HasSettings && !module.SettingsAreBeingSaved) {
+                if (module != null && module.HasSettings && !module.SettingsAreBeingSaved && File.GetLastWriteTimeUtc(e.FullPath) != module.SavedWriteTime) {
                     ModuleManager.ReloadSettings(name);
                 }
             }
@@ -476,10 +476,8 @@ namespace Proto.Core {
         }
 
         public static void SaveSession() {
-            if (savingSession)
-                return;
-
-            savingSession = true;
+            // a save asked for while the timer's runs waits for it, then writes the tabs as they are now
+            System.Threading.Monitor.Enter(sessionLock);
             XmlTextWriter sessionWriter = null;
 
             try {
@@ -524,7 +522,7 @@ namespace Proto.Core {
                 // a writer left open would keep every later save out of the file
                 if (sessionWriter != null)
                     sessionWriter.Close();
-                savingSession = false;
+                System.Threading.Monitor.Exit(sessionLock);
             }
         }
 

@@ -34,6 +34,8 @@ namespace Proto.Core {
         public string SettingsFile { get { return Engine.SettingsDir + Name + ".xml"; } }
         public volatile bool SettingsNeedSaving;
         public volatile bool SettingsAreBeingSaved;
+        // the settings file's write time from the module's own last save, whose late watcher event is no outside change
+        public DateTime SavedWriteTime;
 
         public Module() {
             KeyMappings = new Dictionary<string, string>();
@@ -71,6 +73,7 @@ namespace Proto.Core {
                     writer.WriteEndElement(); // </settings>
                     writer.WriteEndDocument();
                 }
+                SavedWriteTime = File.GetLastWriteTimeUtc(SettingsFile);
                 SettingsNeedSaving = false;
             } catch (Exception e) {
                 Engine.Log(e, true);
