@@ -46,6 +46,9 @@ namespace Proto.Tests
         // own reload of the changed file
         private static void WriteSettings(string xml)
         {
+            // the file is the settings now: what the program had still to save (a rebuilt index) is not written over it
+            Launcher.SettingsNeedSaving = false;
+            WaitFor(() => !Launcher.SettingsAreBeingSaved);
             WaitFor(() =>
             {
                 try { File.WriteAllText(Launcher.SettingsFile, xml); return true; }
