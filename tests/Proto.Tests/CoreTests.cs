@@ -224,7 +224,8 @@ namespace Proto.Tests
             Assert.True(WaitFor(() => ProtoApp.Ui(() => Engine.FocusedTab == tab && ((Proto.Plugins.FileManager.FileView)tab).AbsolutePath == dir)));
             ProtoApp.Ui(() => Engine.SaveSession());
             var doc = new XmlDocument();
-            doc.Load(Engine.AppDir + "session.xml");
+            // the timer may be writing the session again meanwhile
+            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
             Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
             int index = int.Parse(doc.DocumentElement.GetAttribute("tabIndex"));
             Assert.Equal(dir, ((XmlElement)doc.DocumentElement.ChildNodes[index]).GetAttribute("dir"));
@@ -240,7 +241,8 @@ namespace Proto.Tests
             ProtoApp.Ui(() => Engine.SaveSession());
             ProtoApp.Press("Escape");
             var doc = new XmlDocument();
-            doc.Load(Engine.AppDir + "session.xml");
+            // the timer may be writing the session again meanwhile
+            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
             Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
             Assert.All(doc.DocumentElement.ChildNodes.Cast<XmlElement>(), v => Assert.NotEmpty(v.GetAttribute("module")));
         }

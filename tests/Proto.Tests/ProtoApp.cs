@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using Proto.Core;
 using Proto.Core.OS;
 using Xunit;
@@ -91,7 +92,7 @@ namespace Proto.Tests
 
         /// <summary>
         /// Polls the condition for up to ten seconds; a file still being written by the program
-        /// (IOException) counts as not yet.
+        /// (IOException, or XML that ends early) counts as not yet.
         /// </summary>
         public static bool WaitFor(Func<bool> condition)
         {
@@ -102,7 +103,7 @@ namespace Proto.Tests
                     if (condition())
                         return true;
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is XmlException)
                 {
                 }
                 if (i == 100)

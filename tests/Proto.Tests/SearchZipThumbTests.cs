@@ -115,7 +115,8 @@ namespace Proto.Tests
 
             ProtoApp.Ui(() => Engine.SaveSession());
             var doc = new XmlDocument();
-            doc.Load(Engine.AppDir + "session.xml");
+            // the timer may be writing the session again meanwhile
+            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
             var node = doc.SelectNodes("/session/view[@module='FileSearch']").Cast<XmlNode>().Last();
             var restored = ProtoApp.Ui(() =>
             {
