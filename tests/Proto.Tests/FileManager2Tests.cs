@@ -195,6 +195,7 @@ namespace Proto.Tests
         [Fact]
         public void C10_ContextMenuJoinsHashesSplitsRunsAScriptAndEnqueues()
         {
+            ProtoApp.Start(); // the scripts go beside the running program
             string dir = ProtoApp.TempDir(), scripts = Engine.AppDir + "Scripts" + Sep + "FileManager";
             Directory.CreateDirectory(scripts);
             File.WriteAllText(Path.Combine(scripts, "count.py"), "#name: Count files\n#extensions: txt\ndef action(paths):\n    return 'counted %d' % len(paths)\n");
