@@ -50,10 +50,11 @@ namespace Proto.Tests
         /// <summary>Writes the module's settings file and loads it, after the settings watcher's own reload of it.</summary>
         private static void WriteSettings(string module, string xml)
         {
-            // the file is the settings now: what the program had still to save is not written over it
+            // the file is the settings now: what the program had still to save is not written over it, and a
+            // save under way (the timer's, beside a test's own) is waited for
             ModuleManager.GetModule(module).SettingsNeedSaving = false;
             Assert.True(ProtoApp.WaitFor(() => !ModuleManager.GetModule(module).SettingsAreBeingSaved));
-            File.WriteAllText(ModuleManager.GetModule(module).SettingsFile, xml);
+            Assert.True(ProtoApp.WaitFor(() => { File.WriteAllText(ModuleManager.GetModule(module).SettingsFile, xml); return true; }));
             Thread.Sleep(500);
             ModuleManager.GetModule(module).LoadSettings();
         }
