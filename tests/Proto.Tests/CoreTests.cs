@@ -223,9 +223,7 @@ namespace Proto.Tests
             var tab = (Tab)m.Parameters[0];
             Assert.True(WaitFor(() => ProtoApp.Ui(() => Engine.FocusedTab == tab && ((Proto.Plugins.FileManager.FileView)tab).AbsolutePath == dir)));
             ProtoApp.Ui(() => Engine.SaveSession());
-            var doc = new XmlDocument();
-            // the timer may be writing the session again meanwhile
-            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
+            var doc = ProtoApp.ReadSession();
             Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
             int index = int.Parse(doc.DocumentElement.GetAttribute("tabIndex"));
             Assert.Equal(dir, ((XmlElement)doc.DocumentElement.ChildNodes[index]).GetAttribute("dir"));
@@ -240,9 +238,7 @@ namespace Proto.Tests
             Assert.True(Engine.FocusedTab.SavesSession);
             ProtoApp.Ui(() => Engine.SaveSession());
             ProtoApp.Press("Escape");
-            var doc = new XmlDocument();
-            // the timer may be writing the session again meanwhile
-            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
+            var doc = ProtoApp.ReadSession();
             Assert.Equal(Engine.Tabs.Count(t => t.SavesSession), doc.DocumentElement.ChildNodes.Count);
             Assert.All(doc.DocumentElement.ChildNodes.Cast<XmlElement>(), v => Assert.NotEmpty(v.GetAttribute("module")));
         }

@@ -31,7 +31,7 @@ namespace Proto.Tests
                 Utils.CreateLink(script, links + name + ".lnk");
             }
             Directory.CreateDirectory(Engine.SettingsDir);
-            WriteSettings("<settings><links machineName=\"" + Environment.MachineName + "\" myLinks=\"" + links +
+            ProtoApp.WriteSettings(Launcher, "<settings><links machineName=\"" + Environment.MachineName + "\" myLinks=\"" + links +
                           "\" indexMenuStart=\"False\" indexDesktop=\"False\" /></settings>");
             ProtoApp.Ui(() => Engine.Tabs.OfType<LauncherView>().ToList().ForEach(Engine.CloseTab));
             ProtoApp.Press("alt Space");
@@ -40,22 +40,6 @@ namespace Proto.Tests
             // an aborted earlier rebuild also ends with "Index rebuild ": this one lists this folder
             WaitFor(() => Engine.Message.StartsWith("Index rebuild ") && view.elementList.FindByPath(links + "Editor.lnk") != null);
             return view;
-        }
-
-        // AppLauncher.xml written (the program may be reading it) and loaded, also by the program's
-        // own reload of the changed file
-        private static void WriteSettings(string xml)
-        {
-            // the file is the settings now: what the program had still to save (a rebuilt index) is not written over it
-            Launcher.SettingsNeedSaving = false;
-            WaitFor(() => !Launcher.SettingsAreBeingSaved);
-            WaitFor(() =>
-            {
-                try { File.WriteAllText(Launcher.SettingsFile, xml); return true; }
-                catch (IOException) { return false; }
-            });
-            Thread.Sleep(500);
-            Launcher.LoadSettings();
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -162,7 +146,7 @@ namespace Proto.Tests
         {
             OpenIndexed();
             // Mono has no start menus: those watchers are never made
-            WriteSettings("<settings><links machineName=\"" + Environment.MachineName + "\" myLinks=\"" + links +
+            ProtoApp.WriteSettings(Launcher, "<settings><links machineName=\"" + Environment.MachineName + "\" myLinks=\"" + links +
                           "\" indexMenuStart=\"True\" indexDesktop=\"False\" /></settings>");
             string log = Engine.AppDir + "proto.log";
             int before = File.Exists(log) ? File.ReadAllText(log).Length : 0;
@@ -205,7 +189,7 @@ namespace Proto.Tests
             Assert.Equal(new[] { "Editor", "Viewer" }, Launcher.Elements.Select(e => e.Name));
             Assert.Equal(links, LauncherModule.MyLinksLocation);
 
-            WriteSettings("<settings><excluded><path>/x.lnk</path></excluded></settings>");
+            ProtoApp.WriteSettings(Launcher, "<settings><excluded><path>/x.lnk</path></excluded></settings>");
             Assert.Empty(Launcher.MostlyUsed);
             Assert.Equal(new[] { "/x.lnk" }, Launcher.ExcludedLinks);
         }

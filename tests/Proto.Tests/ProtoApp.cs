@@ -112,6 +112,28 @@ namespace Proto.Tests
             }
         }
 
+        /// <summary>
+        /// Writes a module's settings file, as one edits it beside the running program, and loads it after the
+        /// settings watcher's own reload of it. The file is the settings now: what the program had still to save
+        /// is not written over it, and a save under way (the timer's, beside a test's own) is waited for.
+        /// </summary>
+        public static void WriteSettings(Proto.Core.Module module, string xml)
+        {
+            module.SettingsNeedSaving = false;
+            Assert.True(WaitFor(() => !module.SettingsAreBeingSaved));
+            Assert.True(WaitFor(() => { File.WriteAllText(module.SettingsFile, xml); return true; }));
+            Thread.Sleep(500);
+            module.LoadSettings();
+        }
+
+        /// <summary>session.xml, read whole: the timer may be writing it again meanwhile.</summary>
+        public static XmlDocument ReadSession()
+        {
+            var doc = new XmlDocument();
+            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
+            return doc;
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "proto-test-" + Guid.NewGuid().ToString("N"));

@@ -114,9 +114,7 @@ namespace Proto.Tests
             var view = (SearchView)Engine.FocusedTab;
 
             ProtoApp.Ui(() => Engine.SaveSession());
-            var doc = new XmlDocument();
-            // the timer may be writing the session again meanwhile
-            Assert.True(WaitFor(() => { doc.Load(Engine.AppDir + "session.xml"); return true; }));
+            var doc = ProtoApp.ReadSession();
             var node = doc.SelectNodes("/session/view[@module='FileSearch']").Cast<XmlNode>().Last();
             var restored = ProtoApp.Ui(() =>
             {

@@ -47,18 +47,6 @@ namespace Proto.Tests
             return ProtoApp.WaitFor(() => ProtoApp.Ui(condition));
         }
 
-        /// <summary>Writes the module's settings file and loads it, after the settings watcher's own reload of it.</summary>
-        private static void WriteSettings(string module, string xml)
-        {
-            // the file is the settings now: what the program had still to save is not written over it, and a
-            // save under way (the timer's, beside a test's own) is waited for
-            ModuleManager.GetModule(module).SettingsNeedSaving = false;
-            Assert.True(ProtoApp.WaitFor(() => !ModuleManager.GetModule(module).SettingsAreBeingSaved));
-            Assert.True(ProtoApp.WaitFor(() => { File.WriteAllText(ModuleManager.GetModule(module).SettingsFile, xml); return true; }));
-            Thread.Sleep(500);
-            ModuleManager.GetModule(module).LoadSettings();
-        }
-
         [Fact]
         public void CalculatorEvaluatesExpressionsAndConvertsUnits()
         {
@@ -213,7 +201,7 @@ namespace Proto.Tests
             ProtoApp.Start();
             Proto.Core.Module bookmarks = ModuleManager.GetModule("Bookmarks");
             string dir = ProtoApp.TempDir();
-            WriteSettings("Bookmarks", "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
+            ProtoApp.WriteSettings(bookmarks, "<settings><link name=\"zqxbookmark\" path=\"" + dir + "\" /></settings>");
 
             PressAlt(Keys.D7);
             var view = Assert.IsType<BookmarksView>(Engine.FocusedTab);
@@ -241,7 +229,7 @@ namespace Proto.Tests
         {
             ProtoApp.Start();
             string dir = FolderWithNotesAndAnOpener();
-            WriteSettings("Bookmarks", "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" />" +
+            ProtoApp.WriteSettings(ModuleManager.GetModule("Bookmarks"), "<settings><link name=\"zqyfolder\" path=\"" + dir + "\" />" +
                 "<link name=\"zqyfile\" path=\"" + dir + "notes.txt\" /></settings>");
 
             PressAlt(Keys.D7);
@@ -284,7 +272,7 @@ namespace Proto.Tests
         {
             ProtoApp.Start();
             string dir = FolderWithNotesAndAnOpener();
-            WriteSettings("Bookmarks", "<settings><link name=\"zqzfile\" path=\"" + dir + "notes.txt\" /></settings>");
+            ProtoApp.WriteSettings(ModuleManager.GetModule("Bookmarks"), "<settings><link name=\"zqzfile\" path=\"" + dir + "notes.txt\" /></settings>");
             PressAlt(Keys.D7);
             Type("zqz");
 
@@ -318,7 +306,7 @@ namespace Proto.Tests
         public void FtpPromptListsTheSavedConnectionsAndTheChosenOneTitlesTheTab()
         {
             ProtoApp.Start();
-            WriteSettings("Ftp", "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
+            ProtoApp.WriteSettings(ModuleManager.GetModule("Ftp"), "<settings><connection user=\"anna\" host=\"ftp.one\" protocol=\"SFTP\" />" +
                 "<connection user=\"bob\" host=\"ftp.two\" /></settings>");
 
             PressAlt(Keys.D8);
